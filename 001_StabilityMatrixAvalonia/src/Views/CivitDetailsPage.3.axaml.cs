@@ -1,0 +1,98 @@
+using System.Net.Http;
+using System.Windows.Input;
+using AsyncAwaitBestPractices;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Data;
+using Avalonia.Interactivity;
+using AvaloniaEdit;
+using CommunityToolkit.Mvvm.Input;
+using FluentAvalonia.UI.Controls;
+using FluentAvalonia.UI.Input;
+using Injectio.Attributes;
+using Microsoft.Extensions.DependencyInjection;
+using NLog;
+using StabilityMatrix.Avalonia.Controls;
+using StabilityMatrix.Avalonia.DesignData;
+using StabilityMatrix.Avalonia.Extensions;
+using StabilityMatrix.Avalonia.Languages;
+using StabilityMatrix.Avalonia.Messages;
+using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Core.Helper;
+using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Models.Api.Comfy;
+using StabilityMatrix.Core.Models.Api.Comfy.NodeTypes;
+using StabilityMatrix.Core.Models.FileInterfaces;
+using StabilityMatrix.Core.Models.PackageModification;
+using StabilityMatrix.Core.Models.Progress;
+using StabilityMatrix.Core.Services;
+using StabilityMatrix.Core.Utility;
+
+namespace StabilityMatrix.Avalonia.Views;
+
+    /// <inheritdoc />
+    [RegisterTransient<CivitDetailsPage, CivitDetailsViewModel>]
+    public partial class CivitDetailsPage : UserControlBase
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CivitDetailsPage"/> class.
+        /// </summary>
+        public CivitDetailsPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <inheritdoc />
+        protected override void OnLoaded(RoutedEventArgs e)
+        {
+            // Add context menu handler
+            CivitFilesDataGrid.AddHandler(
+                PointerPressedEvent,
+                DataGrid_OnPointerPressed,
+                RoutingStrategies.Tunnel
+            );
+
+            // The handler is added before base.OnLoaded runs.
+            base.OnLoaded(e);
+        }
+
+        /// <summary>
+        /// Creates the command resource that forwards to the view model's download command.
+        /// </summary>
+        private static StandardUICommand CreateDownloadToSelectedLocationCommand()
+        {
+            var command = new StandardUICommand();
+            // The binding resolves against the command's DataContext, so the view model must
+            // expose DownloadToSelectedLocationCommand.
+            command.Bind(XamlUICommand.CommandProperty, new Binding("DownloadToSelectedLocationCommand"));
+            return command;
+        }
+
+        /// <summary>
+        /// Creates a menu entry for a download location, showing the location and
+        /// passing it to the download command.
+        /// </summary>
+        private FluentAvalonia.UI.Controls.MenuFlyoutItem CreateDownloadLocationMenuItem()
+        {
+            var item = new FluentAvalonia.UI.Controls.MenuFlyoutItem();
+            // BeginInit and EndInit group the command and both bindings into one initialization of
+            // the item.
+            item.BeginInit();
+
+            // The command comes from a resource on this page, not from the item's DataContext; the
+            // lookup walks up from the page, so it needs the resource defined there, and a missing
+            // one leaves the item with no command.
+            item.Command = this.FindResource("DownloadToSelectedLocationCommand") as ICommand;
+            // An empty binding passes the item's own DataContext, the download location it stands
+            // for, as the parameter.
+            item.Bind(FluentAvalonia.UI.Controls.MenuFlyoutItem.CommandParameterProperty, new Binding());
+            // The same empty binding shows the location itself as the menu text.
+            item.Bind(FluentAvalonia.UI.Controls.MenuFlyoutItem.TextProperty, new Binding());
+
+            item.EndInit();
+            return item;
+        }
+    }

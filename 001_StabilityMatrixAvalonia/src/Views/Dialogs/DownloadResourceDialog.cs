@@ -1,0 +1,32 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using StabilityMatrix.Avalonia.Controls;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Core.Processes;
+
+namespace StabilityMatrix.Avalonia.Views.Dialogs;
+
+public partial class DownloadResourceDialog : UserControlBase
+{
+    public DownloadResourceDialog()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Loads the paired .axaml markup at runtime.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    private void LicenseButton_OnTapped(object sender, TappedEventArgs e)
+    {
+        // Assumes DataContext is a DownloadResourceViewModel whose resource has a LicenseUrl;
+        // otherwise the cast or null-forgiving access throws on tap.
+        ProcessRunner.OpenUrl(((DownloadResourceViewModel)DataContext!).Resource.LicenseUrl!.ToString());
+    }
+}

@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using StabilityMatrix.Avalonia.Controls;
+
+namespace StabilityMatrix.Avalonia.Views;
+
+public partial class ProgressManagerPage : UserControlBase
+{
+    /// <summary>
+    /// Page view listing running background tasks such as downloads and installs.
+    /// </summary>
+    public ProgressManagerPage()
+    {
+        // Loads the page layout from its markup; must run before controls are used.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+namespace Avalonia.MarkupExtension;
+public class ReferenceExtension
+{
+    [ConstructorArgument("name")] 
+    public string? Name { get; set; }
+    
+    public ReferenceExtension() { }
+
+    public ReferenceExtension(string name)
+    {
+        Name = name;
+    }
+
+    /// <summary>
+    /// Returns null when no name scope is available or Name is unset.
+    /// </summary>
+    public object? ProvideValue(IServiceProvider serviceProvider)
+    {
+        if (serviceProvider.GetService(typeof(INameScope)) is INameScope { } scope && Name is not null)
+        {
+            // Yields whatever the scope holds under Name, possibly null.
+            var obj = scope.Find(Name);
+            return obj;
+        }
+        return null;
+    }
+}
