@@ -1,6 +1,7 @@
 using System;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
+using Avalonia.Metadata;
 namespace Avalonia.MarkupExtension;
 /// <summary>
 /// Loads a XAML resource from Source, resolving relative URIs against the current document's base

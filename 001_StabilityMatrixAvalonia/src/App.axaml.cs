@@ -1,0 +1,46 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.Services;
+using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.Views;
+using StabilityMatrix.Core.Services;
+
+namespace StabilityMatrix.Avalonia;
+
+public partial class App : Application
+{
+    public static IServiceProvider Services { get; private set; } = null!;
+
+    public override void Initialize() => AvaloniaXamlLoader.Load(this);
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        Services = ConfigureServices().BuildServiceProvider();
+        Services.GetRequiredService<ISettingsManager>().SetLibraryDir(SettingsManager.DefaultLibraryDir);
+
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = Services.GetRequiredService<MainWindow>();
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// The services of the program. Until every type that AddStabilityMatrixAvalonia() names
+    /// exists, the parts that build are registered here.
+    /// </summary>
+    public static IServiceCollection ConfigureServices()
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton<ISettingsManager, SettingsManager>();
+        services.AddSingleton(typeof(INavigationService<>), typeof(NavigationService<>));
+        services.AddSingleton<MainWindowViewModel>();
+        services.AddSingleton<MainWindow>();
+        services.AddSingleton<CheckpointBrowserViewModel>();
+        services.AddTransient<CheckpointBrowserPage>();
+        return services;
+    }
+}

@@ -1,0 +1,104 @@
+using System.Text.Json;
+using NLog;
+using StabilityMatrix.Core.Models.FileInterfaces;
+using StabilityMatrix.Core.Models.Settings;
+
+namespace StabilityMatrix.Core.Services;
+
+public class SettingsManager : ISettingsManager
+{
+    private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+    /// <summary>
+    /// The environment variable that points the data folder elsewhere.
+    /// </summary>
+    public const string DataDirVariable = "SM_DATA_DIR";
+
+    private static readonly JsonSerializerOptions SerializerOptions = new() { WriteIndented = true };
+
+    private readonly List<Action<DirectoryPath>> onLibraryDirSet = [];
+    private readonly Lock fileLock = new();
+
+    /// <summary>
+    /// The data folder: the environment variable's, else "Data" beside the program.
+    /// </summary>
+    public static DirectoryPath DefaultLibraryDir =>
+        Environment.GetEnvironmentVariable(DataDirVariable) is { Length: > 0 } dir
+            ? new DirectoryPath(dir)
+            : new DirectoryPath(Path.Combine(AppContext.BaseDirectory, "Data"));
+
+    private DirectoryPath? libraryDir;
+
+    public DirectoryPath LibraryDir =>
+        libraryDir ?? throw new InvalidOperationException("The data folder is not set");
+
+    public bool IsLibraryDirSet => libraryDir is not null;
+
+    public Settings Settings { get; private set; } = new();
+
+    private FilePath SettingsFile => LibraryDir.JoinFile("settings.json");
+
+    public void SetLibraryDir(DirectoryPath libraryDir)
+    {
+        libraryDir.Create();
+        this.libraryDir = libraryDir;
+        LoadSettings();
+
+        foreach (var action in onLibraryDirSet.ToArray())
+        {
+            action(libraryDir);
+        }
+    }
+
+    public void RegisterOnLibraryDirSet(Action<DirectoryPath> onLibraryDirSet)
+    {
+        this.onLibraryDirSet.Add(onLibraryDirSet);
+
+        if (libraryDir is not null)
+        {
+            onLibraryDirSet(libraryDir);
+        }
+    }
+
+    public void Transaction(Action<Settings> func)
+    {
+        func(Settings);
+        SaveSettings();
+    }
+
+    private void LoadSettings()
+    {
+        lock (fileLock)
+        {
+            var file = SettingsFile;
+            if (!file.Exists)
+            {
+                Settings = new Settings();
+                return;
+            }
+
+            try
+            {
+                Settings =
+                    JsonSerializer.Deserialize<Settings>(File.ReadAllText(file), SerializerOptions)
+                    ?? new Settings();
+            }
+            catch (JsonException ex)
+            {
+                Logger.Warn(ex, "Failed to read {File}, using defaults", file);
+                Settings = new Settings();
+            }
+        }
+    }
+
+    private void SaveSettings()
+    {
+        if (!IsLibraryDirSet)
+            return;
+
+        lock (fileLock)
+        {
+            File.WriteAllText(SettingsFile, JsonSerializer.Serialize(Settings, SerializerOptions));
+        }
+    }
+}
