@@ -1,4 +1,5 @@
 using Avalonia;
+using CompiledAvaloniaXaml;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
@@ -18,6 +19,7 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         Services = ConfigureServices().BuildServiceProvider();
+        Resources.MergedDictionaries.Add(XamlBuilders.CreateResourceDictionary(Services));
         Services.GetRequiredService<ISettingsManager>().SetLibraryDir(SettingsManager.DefaultLibraryDir);
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)

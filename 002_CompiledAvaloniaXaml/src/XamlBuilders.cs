@@ -3,6 +3,8 @@
 using System;
 using System.ComponentModel;
 
+namespace CompiledAvaloniaXaml;
+
 [EditorBrowsable(EditorBrowsableState.Never)]
 public partial class XamlBuilders
 {
