@@ -15,6 +15,12 @@ public class HuggingFaceApiClient
 
     public const string DefaultBaseUrl = "https://huggingface.co";
 
+    /// <summary>
+    /// The fields a search result carries besides the repository's id.
+    /// </summary>
+    private const string ExpandedFields =
+        "&expand=author&expand=pipeline_tag&expand=library_name&expand=downloads&expand=likes&expand=lastModified";
+
     private readonly HttpClient httpClient;
 
     public HuggingFaceApiClient(HttpClient? httpClient = null, Uri? baseUrl = null)
@@ -50,15 +56,9 @@ public class HuggingFaceApiClient
             HuggingFaceSearchSort.CreatedAt => "createdAt",
             _ => throw new ArgumentOutOfRangeException(nameof(sort))
         };
-        var expand = string.Join(
-            "",
-            new[] { "author", "pipeline_tag", "library_name", "downloads", "likes", "lastModified" }.Select(
-                field => "&expand=" + field
-            )
-        );
         var url = new Uri(
             BaseUrl,
-            $"api/models?search={Uri.EscapeDataString(query ?? "")}&sort={sortKey}&direction=-1&limit={pageSize}{expand}"
+            $"api/models?search={Uri.EscapeDataString(query ?? "")}&sort={sortKey}&direction=-1&limit={pageSize}{ExpandedFields}"
         );
         return GetSearchPageAsync(url, cancellationToken);
     }
@@ -89,14 +89,8 @@ public class HuggingFaceApiClient
         // Large trees come in pages, each naming the next in its Link header.
         while (url is not null)
         {
-            using var response = await httpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
-            response.EnsureSuccessStatusCode();
-            files.AddRange(
-                await response
-                    .Content.ReadFromJsonAsync<List<HuggingFaceRepoFile>>(cancellationToken)
-                    .ConfigureAwait(false) ?? []
-            );
-            url = GetNextLink(response);
+            (var page, url) = await GetPageAsync<HuggingFaceRepoFile>(url, cancellationToken).ConfigureAwait(false);
+            files.AddRange(page);
         }
         return files;
     }
@@ -109,20 +103,23 @@ public class HuggingFaceApiClient
 
     private async Task<HuggingFaceSearchPage> GetSearchPageAsync(Uri url, CancellationToken cancellationToken)
     {
+        var (models, next) = await GetPageAsync<HuggingFaceModel>(url, cancellationToken).ConfigureAwait(false);
+        return new HuggingFaceSearchPage(models, next);
+    }
+
+    /// <summary>
+    /// One page of a JSON list, and the next page's address from the <c>Link: &lt;url&gt;; rel="next"</c> header.
+    /// </summary>
+    private async Task<(List<T> Items, Uri? NextPageUrl)> GetPageAsync<T>(Uri url, CancellationToken cancellationToken)
+    {
         using var response = await httpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
-        var models =
-            await response
-                .Content.ReadFromJsonAsync<List<HuggingFaceModel>>(cancellationToken)
-                .ConfigureAwait(false) ?? [];
-        return new HuggingFaceSearchPage(models, GetNextLink(response));
+        var items = await response.Content.ReadFromJsonAsync<List<T>>(cancellationToken).ConfigureAwait(false);
+        return (items ?? [], GetNextLink(response));
     }
 
     private static string EscapePath(string path) => string.Join('/', path.Split('/').Select(Uri.EscapeDataString));
 
-    /// <summary>
-    /// The target of the response's <c>Link: &lt;url&gt;; rel="next"</c> header, if any.
-    /// </summary>
     private static Uri? GetNextLink(HttpResponseMessage response)
     {
         if (!response.Headers.TryGetValues("Link", out var values))
