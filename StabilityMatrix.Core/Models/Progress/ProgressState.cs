@@ -1,0 +1,11 @@
+namespace StabilityMatrix.Core.Models.Progress;
+
+public enum ProgressState
+{
+    Inactive,
+    Working,
+    Paused,
+    Success,
+    Failed,
+    Cancelled,
+}
