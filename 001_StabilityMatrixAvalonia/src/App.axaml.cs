@@ -5,6 +5,7 @@ using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Core.Services;
 
@@ -43,6 +44,10 @@ public partial class App : Application
         services.AddSingleton<MainWindow>();
         services.AddSingleton<CheckpointBrowserViewModel>();
         services.AddTransient<CheckpointBrowserPage>();
+        services.AddSingleton<ITrackedDownloadService, TrackedDownloadService>();
+        services.AddSingleton<INotificationService, NotificationService>();
+        services.AddSingleton<ProgressManagerViewModel>();
+        services.AddSingleton<ProgressManagerPage>();
         return services;
     }
 }

@@ -1,5 +1,7 @@
 using Avalonia.Data.Core;
 using Avalonia.Styling;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
+using StabilityMatrix.Core.Models.Progress;
 
 namespace CompiledAvaloniaXaml;
 
@@ -18,4 +20,31 @@ public static class XamlIlHelpers
 
     public static IPropertyInfo SetterValueProperty() =>
         new ClrPropertyInfo(nameof(Setter.Value), o => ((Setter)o).Value, (o, v) => ((Setter)o).Value = v, typeof(object));
+
+    // The progress card (ProgressManagerPage Build_2): the item's title and progress report, and
+    // the report's indeterminate flag, message and percentage.
+    public static IPropertyInfo xrn() =>
+        new ClrPropertyInfo(
+            nameof(ProgressItemViewModel.Title),
+            o => ((ProgressItemViewModel)o).Title,
+            (o, v) => ((ProgressItemViewModel)o).Title = (string)v!,
+            typeof(string)
+        );
+
+    public static IPropertyInfo xrq() =>
+        new ClrPropertyInfo(
+            nameof(ProgressItemViewModel.Progress),
+            o => ((ProgressItemViewModel)o).Progress,
+            (o, v) => ((ProgressItemViewModel)o).Progress = (ProgressReport)v!,
+            typeof(ProgressReport)
+        );
+
+    public static IPropertyInfo tnp() =>
+        new ClrPropertyInfo(nameof(ProgressReport.IsIndeterminate), o => ((ProgressReport)o).IsIndeterminate, null, typeof(bool));
+
+    public static IPropertyInfo tnm() =>
+        new ClrPropertyInfo(nameof(ProgressReport.Message), o => ((ProgressReport)o).Message, null, typeof(string));
+
+    public static IPropertyInfo tns() =>
+        new ClrPropertyInfo(nameof(ProgressReport.Percentage), o => ((ProgressReport)o).Percentage, null, typeof(double));
 }

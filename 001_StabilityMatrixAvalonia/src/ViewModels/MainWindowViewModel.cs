@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
 
 namespace StabilityMatrix.Avalonia.ViewModels;
 
@@ -13,7 +14,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// <summary>
     /// The pages of the shell, in the order of its items.
     /// </summary>
-    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel)];
+    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel)];
 
     private readonly INavigationService<MainWindowViewModel> navigationService;
 

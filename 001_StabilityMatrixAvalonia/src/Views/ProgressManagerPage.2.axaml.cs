@@ -83,13 +83,13 @@ public partial class ProgressManagerPage : UserControlBase
             )
         );
         downloadsItemsControl.DataTemplates.Add(
-            new FuncDataTemplate<ProgressItemViewModel>(
-                (_, _) => (Control)XamlClosure_151.Build_2(serviceProvider)
+            new FuncDataTemplate<PackageInstallProgressItemViewModel>(
+                (_, _) => (Control)XamlClosure_151.Build_3(serviceProvider)
             )
         );
         downloadsItemsControl.DataTemplates.Add(
-            new FuncDataTemplate<PackageInstallProgressItemViewModel>(
-                (_, _) => (Control)XamlClosure_151.Build_3(serviceProvider)
+            new FuncDataTemplate<ProgressItemViewModel>(
+                (_, _) => (Control)XamlClosure_151.Build_2(serviceProvider)
             )
         );
 
@@ -159,7 +159,7 @@ public partial class ProgressManagerPage : UserControlBase
         // A single ItemTemplate is used here instead of a DataTemplates list because every item in
         // Notifications is rendered the same way.
         notificationsItemsControl.ItemTemplate = new FuncDataTemplate<NotificationItemViewModel>(
-            (_, _) => (Control)XamlClosure_151.Build_4(serviceProvider)
+            (_, _) => BuildNotificationCard()
         );
     }
 }

@@ -10,7 +10,7 @@ public partial class ProgressManagerPage : UserControlBase
     /// </summary>
     public ProgressManagerPage()
     {
-        // Loads the page layout from its markup; must run before controls are used.
+        // Builds the page layout; must run before controls are used.
         InitializeComponent();
     }
 }

@@ -12,7 +12,9 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
+using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using FluentAvalonia.UI.Controls;
 
 namespace StabilityMatrix.Avalonia.Views
 {
@@ -59,14 +61,14 @@ namespace StabilityMatrix.Avalonia.Views
                     context.ProvideTargetProperty = property;
                     var binding = extension.ProvideValue(context);
                     context.ProvideTargetProperty = null;
-                    AvaloniaObjectExtensions.Bind(target, property, binding, null);
+                    target.Bind(property, binding);
                 }
 
                 // Every progress field is read through the same first step, so all of them update
                 // when that intermediate object is replaced, not only when its own properties
                 // change.
                 CompiledBindingPath ProgressPath(IPropertyInfo property) =>
-                    new CompiledBindingPathBuilder(1)
+                    new CompiledBindingPathBuilder()
                         .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrq(), inpc)
                         .Property(property, inpc)
                         .Build();
@@ -112,7 +114,7 @@ namespace StabilityMatrix.Avalonia.Views
                 BindTo(
                     headerText,
                     TextBlock.TextProperty,
-                    new CompiledBindingPathBuilder(1).Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrn(), inpc).Build(),
+                    new CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrn(), inpc).Build(),
                     BindingMode.OneWay);
                 context.PopParent();
                 headerText.EndInit();
@@ -129,7 +131,7 @@ namespace StabilityMatrix.Avalonia.Views
                 BindTo(
                     percentText,
                     Visual.IsVisibleProperty,
-                    new CompiledBindingPathBuilder(1)
+                    new CompiledBindingPathBuilder()
                         .Not()
                         .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrq(), inpc)
                         .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnp(), inpc)
@@ -217,6 +219,138 @@ namespace StabilityMatrix.Avalonia.Views
                 context.PopParent();
                 border.EndInit();
                 return border;
+            }
+
+            /// <summary>
+            /// The pausable download card: Build_2's lines and bar, the state under the title,
+            /// and pause, resume and cancel buttons that show only where they apply.
+            /// </summary>
+            public static object Build_1(IServiceProvider p)
+            {
+                var lines = ProgressLines();
+                lines.Children.Insert(
+                    1,
+                    new TextBlock
+                    {
+                        FontSize = 11d,
+                        [!TextBlock.TextProperty] = new Binding("State") { Mode = BindingMode.OneWay },
+                    }
+                );
+                var buttons = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Children =
+                    {
+                        CardButton("PauseCommand", "IsWorking", "Pause", FASymbol.Pause),
+                        CardButton("ResumeCommand", "IsPaused", "Resume", FASymbol.Play),
+                        CardButton("CancelCommand", "CanCancel", Languages.Resources.Action_Cancel, FASymbol.Cancel),
+                    },
+                };
+                return Card(lines, buttons);
+            }
+
+            /// <summary>
+            /// The package install card: a package icon beside Build_2's lines; the bar goes when
+            /// the install is finished.
+            /// </summary>
+            public static object Build_3(IServiceProvider p)
+            {
+                var icon = new FASymbolIcon
+                {
+                    Symbol = FASymbol.Library,
+                    FontSize = 20d,
+                    Margin = new Thickness(8d, 0d, 4d, 0d),
+                    VerticalAlignment = VerticalAlignment.Center,
+                };
+                return Card(ProgressLines(), icon);
+            }
+
+            /// <summary>
+            /// Build_2's card around the given lines, with the side control in the Auto column
+            /// and the progress bar below both; the bar hides once the item is completed.
+            /// </summary>
+            private static Border Card(StackPanel lines, Control side)
+            {
+                Grid.SetColumn(side, 1);
+                return new Border
+                {
+                    Margin = new Thickness(4d),
+                    Padding = new Thickness(8d),
+                    Background = new ImmutableSolidColorBrush(0x22000000u),
+                    BorderBrush = new ImmutableSolidColorBrush(0x33000000u),
+                    BorderThickness = new Thickness(2d),
+                    CornerRadius = new CornerRadius(8d),
+                    Child = new Grid
+                    {
+                        ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+                        RowDefinitions = new RowDefinitions("*,Auto"),
+                        Children =
+                        {
+                            lines,
+                            side,
+                            new ProgressBar
+                            {
+                                [Grid.RowProperty] = 1,
+                                [Grid.ColumnSpanProperty] = 2,
+                                Margin = new Thickness(0d, 8d, 0d, 4d),
+                                [!ProgressBar.IsIndeterminateProperty] = new Binding("Progress.IsIndeterminate"),
+                                [!RangeBase.ValueProperty] = new Binding("Progress.Percentage") { Mode = BindingMode.OneWay },
+                                [!Visual.IsVisibleProperty] = new Binding("!IsCompleted"),
+                            },
+                        },
+                    },
+                };
+            }
+
+            /// <summary>
+            /// The title, then "message percent%" or, while indeterminate, the message alone.
+            /// </summary>
+            private static StackPanel ProgressLines()
+            {
+                var percentText = new TextBlock
+                {
+                    MaxWidth = 250d,
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    [!Visual.IsVisibleProperty] = new Binding("!Progress.IsIndeterminate"),
+                };
+                percentText.Inlines!.Add(new Run { [!Run.TextProperty] = new Binding("Progress.Message") { Mode = BindingMode.OneWay } });
+                percentText.Inlines.Add(" ");
+                percentText.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Progress.Percentage") { Mode = BindingMode.OneWay } });
+                percentText.Inlines.Add(new Run { Text = "%" });
+                return new StackPanel
+                {
+                    Children =
+                    {
+                        new TextBlock
+                        {
+                            [!TextBlock.TextProperty] = new Binding("Title") { Mode = BindingMode.OneWay },
+                            TextTrimming = TextTrimming.CharacterEllipsis,
+                        },
+                        percentText,
+                        new TextBlock
+                        {
+                            MaxWidth = 250d,
+                            Margin = new Thickness(0d, 4d, 0d, 4d),
+                            HorizontalAlignment = HorizontalAlignment.Left,
+                            [!Visual.IsVisibleProperty] = new Binding("Progress.IsIndeterminate"),
+                            [!TextBlock.TextProperty] = new Binding("Progress.Message") { Mode = BindingMode.OneWay },
+                        },
+                    },
+                };
+            }
+
+            private static Button CardButton(string commandPath, string visiblePath, string tip, FASymbol symbol)
+            {
+                var button = new Button
+                {
+                    [!Button.CommandProperty] = new Binding(commandPath),
+                    [!Visual.IsVisibleProperty] = new Binding(visiblePath),
+                    Content = new FASymbolIcon { Symbol = symbol },
+                };
+                button.Classes.Add("transparent-full");
+                ToolTip.SetTip(button, tip);
+                return button;
             }
         }
     }

@@ -12,12 +12,10 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
-using StabilityMatrix.Avalonia.Behaviors;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using FluentAvalonia.UI.Controls;
-using StabilityMatrix.Core.Helpers.Extensions;
 using StabilityMatrix.Core.Models.Progress;
 using ClickEvent = Avalonia.Interactivity.RoutedEventArgs;
 
@@ -35,7 +33,7 @@ public partial class ProgressManagerPage : UserControlBase
         new(value => (0.10f + value / 50));
 
     /// <summary>
-    /// Builds one task card in code. Every binding path is resolved against the card's DataContext,
+    /// Builds one notification card in code. Every binding path is resolved against the card's DataContext,
     /// so the bound item must expose these property and command names or the bindings fail quietly.
     /// </summary>
     private static Border BuildNotificationCard()

@@ -5,18 +5,13 @@ using StabilityMatrix.Avalonia.Controls;
 
 namespace StabilityMatrix.Avalonia.Views;
 
-public class ProgressManagerPage : UserControlBase
+public partial class ProgressManagerPage : UserControlBase
 {
-    public ProgressManagerPage()
-    {
-        this.InitializeComponent();
-    }
-
     /// <summary>
-    /// Loads the paired XAML layout at runtime; controls exist only after this call.
+    /// Builds the page's layout in code (there is no XAML for it); controls exist only after this call.
     /// </summary>
     private void InitializeComponent()
     {
-        AvaloniaXamlLoader.Load(this);
+        PopulateLayout(null!, this);
     }
 }

@@ -1,0 +1,18 @@
+using System.Collections.ObjectModel;
+using Avalonia.Controls.Notifications;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
+
+namespace StabilityMatrix.Avalonia.Services;
+
+public interface INotificationService
+{
+    /// <summary>
+    /// What was shown, newest first; the progress page lists it.
+    /// </summary>
+    ObservableCollection<NotificationItemViewModel> Notifications { get; }
+
+    /// <summary>
+    /// Shows a toast in the main window and adds an entry to Notifications; any thread may call.
+    /// </summary>
+    void Show(string title, string message, NotificationType type = NotificationType.Information);
+}
