@@ -29,6 +29,8 @@ public class NotificationService : INotificationService
         )
         {
             toasts = new WindowNotificationManager(window) { Position = NotificationPosition.BottomRight, MaxItems = 3 };
+            // A manager without its template drops what it is given.
+            toasts.ApplyTemplate();
         }
         toasts?.Show(new Notification(title, message, type));
     }
