@@ -51,6 +51,8 @@ public class ProgressManagerTests
         clear.Command!.Execute(null);
         Assert.DoesNotContain(item, ViewModel.Downloads);
         window.Close();
+        window.Content = null; // the page is a singleton: free it for the main window
+
     }
 
     [AvaloniaFact]
