@@ -5,8 +5,10 @@ using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.Views;
+using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia;
@@ -44,6 +46,9 @@ public partial class App : Application
         services.AddSingleton<MainWindow>();
         services.AddSingleton<CheckpointBrowserViewModel>();
         services.AddTransient<CheckpointBrowserPage>();
+        services.AddSingleton(_ => new HuggingFaceApiClient());
+        services.AddSingleton<HuggingFacePageViewModel>();
+        services.AddSingleton<HuggingFacePage>();
         services.AddSingleton<ITrackedDownloadService, TrackedDownloadService>();
         services.AddSingleton<INotificationService, NotificationService>();
         services.AddSingleton<ProgressManagerViewModel>();

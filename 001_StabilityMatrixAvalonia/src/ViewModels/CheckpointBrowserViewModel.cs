@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Core.Attributes;
 
@@ -17,8 +18,14 @@ public partial class CheckpointBrowserViewModel : PageViewModelBase
 
     public override FAIconSource IconSource => new FASymbolIconSource { Symbol = FASymbol.Find };
 
-    public IReadOnlyList<TabItem> Pages { get; } = [];
+    public IReadOnlyList<TabItem> Pages { get; }
 
     [ObservableProperty]
     private TabItem? selectedPage;
+
+    public CheckpointBrowserViewModel(HuggingFacePageViewModel huggingFacePage)
+    {
+        Pages = [new TabItem { Header = huggingFacePage.Title, Content = ViewLocator.GetView(huggingFacePage) }];
+        SelectedPage = Pages[0];
+    }
 }

@@ -20,7 +20,7 @@ public partial class HuggingFacePage : UserControlBase
     /// <summary>
     /// Builds the selectable card shown for a single model.
     /// </summary>
-    internal static Control BuildModelCard()
+    internal static Control CreateItemContent()
     {
         // The fixed 300 width keeps cards a uniform size. The bindings below resolve against the
         // card's data context, which must expose ToggleSelectedCommand, IsInstalled, IsSelected

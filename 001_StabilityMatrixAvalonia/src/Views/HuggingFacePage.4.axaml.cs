@@ -21,7 +21,7 @@ public partial class HuggingFacePage : UserControlBase
     /// LastModifiedText, DownloadsText, LikesText, LibraryName), so renaming any of these
     /// properties breaks the card silently at runtime rather than at compile time.
     /// </summary>
-    private static Button BuildModelCard()
+    private static Button BuildSearchResultTemplate()
     {
         var card = new Button
         {
@@ -37,7 +37,7 @@ public partial class HuggingFacePage : UserControlBase
         var openMenuItem = new MenuItem
         {
             Command = IOCommands.OpenUrlCommand,
-            Header = Resources.Action_OpenOnHuggingFace,
+            Header = Languages.Resources.Action_OpenOnHuggingFace,
             Icon = new SymbolIcon { Symbol = Symbol.Open }
         };
         // The menu item binds its parameter from the same DataContext as the card, so the open-URL
@@ -137,7 +137,7 @@ public partial class HuggingFacePage : UserControlBase
             Spacing = 4
         };
         Grid.SetColumn(downloads, 0);
-        ToolTip.SetTip(downloads, Resources.Label_Downloads);
+        ToolTip.SetTip(downloads, Languages.Resources.Label_Downloads);
         downloads.Children.Add(new Icon { FontSize = 11, Opacity = 0.7, Value = "fa-solid fa-download" });
 
         var downloadsText = new TextBlock { FontSize = 12, Opacity = 0.85 };
@@ -153,7 +153,7 @@ public partial class HuggingFacePage : UserControlBase
             Spacing = 4
         };
         Grid.SetColumn(likes, 1);
-        ToolTip.SetTip(likes, Resources.Label_Likes);
+        ToolTip.SetTip(likes, Languages.Resources.Label_Likes);
         likes.Children.Add(new Icon { FontSize = 11, Opacity = 0.7, Value = "fa-solid fa-heart" });
 
         var likesText = new TextBlock { FontSize = 12, Opacity = 0.85 };

@@ -4,6 +4,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -170,4 +171,96 @@ public partial class HuggingFacePage : UserControlBase
             }
         };
     }
+
+    /// <summary>
+    /// Builds the row of the flat file list: the file half of BuildFileNodeItem, bound to the file
+    /// itself and showing its whole path, since the flat list has no folders.
+    /// </summary>
+    private static Control BuildFileTemplate()
+    {
+        return new Grid
+        {
+            Height = 36,
+            Margin = new Thickness(0,1,18,1),
+            ColumnDefinitions = new ColumnDefinitions() { new ColumnDefinition(1, GridUnitType.Star), new ColumnDefinition(0, GridUnitType.Auto)},
+            Children =
+            {
+                new CheckBox
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!ToggleButton.IsCheckedProperty] = new Binding {Path = "IsSelected"},
+                    [!InputElement.IsEnabledProperty] = new Binding {Path = "!IsInstalled"},
+                    Content = new StackPanel
+                    {
+                        Orientation = Orientation.Horizontal,
+                        Spacing = 6,
+                        Children = {
+                            new Icon
+                            {
+                                VerticalAlignment = VerticalAlignment.Center,
+                                Opacity = .6,
+                                Value = "fa-regular fa-file",
+                            },
+                            new TextBlock
+                            {
+                                VerticalAlignment = VerticalAlignment.Center,
+                                [!TextBlock.TextProperty] = new Binding{ Path = "Path"}
+                            },
+                            new TextBlock
+                            {
+                                VerticalAlignment = VerticalAlignment.Center,
+                                FontSize = 11,
+                                Opacity = .5,
+                                [!TextBlock.TextProperty] = new Binding{ Path = "GpuLabel"}
+                            }
+                        }
+                    }
+                },
+                new ComboBox
+                {
+                    [Grid.ColumnProperty] = 1,
+                    MinWidth = 170,
+                    Margin = new Thickness(8, 0, 8, 0),
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!IsVisibleProperty] = new Binding { Path = "!IsInstalled" },
+                    [!ItemsControl.ItemsSourceProperty] = new Binding{ Path = "Directories"},
+                    [!ComboBox.SelectedItemProperty] = new Binding {Path = "SelectedDirectory", Mode = BindingMode.TwoWay},
+                    ItemTemplate = new FuncDataTemplate<SharedFolderType>((_, _) => BuildSharedFolderItem()),
+                    [ToolTip.TipProperty] = Lang.Resources.Label_DestinationFolder,
+                },
+                new StackPanel
+                {
+                    [Grid.ColumnProperty] = 1,
+                    Margin = new Thickness(8, 0, 8, 0),
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!IsVisibleProperty] = new Binding { Path = "IsInstalled" },
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 5,
+                    [!ToolTip.TipProperty] = new Binding
+                    {
+                        Path = "SelectedDirectory",
+                        Converter = (IValueConverter)Application.Current!.FindResource("EnumDescriptionConverter")!,
+                        StringFormat = Lang.Resources.Label_InstalledInFolder
+                    },
+                    Children =
+                    {
+                        new Icon
+                        {
+                            VerticalAlignment = VerticalAlignment.Center,
+                            Value = "fa-solid fa-circle-check",
+                            [!Icon.ForegroundProperty] = new DynamicResourceExtension("SystemFillColorSuccessBrush")
+                        },
+                        new TextBlock
+                        {
+                            VerticalAlignment = VerticalAlignment.Center,
+                            Opacity = .7,
+                            Text = Lang.Resources.Label_Installed
+                        }
+                    }
+                }
+            }
+        };
+    }
+
+    private static Control BuildSharedFolderItem() => TemplateFactories.BuildEnumDescriptionText(Application.Current!);
 }

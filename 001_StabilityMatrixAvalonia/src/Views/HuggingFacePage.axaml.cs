@@ -4,10 +4,13 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Avalonia.Platform.Storage;
 using Avalonia.Styling;
 using FluentAvalonia.UI.Controls;
 using Projektanker.Icons.Avalonia;
@@ -17,12 +20,21 @@ using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.HuggingFacePage;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Api.HuggingFace;
+using CommandBar = FluentAvalonia.UI.Controls.CommandBar;
+using CommandBarButton = FluentAvalonia.UI.Controls.CommandBarButton;
+using CommandBarDefaultLabelPosition = FluentAvalonia.UI.Controls.CommandBarDefaultLabelPosition;
+using CommandBarSeparator = FluentAvalonia.UI.Controls.CommandBarSeparator;
 using ProgressRing = StabilityMatrix.Avalonia.Controls.ProgressRing;
 
 namespace StabilityMatrix.Avalonia.Views;
 
 public partial class HuggingFacePage : UserControlBase
 {
+    public HuggingFacePage()
+    {
+        InitializeLayout();
+    }
+
     /// <summary>
     /// Builds the whole page in code instead of XAML. Every binding path is resolved against the
     /// DataContext at runtime, so renaming a view model property silently breaks the matching
@@ -39,7 +51,7 @@ public partial class HuggingFacePage : UserControlBase
         Focusable = true;
         // Registered on the page's own resources so the item templates built below can find it by
         // key when they are materialized inside this control.
-        Resources.Add("EnumDescriptionConverter", CreateEnumDescriptionConverter());
+        AddResources();
 
         // Row 3 is shared: the categories view, the search results, the repository browser, the
         // loading ring and the selection info bar all sit in it. Which one shows depends on their
@@ -102,7 +114,7 @@ public partial class HuggingFacePage : UserControlBase
             Margin = new Thickness(8, 0, 0, 0),
             VerticalAlignment = VerticalAlignment.Stretch,
             VerticalContentAlignment = VerticalAlignment.Center,
-            ItemTemplate = new FuncDataTemplate<HuggingFaceSearchSort>((_, _) => BuildSortOptionTemplate()),
+            ItemTemplate = new FuncDataTemplate<HuggingFaceSearchSort>((_, _) => TemplateFactories.BuildEnumDescriptionText(this)),
         };
         Grid.SetColumn(sortComboBox, 1);
         // Sorting only applies to search results, so the combo box is hidden while categories or a
@@ -181,7 +193,7 @@ public partial class HuggingFacePage : UserControlBase
         var categoriesRepeater = new ItemsRepeater
         {
             Layout = new StackLayout { Orientation = Orientation.Vertical },
-            ItemTemplate = new FuncDataTemplate<CategoryViewModel>((_, _) => BuildCategoryTemplate()),
+            ItemTemplate = CreateCategoryTemplate(),
         };
         categoriesRepeater.Bind(ItemsRepeater.ItemsSourceProperty, new Binding("Categories"));
 
@@ -393,9 +405,9 @@ public partial class HuggingFacePage : UserControlBase
         var filesTreeView = new TreeView
         {
             Margin = new Thickness(0, 0, 8, 0),
-            ItemsPanel = new FuncTemplate<Panel?>(() => BuildTreeItemsPanel()),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)TemplateFactories.BuildItemsPanel()),
             ItemTemplate = new FuncTreeDataTemplate<HuggingFaceTreeNodeViewModel>(
-                (_, _) => BuildTreeNodeTemplate(),
+                (_, _) => BuildFileNodeItem(),
                 node => node.Children
             ),
         };
@@ -529,7 +541,7 @@ public partial class HuggingFacePage : UserControlBase
         var folderTypeComboBox = new ComboBox
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            ItemTemplate = new FuncDataTemplate<SharedFolderType>((_, _) => BuildFolderTypeTemplate()),
+            ItemTemplate = new FuncDataTemplate<SharedFolderType>((_, _) => TemplateFactories.BuildEnumDescriptionText(this)),
         };
         folderTypeComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("FolderTypes"));
         folderTypeComboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedFolderType"));
@@ -723,5 +735,43 @@ public partial class HuggingFacePage : UserControlBase
 
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+    }
+
+    private static Control BuildDestinationOptionTemplate()
+    {
+        var labelText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+        labelText.Bind(TextBlock.TextProperty, new Binding("Label"));
+        return labelText;
+    }
+
+    /// <summary>
+    /// Asks the view model for the next page once the end of the results is less than a card's
+    /// height away, or already in view (a first page that does not fill the viewport).
+    /// </summary>
+    private void SearchResults_OnScrollChanged(object? sender, ScrollChangedEventArgs e)
+    {
+        if (
+            sender is ScrollViewer scrollViewer
+            && DataContext is HuggingFacePageViewModel viewModel
+            && scrollViewer.Offset.Y + scrollViewer.Viewport.Height >= scrollViewer.Extent.Height - 158
+        )
+        {
+            viewModel.LoadNextPageCommand.Execute(null);
+        }
+    }
+
+    /// <summary>
+    /// Lets the user pick the custom folder of "Import to folder" with the system's folder picker.
+    /// </summary>
+    private async void BrowseFolder_OnClick(object? sender, RoutedEventArgs e)
+    {
+        if (DataContext is not HuggingFacePageViewModel viewModel || TopLevel.GetTopLevel(this) is not { } topLevel)
+            return;
+
+        var folders = await topLevel.StorageProvider.OpenFolderPickerAsync(
+            new FolderPickerOpenOptions { Title = Languages.Resources.Label_CustomFolder }
+        );
+        if (folders.Count > 0 && folders[0].TryGetLocalPath() is { } path)
+            viewModel.CustomFolderPath = path;
     }
 }
