@@ -746,7 +746,7 @@ public partial class HuggingFacePage : UserControlBase
 
     /// <summary>
     /// Asks the view model for the next page once the end of the results is less than a card's
-    /// height away, or already in view (a first page that does not fill the viewport).
+    /// height away.
     /// </summary>
     private void SearchResults_OnScrollChanged(object? sender, ScrollChangedEventArgs e)
     {

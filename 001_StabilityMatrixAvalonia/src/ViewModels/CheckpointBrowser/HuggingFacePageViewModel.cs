@@ -235,7 +235,8 @@ public partial class HuggingFacePageViewModel : PageViewModelBase
     [RelayCommand]
     private void ClearSearch()
     {
-        SearchQuery = "";
+        // Null, not "": the clear button's "!!SearchQuery" is false only for null.
+        SearchQuery = null;
         ShowCategories();
     }
 
