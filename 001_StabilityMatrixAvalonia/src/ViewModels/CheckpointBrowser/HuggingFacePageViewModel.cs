@@ -272,7 +272,8 @@ public partial class HuggingFacePageViewModel : PageViewModelBase
 
     /// <summary>
     /// Downloads the ticked files into the destination chosen for all, else each into its own
-    /// folder, and the ticked curated items into the folders their category suggests.
+    /// folder, and the ticked curated items into the folders their category suggests (the
+    /// destination picker shows only beside a repository's files).
     /// </summary>
     [RelayCommand]
     private Task ImportAsync()
@@ -289,7 +290,7 @@ public partial class HuggingFacePageViewModel : PageViewModelBase
                     NewJob(
                         item.Item.RepositoryPath,
                         file,
-                        ModelsDir.JoinDir((fixedFolder ?? GuessFolder($"{item.Item.ModelCategory}/{file}")).ToString())
+                        ModelsDir.JoinDir(GuessFolder($"{item.Item.ModelCategory}/{file}").ToString())
                     )
                 )
             );
@@ -507,7 +508,7 @@ public partial class HuggingFacePageViewModel : PageViewModelBase
 
         var needLogin = items.Where(i => i.Item.LoginRequired).Select(i => i.Item.ModelName).ToList();
         ImportWarning = needLogin.Count > 0
-            ? $"{string.Join(", ", needLogin)}: the site asks for a signed-in account; the download may fail"
+            ? $"Login required: {string.Join(", ", needLogin)}"
             : null;
     }
 }
