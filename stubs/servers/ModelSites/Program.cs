@@ -1,4 +1,4 @@
-// Stand-in for the model sites the program reads (HuggingFace so far): serves the sample data in data/ on 127.0.0.1.
+// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB): serves the sample data in data/ on 127.0.0.1.
 using ModelSites;
 
 ModelSitesServer.Create(args).Run();
@@ -27,6 +27,7 @@ namespace ModelSites
             var dataDir = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data");
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
+            app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
             return app;
         }
     }
