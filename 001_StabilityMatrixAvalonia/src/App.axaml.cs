@@ -6,8 +6,10 @@ using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.Views;
+using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Services;
 
@@ -49,6 +51,11 @@ public partial class App : Application
         services.AddSingleton(_ => new HuggingFaceApiClient());
         services.AddSingleton<HuggingFacePageViewModel>();
         services.AddSingleton<HuggingFacePage>();
+        services.AddSingleton(_ => new OpenModelDbApiClient());
+        services.AddSingleton<OpenModelDbBrowserViewModel>();
+        services.AddSingleton<OpenModelDbBrowserPage>();
+        services.AddTransient<OpenModelDbModelDetailsViewModel>();
+        services.AddTransient<OpenModelDbModelDetailsDialog>();
         services.AddSingleton<ITrackedDownloadService, TrackedDownloadService>();
         services.AddSingleton<INotificationService, NotificationService>();
         services.AddSingleton<ProgressManagerViewModel>();

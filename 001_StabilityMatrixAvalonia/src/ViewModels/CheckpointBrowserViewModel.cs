@@ -23,9 +23,13 @@ public partial class CheckpointBrowserViewModel : PageViewModelBase
     [ObservableProperty]
     private TabItem? selectedPage;
 
-    public CheckpointBrowserViewModel(HuggingFacePageViewModel huggingFacePage)
+    public CheckpointBrowserViewModel(HuggingFacePageViewModel huggingFacePage, OpenModelDbBrowserViewModel openModelDbBrowser)
     {
-        Pages = [new TabItem { Header = huggingFacePage.Title, Content = ViewLocator.GetView(huggingFacePage) }];
+        Pages =
+        [
+            new TabItem { Header = huggingFacePage.Title, Content = ViewLocator.GetView(huggingFacePage) },
+            new TabItem { Header = openModelDbBrowser.Title, Content = ViewLocator.GetView(openModelDbBrowser) },
+        ];
         SelectedPage = Pages[0];
     }
 }
