@@ -1,4 +1,6 @@
-using System.Diagnostics;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using CommunityToolkit.Mvvm.Input;
 
 namespace StabilityMatrix.Avalonia.Helpers;
@@ -6,8 +8,14 @@ namespace StabilityMatrix.Avalonia.Helpers;
 public static class IOCommands
 {
     /// <summary>
-    /// Opens the URL given as the parameter in the system's browser.
+    /// Opens the URL given as the parameter in the system's browser, through the main window's
+    /// launcher (which reports failure rather than throwing where no browser is set up).
     /// </summary>
     public static RelayCommand<string?> OpenUrlCommand { get; } =
-        new(url => Process.Start(new ProcessStartInfo(url!) { UseShellExecute = true }), url => !string.IsNullOrEmpty(url));
+        new(
+            url =>
+                (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)
+                    ?.MainWindow?.Launcher.LaunchUriAsync(new Uri(url!)),
+            url => !string.IsNullOrEmpty(url)
+        );
 }
