@@ -7,7 +7,9 @@ using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
+using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
+using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Services;
 
@@ -53,6 +55,12 @@ public partial class App : Application
         services.AddSingleton<INotificationService, NotificationService>();
         services.AddSingleton<ProgressManagerViewModel>();
         services.AddSingleton<ProgressManagerPage>();
+        services.AddSingleton<SettingsViewModel>();
+        services.AddSingleton<SettingsPage>();
+        services.AddSingleton<InferenceSettingsViewModel>();
+        services.AddSingleton<InferenceSettingsPage>();
+        services.AddSingleton<NotificationSettingsViewModel>();
+        services.AddSingleton<NotificationSettingsPage>();
         return services;
     }
 }

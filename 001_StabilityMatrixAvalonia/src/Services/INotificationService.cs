@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using Avalonia.Controls.Notifications;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
+using StabilityMatrix.Core.Models.Settings;
 
 namespace StabilityMatrix.Avalonia.Services;
 
@@ -15,4 +16,10 @@ public interface INotificationService
     /// Shows a toast in the main window and adds an entry to Notifications; any thread may call.
     /// </summary>
     void Show(string title, string message, NotificationType type = NotificationType.Information);
+
+    /// <summary>
+    /// Shows a notification of the kind that the key names, titled by it, as the settings choose:
+    /// a toast and an entry, only an entry, or nothing.
+    /// </summary>
+    void Show(NotificationKey key, string message, NotificationType type = NotificationType.Information);
 }

@@ -10,6 +10,7 @@ using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Progress;
+using StabilityMatrix.Core.Models.Settings;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Progress;
@@ -68,10 +69,10 @@ public partial class ProgressManagerViewModel : PageViewModelBase
     private void NotifyFinished(TrackedDownload download, ProgressState state)
     {
         if (state == ProgressState.Success)
-            notificationService.Show("Download complete", download.DownloadPath.Name, NotificationType.Success);
+            notificationService.Show(NotificationKey.DownloadCompleted, download.DownloadPath.Name, NotificationType.Success);
         else if (state == ProgressState.Failed)
             notificationService.Show(
-                "Download failed",
+                NotificationKey.DownloadFailed,
                 $"{download.DownloadPath.Name}: {download.Exception?.Message}",
                 NotificationType.Error
             );
