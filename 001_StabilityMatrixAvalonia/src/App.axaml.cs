@@ -62,6 +62,10 @@ public partial class App : Application
         services.AddSingleton<INotificationService, NotificationService>();
         services.AddSingleton<ProgressManagerViewModel>();
         services.AddSingleton<ProgressManagerPage>();
+        services.AddSingleton<InstalledWorkflowsViewModel>();
+        services.AddSingleton<InstalledWorkflowsPage>();
+        services.AddTransient<WorkflowMetadataEditorViewModel>();
+        services.AddTransient<WorkflowMetadataEditorDialog>();
         services.AddSingleton<SettingsViewModel>();
         services.AddSingleton<SettingsPage>();
         services.AddSingleton<InferenceSettingsViewModel>();
