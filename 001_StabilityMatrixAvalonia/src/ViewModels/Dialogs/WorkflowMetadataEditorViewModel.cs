@@ -18,6 +18,11 @@ public partial class WorkflowMetadataEditorViewModel : ContentDialogViewModelBas
 {
     private InstalledWorkflow? installedWorkflow;
 
+    /// <summary>
+    /// The thumbnail as shown at first: the file keeps its own form of it unless another is chosen.
+    /// </summary>
+    private string? shownThumbnail;
+
     [ObservableProperty]
     private string? displayName;
 
@@ -38,7 +43,7 @@ public partial class WorkflowMetadataEditorViewModel : ContentDialogViewModelBas
             installedWorkflow = value;
             DisplayName = value?.Workflow.Name;
             Description = value?.Workflow.Description;
-            ThumbnailSource = value?.PreviewImageUri?.ToString();
+            ThumbnailSource = shownThumbnail = value?.PreviewImageUri?.ToString();
         }
     }
 
@@ -61,7 +66,8 @@ public partial class WorkflowMetadataEditorViewModel : ContentDialogViewModelBas
             return;
         installedWorkflow.Workflow.Name = DisplayName;
         installedWorkflow.Workflow.Description = Description;
-        installedWorkflow.Workflow.Thumbnail = string.IsNullOrWhiteSpace(ThumbnailSource) ? null : ThumbnailSource;
+        if (ThumbnailSource != shownThumbnail)
+            installedWorkflow.Workflow.Thumbnail = string.IsNullOrWhiteSpace(ThumbnailSource) ? null : ThumbnailSource;
         installedWorkflow.SaveMetadata();
     }
 }
