@@ -2,6 +2,7 @@ using Avalonia;
 using CompiledAvaloniaXaml;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
@@ -27,14 +28,38 @@ public partial class App : Application
     {
         Services = ConfigureServices().BuildServiceProvider();
         Resources.MergedDictionaries.Add(XamlBuilders.CreateResourceDictionary(Services));
-        Services.GetRequiredService<ISettingsManager>().SetLibraryDir(SettingsManager.DefaultLibraryDir);
+        var settingsManager = Services.GetRequiredService<ISettingsManager>();
+        if (SettingsManager.FindLibraryDir() is { } libraryDir)
+            settingsManager.SetLibraryDir(libraryDir);
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            desktop.MainWindow = Services.GetRequiredService<MainWindow>();
+            var mainWindow = Services.GetRequiredService<MainWindow>();
+            desktop.MainWindow = mainWindow;
+
+            // No data folder chosen yet: ask for one over the main window.
+            if (!settingsManager.IsLibraryDirSet)
+                mainWindow.Opened += async (_, _) => await SelectDataDirectory(desktop);
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// Shows the data folder dialog; the choice is remembered beside the program (portable mode's
+    /// "Data" folder is found by itself). Without a choice the program ends.
+    /// </summary>
+    private static async Task SelectDataDirectory(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        var viewModel = Services.GetRequiredService<SelectDataDirectoryViewModel>();
+        if (await viewModel.GetDialog().ShowAsync() != FAContentDialogResult.Primary)
+        {
+            desktop.Shutdown();
+            return;
+        }
+
+        if (!viewModel.IsPortableMode)
+            await File.WriteAllTextAsync(SettingsManager.LibraryDirChoiceFile, viewModel.SelectedDirectory);
     }
 
     /// <summary>
@@ -72,6 +97,8 @@ public partial class App : Application
         services.AddSingleton<InferenceSettingsPage>();
         services.AddSingleton<NotificationSettingsViewModel>();
         services.AddSingleton<NotificationSettingsPage>();
+        services.AddTransient<SelectDataDirectoryViewModel>();
+        services.AddTransient<SelectDataDirectoryDialog>();
         return services;
     }
 }

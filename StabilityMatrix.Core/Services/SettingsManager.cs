@@ -27,6 +27,26 @@ public class SettingsManager : ISettingsManager
             ? new DirectoryPath(dir)
             : new DirectoryPath(Path.Combine(AppContext.BaseDirectory, "Data"));
 
+    /// <summary>
+    /// The file beside the program that remembers the data folder chosen at the first start
+    /// (portable mode needs none: its "Data" folder beside the program is found by itself).
+    /// </summary>
+    public static FilePath LibraryDirChoiceFile => new(Path.Combine(AppContext.BaseDirectory, "data-dir.txt"));
+
+    /// <summary>
+    /// The data folder chosen before: the environment variable's, the "Data" folder beside the
+    /// program if it exists, else the one the choice file names; null when none is chosen yet.
+    /// </summary>
+    public static DirectoryPath? FindLibraryDir()
+    {
+        var dir = DefaultLibraryDir;
+        if (Environment.GetEnvironmentVariable(DataDirVariable) is { Length: > 0 } || dir.Exists)
+            return dir;
+        return LibraryDirChoiceFile is { Exists: true } file && File.ReadAllText(file).Trim() is { Length: > 0 } chosen
+            ? new DirectoryPath(chosen)
+            : null;
+    }
+
     private DirectoryPath? libraryDir;
 
     public DirectoryPath LibraryDir =>
