@@ -2,16 +2,23 @@ using Avalonia.Controls;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Views;
 
 public partial class MainWindow : Window
 {
     private readonly INavigationService<MainWindowViewModel> navigationService;
+    private readonly ISettingsManager settingsManager;
 
-    public MainWindow(INavigationService<MainWindowViewModel> navigationService, MainWindowViewModel viewModel)
+    public MainWindow(
+        INavigationService<MainWindowViewModel> navigationService,
+        MainWindowViewModel viewModel,
+        ISettingsManager settingsManager
+    )
     {
         this.navigationService = navigationService;
+        this.settingsManager = settingsManager;
         InitializeComponent();
         navigationService.SetFrame(FrameView);
         DataContext = viewModel;
@@ -21,9 +28,9 @@ public partial class MainWindow : Window
     {
         base.OnOpened(e);
 
-        // The frame navigates once its template is applied.
+        // The frame navigates once its template is applied, and the pages once the data folder is set.
         if (DataContext is MainWindowViewModel viewModel)
-            viewModel.CurrentPage ??= viewModel.Pages.FirstOrDefault();
+            settingsManager.RegisterOnLibraryDirSet(_ => viewModel.CurrentPage ??= viewModel.Pages.FirstOrDefault());
     }
 
     private void NavigationView_OnBackRequested(object? sender, FANavigationViewBackRequestedEventArgs e) =>
