@@ -34,17 +34,18 @@ public class SettingsManager : ISettingsManager
     public static FilePath LibraryDirChoiceFile => new(Path.Combine(AppContext.BaseDirectory, "data-dir.txt"));
 
     /// <summary>
-    /// The data folder chosen before: the environment variable's, the "Data" folder beside the
-    /// program if it exists, else the one the choice file names; null when none is chosen yet.
+    /// The data folder chosen before: the environment variable's, else the one the choice file
+    /// names, else the "Data" folder beside the program if it exists (portable mode); null when
+    /// none is chosen yet. The choice file comes first because the image caches keep their files
+    /// under "Data" beside the program whichever folder is chosen.
     /// </summary>
     public static DirectoryPath? FindLibraryDir()
     {
-        var dir = DefaultLibraryDir;
-        if (Environment.GetEnvironmentVariable(DataDirVariable) is { Length: > 0 } || dir.Exists)
-            return dir;
-        return LibraryDirChoiceFile is { Exists: true } file && File.ReadAllText(file).Trim() is { Length: > 0 } chosen
-            ? new DirectoryPath(chosen)
-            : null;
+        if (Environment.GetEnvironmentVariable(DataDirVariable) is { Length: > 0 })
+            return DefaultLibraryDir;
+        if (LibraryDirChoiceFile is { Exists: true } file && File.ReadAllText(file).Trim() is { Length: > 0 } chosen)
+            return new DirectoryPath(chosen);
+        return DefaultLibraryDir is { Exists: true } portable ? portable : null;
     }
 
     private DirectoryPath? libraryDir;
