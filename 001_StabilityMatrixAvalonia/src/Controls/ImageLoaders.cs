@@ -1,4 +1,5 @@
 using StabilityMatrix.Avalonia.Controls.VendorLabs.Cache;
+using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Controls;
@@ -11,10 +12,11 @@ public static class ImageLoaders
     /// <summary>
     /// Where cached images are kept: the data folder's Cache folder.
     /// </summary>
-    public static string BaseFileCachePath { get; } = SettingsManager.DefaultLibraryDir.JoinDir("Cache");
+    public static string BaseFileCachePath =>
+        App.Services.GetRequiredService<ISettingsManager>().LibraryDir.JoinDir("Cache");
 
     /// <summary>
     /// OpenModelDB's thumbnails and example images.
     /// </summary>
-    public static ImageCache OpenModelDbImageCache { get; } = new(Path.Combine(BaseFileCachePath, "OpenModelDb"));
+    public static ImageCache OpenModelDbImageCache { get; } = new(() => Path.Combine(BaseFileCachePath, "OpenModelDb"));
 }

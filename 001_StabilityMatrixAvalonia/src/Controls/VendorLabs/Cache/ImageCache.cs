@@ -6,13 +6,14 @@ namespace StabilityMatrix.Avalonia.Controls.VendorLabs.Cache;
 
 /// <summary>
 /// Keeps downloaded images as files in a folder, named by their URL's hash, so each is fetched once.
+/// The folder is asked for at each fetch, so it can lie in a data folder chosen after start.
 /// </summary>
-public class ImageCache(string folder)
+public class ImageCache(Func<string> folder)
 {
     private static readonly HttpClient Http = new();
     private readonly ConcurrentDictionary<Uri, Task<Uri>> fetches = new();
 
-    public string Folder { get; } = folder;
+    public string Folder => folder();
 
     /// <summary>
     /// The cached file of the image at the URL, downloaded first if needed; the URL itself when it cannot be fetched.
