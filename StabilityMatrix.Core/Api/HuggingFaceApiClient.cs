@@ -26,10 +26,7 @@ public class HuggingFaceApiClient
     public HuggingFaceApiClient(HttpClient? httpClient = null, Uri? baseUrl = null)
     {
         this.httpClient = httpClient ?? new HttpClient();
-        var url =
-            baseUrl?.ToString()
-            ?? (Environment.GetEnvironmentVariable(BaseUrlVariable) is { Length: > 0 } fromEnv ? fromEnv : DefaultBaseUrl);
-        BaseUrl = new Uri(url.TrimEnd('/') + "/");
+        BaseUrl = SiteUrl.Resolve(baseUrl, BaseUrlVariable, DefaultBaseUrl);
     }
 
     /// <summary>

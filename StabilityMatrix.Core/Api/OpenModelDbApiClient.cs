@@ -21,10 +21,7 @@ public class OpenModelDbApiClient
     public OpenModelDbApiClient(HttpClient? httpClient = null, Uri? baseUrl = null)
     {
         this.httpClient = httpClient ?? new HttpClient();
-        var url =
-            baseUrl?.ToString()
-            ?? (Environment.GetEnvironmentVariable(BaseUrlVariable) is { Length: > 0 } fromEnv ? fromEnv : DefaultBaseUrl);
-        BaseUrl = new Uri(url.TrimEnd('/') + "/");
+        BaseUrl = SiteUrl.Resolve(baseUrl, BaseUrlVariable, DefaultBaseUrl);
     }
 
     /// <summary>
