@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Controls;
 using CompiledAvaloniaXaml;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
@@ -21,6 +22,12 @@ namespace StabilityMatrix.Avalonia;
 public partial class App : Application
 {
     public static IServiceProvider Services { get; private set; } = null!;
+
+    /// <summary>
+    /// The program's main window, which dialogs, pickers, the launcher and toasts attach to.
+    /// </summary>
+    public static Window? MainWindow =>
+        (Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
 
     public override void Initialize() => AvaloniaXamlLoader.Load(this);
 

@@ -1,6 +1,3 @@
-using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using CommunityToolkit.Mvvm.Input;
 
 namespace StabilityMatrix.Avalonia.Helpers;
@@ -14,8 +11,7 @@ public static class IOCommands
     public static RelayCommand<string?> OpenUrlCommand { get; } =
         new(
             url =>
-                (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)
-                    ?.MainWindow?.Launcher.LaunchUriAsync(new Uri(url!)),
+                App.MainWindow?.Launcher.LaunchUriAsync(new Uri(url!)),
             url => !string.IsNullOrEmpty(url)
         );
 }

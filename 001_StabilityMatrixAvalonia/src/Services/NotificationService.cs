@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Notifications;
 using Avalonia.Threading;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
@@ -39,7 +37,7 @@ public class NotificationService(ISettingsManager settingsManager) : INotificati
 
         if (
             toasts is null
-            && Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { MainWindow: { } window }
+            && App.MainWindow is { } window
         )
         {
             toasts = new WindowNotificationManager(window) { Position = NotificationPosition.BottomRight, MaxItems = 3 };

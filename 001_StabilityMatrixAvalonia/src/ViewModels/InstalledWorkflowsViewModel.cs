@@ -1,5 +1,3 @@
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -194,7 +192,7 @@ public partial class InstalledWorkflowsViewModel(ISettingsManager settingsManage
     }
 
     private static Task RevealAsync(DirectoryPath dir) =>
-        (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Launcher.LaunchDirectoryInfoAsync(
+        App.MainWindow?.Launcher.LaunchDirectoryInfoAsync(
             new DirectoryInfo(dir)
         ) ?? Task.CompletedTask;
 }

@@ -1,5 +1,3 @@
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -84,7 +82,7 @@ public partial class OpenModelDbModelDetailsViewModel(
     /// </summary>
     public async Task SelectCustomFolder()
     {
-        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime { MainWindow: { } window })
+        if (App.MainWindow is not { } window)
             return;
         var folders = await window.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions());
         if (folders.Count > 0 && folders[0].TryGetLocalPath() is { } path)

@@ -1,5 +1,3 @@
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -88,7 +86,7 @@ public partial class SelectDataDirectoryViewModel : ContentDialogViewModelBase
     [RelayCommand]
     private async Task ShowFolderBrowserDialog()
     {
-        var storage = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.StorageProvider;
+        var storage = App.MainWindow?.StorageProvider;
         if (storage is null)
             return;
         var folders = await storage.OpenFolderPickerAsync(

@@ -1,5 +1,3 @@
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -50,7 +48,7 @@ public partial class WorkflowMetadataEditorViewModel : ContentDialogViewModelBas
     [RelayCommand]
     private async Task ChooseThumbnail()
     {
-        var storage = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.StorageProvider;
+        var storage = App.MainWindow?.StorageProvider;
         if (storage is null)
             return;
         var files = await storage.OpenFilePickerAsync(

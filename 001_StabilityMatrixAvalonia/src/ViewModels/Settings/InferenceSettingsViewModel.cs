@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -234,8 +232,7 @@ public partial class InferenceSettingsViewModel : PageViewModelBase
             settingsManager.Transaction(change);
     }
 
-    private static TopLevel? GetTopLevel() =>
-        (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+    private static TopLevel? GetTopLevel() => App.MainWindow;
 }
 
 /// <summary>
