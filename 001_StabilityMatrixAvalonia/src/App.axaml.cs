@@ -16,6 +16,7 @@ using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Services;
+using StabilityMatrix.Core.Updater;
 
 namespace StabilityMatrix.Avalonia;
 
@@ -38,15 +39,21 @@ public partial class App : Application
         var settingsManager = Services.GetRequiredService<ISettingsManager>();
         if (SettingsManager.FindLibraryDir() is { } libraryDir)
             settingsManager.SetLibraryDir(libraryDir);
+        settingsManager.RegisterOnLibraryDirSet(_ => MainSettingsViewModel.ApplyCulture(settingsManager.Settings));
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var mainWindow = Services.GetRequiredService<MainWindow>();
             desktop.MainWindow = mainWindow;
 
-            // No data folder chosen yet: ask for one over the main window.
-            if (!settingsManager.IsLibraryDirSet)
-                mainWindow.Opened += async (_, _) => await SelectDataDirectory(desktop);
+            // No data folder chosen yet: ask for one over the main window; then look for an update.
+            mainWindow.Opened += async (_, _) =>
+            {
+                if (!settingsManager.IsLibraryDirSet)
+                    await SelectDataDirectory(desktop);
+                if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
+                    await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
+            };
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -106,6 +113,21 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // Main settings, account, and the dialogs opened from settings (property grid, changelog, update, sign-in)
+        services.AddSingleton(_ => new UpdateHelper());
+        services.AddSingleton<IAccountsService>(provider => new AccountsService(provider.GetRequiredService<ISettingsManager>()));
+        services.AddSingleton<MainSettingsViewModel>();
+        services.AddSingleton<MainSettingsPage>();
+        services.AddSingleton<AccountSettingsViewModel>();
+        services.AddSingleton<AccountSettingsPage>();
+        services.AddTransient<PropertyGridViewModel>();
+        services.AddTransient<PropertyGridDialog>();
+        services.AddTransient<ChangelogViewModel>();
+        services.AddTransient<ChangelogDialog>();
+        services.AddSingleton<UpdateViewModel>();
+        services.AddTransient<UpdateDialog>();
+        services.AddTransient<OAuthConnectViewModel>();
+        services.AddTransient<OAuthConnectDialog>();
         return services;
     }
 }

@@ -8,6 +8,7 @@ using StabilityMatrix.Avalonia;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
+using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Models.Settings;
 using StabilityMatrix.Core.Services;
@@ -37,9 +38,10 @@ public class SettingsPageTests
         window.Show();
         Dispatcher.UIThread.RunJobs(); // the page opens its first sub-page once loaded
         var frame = window.GetVisualDescendants().OfType<FAFrame>().Single();
-        Assert.IsType<InferenceSettingsPage>(frame.Content);
+        Assert.IsType<MainSettingsPage>(frame.Content);
 
         var inference = Get<InferenceSettingsViewModel>();
+        settingsPage.CurrentPage = inference;
         inference.IsCompactNewTabMenuEnabled = !inference.IsCompactNewTabMenuEnabled;
         inference.DimensionStepChange = 24;
         inference.OutputImageFileNameFormat = "{seed}-{model_name}";
@@ -54,6 +56,10 @@ public class SettingsPageTests
 
         settingsPage.CurrentPage = Get<NotificationSettingsViewModel>();
         Assert.IsType<NotificationSettingsPage>(frame.Content);
+        // The shell's Back goes back within the settings, and selects the page gone back to.
+        Assert.True(((SettingsPage)window.Content).GoBack());
+        Assert.IsType<InferenceSettingsPage>(frame.Content);
+        Assert.Same(inference, settingsPage.CurrentPage);
         window.Close();
         window.Content = null; // the page is a singleton: free it for the main window
     }

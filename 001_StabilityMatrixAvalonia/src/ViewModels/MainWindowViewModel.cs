@@ -32,9 +32,21 @@ public partial class MainWindowViewModel : ViewModelBase
         Pages = PageTypes.Select(t => (PageViewModelBase)serviceProvider.GetRequiredService(t)).ToList();
     }
 
+    private bool isGoingBack;
+
+    /// <summary>
+    /// Selects the page that the frame went back to, without opening it again.
+    /// </summary>
+    public void SelectPageGoneBackTo(PageViewModelBase page)
+    {
+        isGoingBack = true;
+        CurrentPage = page;
+        isGoingBack = false;
+    }
+
     partial void OnCurrentPageChanged(PageViewModelBase? value)
     {
-        if (value is not null)
+        if (value is not null && !isGoingBack)
             navigationService.NavigateTo(value);
     }
 }

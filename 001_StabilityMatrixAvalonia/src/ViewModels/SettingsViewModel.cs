@@ -27,17 +27,31 @@ public partial class SettingsViewModel : PageViewModelBase
 
     public SettingsViewModel(
         INavigationService<SettingsViewModel> navigationService,
+        MainSettingsViewModel mainSettings,
         InferenceSettingsViewModel inferenceSettings,
-        NotificationSettingsViewModel notificationSettings
+        NotificationSettingsViewModel notificationSettings,
+        AccountSettingsViewModel accountSettings
     )
     {
         this.navigationService = navigationService;
-        SubPages = [inferenceSettings, notificationSettings];
+        SubPages = [mainSettings, inferenceSettings, notificationSettings, accountSettings];
+    }
+
+    private bool isGoingBack;
+
+    /// <summary>
+    /// Selects the sub-page that the frame went back to, without opening it again.
+    /// </summary>
+    public void SelectPageGoneBackTo(PageViewModelBase page)
+    {
+        isGoingBack = true;
+        CurrentPage = page;
+        isGoingBack = false;
     }
 
     partial void OnCurrentPageChanged(PageViewModelBase? value)
     {
-        if (value is not null)
+        if (value is not null && !isGoingBack)
             navigationService.NavigateTo(value);
     }
 }

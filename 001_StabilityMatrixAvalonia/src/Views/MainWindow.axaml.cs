@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Views;
@@ -33,6 +34,9 @@ public partial class MainWindow : Window
             settingsManager.RegisterOnLibraryDirSet(_ => viewModel.CurrentPage ??= viewModel.Pages.FirstOrDefault());
     }
 
-    private void NavigationView_OnBackRequested(object? sender, FANavigationViewBackRequestedEventArgs e) =>
-        navigationService.GoBack();
+    private void NavigationView_OnBackRequested(object? sender, FANavigationViewBackRequestedEventArgs e)
+    {
+        if (navigationService.GoBack() && FrameView.Content is Control { DataContext: PageViewModelBase page })
+            (DataContext as MainWindowViewModel)?.SelectPageGoneBackTo(page);
+    }
 }

@@ -1,9 +1,11 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
 namespace StabilityMatrix.Core.Models.Settings;
 
 /// <summary>
 /// The settings stored as settings.json in the data folder; each area adds its own members.
 /// </summary>
-public class Settings
+public class Settings : ObservableObject
 {
     // Inference settings page
     public bool IsPromptCompletionEnabled { get; set; } = true;
@@ -42,4 +44,22 @@ public class Settings
     /// the key's default.
     /// </summary>
     public Dictionary<string, NotificationOption> NotificationOptions { get; set; } = [];
+
+    // Main settings page
+
+    /// <summary>
+    /// The culture of the program's texts (e.g. "en-US"); null for the system's.
+    /// </summary>
+    public string? Language { get; set; }
+
+    public NumberFormatMode NumberFormatMode { get; set; }
+
+    public bool CheckForUpdatesOnStart { get; set; } = true;
+
+    // Account settings page
+
+    /// <summary>
+    /// The name of the connected account; null when none is connected.
+    /// </summary>
+    public string? AccountName { get; set; }
 }

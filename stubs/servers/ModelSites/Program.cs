@@ -28,6 +28,8 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapUpdates(Path.Combine(dataDir, "update"));
+            app.MapAccounts();
             return app;
         }
     }

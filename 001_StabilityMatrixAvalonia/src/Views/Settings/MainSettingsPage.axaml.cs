@@ -1,17 +1,112 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Documents;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using StabilityMatrix.Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using StabilityMatrix.Avalonia.Converters;
+using StabilityMatrix.Avalonia.ViewModels.Settings;
+using StabilityMatrix.Core.Models.Settings;
 
 namespace StabilityMatrix.Avalonia.Views.Settings;
 
 public partial class MainSettingsPage : UserControlBase
 {
+    public MainSettingsPage()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Registers the converters that the builders look up, then builds the page: language, number
+    /// format, the on/off settings and the links, each bound to MainSettingsViewModel.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        Resources["CultureInfoDisplayConverter"] = CreateCultureInfoDisplayConverter();
+        Resources["IndexPlusOneConverter"] = CreateIndexPlusOneConverter();
+        Resources["EnumStringConverter"] = CreateEnumStringConverter();
+        Resources["EnumToBooleanConverter"] = CreateEnumToBooleanConverter();
+        Resources["NumberFormatModeSampleConverter"] = CreateNumberFormatModeSampleConverter();
+
+        var language = new ComboBox
+        {
+            ItemsSource = MainSettingsViewModel.SupportedCultures,
+            ItemTemplate = new FuncDataTemplate<System.Globalization.CultureInfo>((_, _) => BuildLanguageItem()),
+        };
+        language.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedLanguage"));
+
+        var numberFormat = new ComboBox
+        {
+            ItemTemplate = new FuncDataTemplate<NumberFormatMode>((_, _) => BuildNumberFormatModeItem()),
+        };
+        numberFormat.Bind(ItemsControl.ItemsSourceProperty, new Binding("NumberFormatModes"));
+        numberFormat.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedNumberFormatMode"));
+
+        var toggles = new ItemsControl
+        {
+            ItemTemplate = new FuncDataTemplate<SettingsToggleItem>((_, _) => BuildToggleSettingRow()),
+        };
+        toggles.Bind(ItemsControl.ItemsSourceProperty, new Binding("ToggleItems"));
+
+        var links = new ItemsControl
+        {
+            ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
+            ItemTemplate = new FuncDataTemplate<SettingsLinkItem>((_, _) => BuildLinkButton()),
+        };
+        links.Bind(ItemsControl.ItemsSourceProperty, new Binding("LinkItems"));
+
+        Content = new ScrollViewer
+        {
+            Content = new StackPanel
+            {
+                Margin = new Thickness(0, 16),
+                Spacing = 12,
+                Children =
+                {
+                    BuildLabeledRow("Language", language),
+                    BuildLabeledRow("Number format", numberFormat),
+                    toggles,
+                    new Separator(),
+                    links,
+                },
+            },
+        };
+    }
+
+    private static Grid BuildLabeledRow(string label, Control control)
+    {
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
+        grid.Children.Add(
+            new TextBlock
+            {
+                Text = label,
+                FontSize = 16,
+                Margin = new Thickness(32, 0, 0, 0),
+                VerticalAlignment = VerticalAlignment.Center,
+            }
+        );
+        control.HorizontalAlignment = HorizontalAlignment.Center;
+        control.MinWidth = 260;
+        Grid.SetColumn(control, 1);
+        grid.Children.Add(control);
+        return grid;
+    }
+
+    private TextBlock BuildLanguageItem()
+    {
+        var textBlock = new TextBlock();
+        textBlock.Bind(
+            TextBlock.TextProperty,
+            new Binding { Converter = this.FindResource("CultureInfoDisplayConverter") as IValueConverter }
+        );
+        return textBlock;
+    }
+
     private static CultureInfoDisplayConverter CreateCultureInfoDisplayConverter() => new();
 
     private static IndexPlusOneConverter CreateIndexPlusOneConverter() => new();
