@@ -28,6 +28,7 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
             return app;
         }
     }
