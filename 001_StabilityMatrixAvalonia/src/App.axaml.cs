@@ -106,6 +106,12 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // CivArchive browser and details pages
+        services.AddSingleton(_ => new CivArchiveApiClient());
+        services.AddSingleton<CivArchiveBrowserViewModel>();
+        services.AddSingleton<CivArchiveBrowserPage>();
+        services.AddTransient<CivArchiveDetailsPageViewModel>();
+        services.AddTransient<CivArchiveDetailsPage>();
         return services;
     }
 }

@@ -23,12 +23,17 @@ public partial class CheckpointBrowserViewModel : PageViewModelBase
     [ObservableProperty]
     private TabItem? selectedPage;
 
-    public CheckpointBrowserViewModel(HuggingFacePageViewModel huggingFacePage, OpenModelDbBrowserViewModel openModelDbBrowser)
+    public CheckpointBrowserViewModel(
+        HuggingFacePageViewModel huggingFacePage,
+        OpenModelDbBrowserViewModel openModelDbBrowser,
+        CivArchiveBrowserViewModel civArchiveBrowser
+    )
     {
         Pages =
         [
             new TabItem { Header = huggingFacePage.Title, Content = ViewLocator.GetView(huggingFacePage) },
             new TabItem { Header = openModelDbBrowser.Title, Content = ViewLocator.GetView(openModelDbBrowser) },
+            new TabItem { Header = civArchiveBrowser.Title, Content = ViewLocator.GetView(civArchiveBrowser) },
         ];
         SelectedPage = Pages[0];
     }

@@ -9,7 +9,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Controls.Scroll;
-using StabilityMatrix.Avalonia.Extensions;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using Icon = Projektanker.Icons.Avalonia.Icon;
 using Symbol = FluentAvalonia.UI.Controls.Symbol;
@@ -378,23 +377,17 @@ public partial class CivArchiveBrowserPage : UserControlBase
     private static void BindWithAnchor(
         AvaloniaObject target,
         AvaloniaProperty property,
-        IBinding binding,
+        BindingBase binding,
         object anchor
     )
     {
         // Binds through an explicit anchor because the ScaleTransform is not in the visual tree
         // and so has no ancestors of its own. Passing the LayoutTransformControl as the anchor
         // lets the FindAncestor lookup for the BetterScrollViewer start from there.
-        var instancedBinding = binding.Initiate(target, property, anchor);
-        // Initiate may return null when the binding cannot be instanced for this target. In that
-        // case nothing is applied and the scale keeps its default of 1.
-        if (instancedBinding is not null)
-        {
-            BindingOperations.Apply(target, property, instancedBinding, anchor);
-        }
+        target.Bind(property, binding, anchor);
     }
 
-    private static Border CreateTextChip(IBinding isVisibleBinding, string textPath)
+    private static Border CreateTextChip(BindingBase isVisibleBinding, string textPath)
     {
         var chip = new Border();
         chip.Classes.Add("tag-chip");
@@ -413,7 +406,7 @@ public partial class CivArchiveBrowserPage : UserControlBase
             Value = value,
         };
 
-    private static TextBlock CreateStatText(IBinding textBinding)
+    private static TextBlock CreateStatText(BindingBase textBinding)
     {
         var text = new TextBlock { FontSize = 12, Foreground = new ImmutableSolidColorBrush(0xDDFFFFFF) };
         text.Bind(TextBlock.TextProperty, textBinding);

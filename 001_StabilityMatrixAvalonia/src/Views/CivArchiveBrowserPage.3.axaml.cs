@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using MessagePipe;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.ViewModels;
-using StabilityMatrix.Core.Models.Database;
 
 namespace StabilityMatrix.Avalonia.Views;
 

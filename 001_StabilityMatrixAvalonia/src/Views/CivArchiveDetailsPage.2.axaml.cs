@@ -10,6 +10,7 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
+using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.Controls;
 
 namespace StabilityMatrix.Avalonia.Views;

@@ -7,6 +7,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Threading;
+using FluentAvalonia.UI.Controls;
 using Projektanker.Icons.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
@@ -133,11 +134,10 @@ public partial class CivArchiveDetailsPage : UserControlBase
         Grid.SetColumn(downloadButton, 1);
         downloadButton.Classes.Add("accent");
         // The row's DataContext is the file item, not the page view model, so the command is
-        // resolved through the element named "Root" and its DataContext. Renaming that element
-        // breaks both the download and copy buttons without any compile error.
+        // resolved through this page's DataContext.
         downloadButton.Bind(
             Button.CommandProperty,
-            new Binding("DataContext.DownloadFileCommand") { ElementName = "Root" }
+            new Binding("DataContext.DownloadFileCommand") { Source = this }
         );
         // An empty-path binding passes the whole file item as the parameter, so the command
         // receives the file object rather than a single field.
@@ -174,7 +174,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
         hashButton.Classes.Add("transparent");
         hashButton.Bind(
             Button.CommandProperty,
-            new Binding("DataContext.CopySha256Command") { ElementName = "Root" }
+            new Binding("DataContext.CopySha256Command") { Source = this }
         );
         // This also passes the whole file item, not just the hash string, matching the download
         // button's parameter.
@@ -228,7 +228,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
 
         // Mirrors
         var mirrorsPanel = new StackPanel();
-        mirrorsPanel.Bind(Visual.IsVisibleProperty, new Binding("Mirrors.Count"));
+        mirrorsPanel.Bind(Visual.IsVisibleProperty, new Binding("!!Mirrors.Count"));
         mirrorsPanel.Orientation = Orientation.Vertical;
         mirrorsPanel.Spacing = 4;
         rowPanel.Children.Add(mirrorsPanel);
@@ -247,8 +247,8 @@ public partial class CivArchiveDetailsPage : UserControlBase
             VerticalSpacing = 4,
         };
         // The factory arguments are ignored. Each mirror row picks up its mirror object as
-        // DataContext from the repeater, so BuildFileMirrorItem needs no parameter.
-        mirrorsRepeater.ItemTemplate = new FuncDataTemplate<CivArchiveFileMirror>((_, _) => BuildFileMirrorItem());
+        // DataContext from the repeater, so BuildOpenInBrowserButton needs no parameter.
+        mirrorsRepeater.ItemTemplate = new FuncDataTemplate<CivArchiveFileMirror>((_, _) => BuildOpenInBrowserButton());
         mirrorsPanel.Children.Add(mirrorsRepeater);
 
         return border;

@@ -14,7 +14,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
 {
     /// <summary>
     /// Builds the per-entry link button; its own DataContext is the entry, so the command is taken
-    /// from the element named "Root" and the entry itself is passed as the parameter via an empty
+    /// from this page's DataContext and the entry itself is passed as the parameter via an empty
     /// Binding.
     /// </summary>
     private Button BuildOpenInBrowserButton()
@@ -26,7 +26,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
             HorizontalContentAlignment = HorizontalAlignment.Left,
-            [!Button.CommandProperty] = new Binding("DataContext.OpenInBrowserCommand") { ElementName = "Root" },
+            [!Button.CommandProperty] = new Binding("DataContext.OpenInBrowserCommand") { Source = this },
             [!Button.CommandParameterProperty] = new Binding(),
             CornerRadius = new CornerRadius(4),
             [ToolTip.TipProperty] = "Open in browser",
@@ -89,7 +89,6 @@ public partial class CivArchiveDetailsPage : UserControlBase
             },
         };
 
-        // The bindings resolve only once the button is placed where "Root" is in its name scope.
         return btn;
     }
 }
