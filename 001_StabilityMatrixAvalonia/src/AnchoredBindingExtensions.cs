@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Data;
 
@@ -6,24 +7,29 @@ namespace StabilityMatrix.Avalonia;
 /// <summary>
 /// Binds a property of an object outside the logical tree (a transform, a command) through an
 /// anchor in the tree, whose data context and ancestors the binding then reads; Avalonia 12 keeps
-/// its own anchored Bind internal.
+/// its own anchored Bind internal. Each binding on one anchor gets a relay property of its own.
 /// </summary>
 public static class AnchoredBindingExtensions
 {
-    private static readonly Dictionary<AvaloniaProperty, AttachedProperty<object?>> Relays = [];
+    private static readonly List<AttachedProperty<object?>> Relays = [];
+    private static readonly ConditionalWeakTable<AvaloniaObject, StrongBox<int>> RelaysUsed = new();
 
     public static IDisposable Bind(this AvaloniaObject target, AvaloniaProperty property, BindingBase binding, object anchor)
     {
-        AttachedProperty<object?>? relay;
+        var anchorObject = (AvaloniaObject)anchor;
+        AttachedProperty<object?> relay;
         lock (Relays)
         {
-            if (!Relays.TryGetValue(property, out relay))
-                Relays[property] = relay = AvaloniaProperty.RegisterAttached<AvaloniaObject, object?>(
-                    $"Anchored{property.OwnerType.Name}{property.Name}{Relays.Count}",
-                    typeof(AnchoredBindingExtensions)
+            var used = RelaysUsed.GetOrCreateValue(anchorObject);
+            if (used.Value == Relays.Count)
+                Relays.Add(
+                    AvaloniaProperty.RegisterAttached<AvaloniaObject, object?>(
+                        $"AnchoredBinding{Relays.Count}",
+                        typeof(AnchoredBindingExtensions)
+                    )
                 );
+            relay = Relays[used.Value++];
         }
-        var anchorObject = (AvaloniaObject)anchor;
         anchorObject.Bind(relay, binding);
         return target.Bind(property, anchorObject.GetObservable(relay));
     }

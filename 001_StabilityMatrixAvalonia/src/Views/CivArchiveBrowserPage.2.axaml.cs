@@ -210,7 +210,7 @@ public partial class CivArchiveBrowserPage : UserControlBase
         installedChip.Classes.Add("success");
         installedChip.Bind(Visual.IsVisibleProperty, new Binding("IsInstalled"));
         ToolTip.SetTip(installedChip, "Already in your library");
-        var installedContent = new StackPanel();
+        var installedContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
         installedContent.Children.Add(new SymbolIcon { Symbol = Symbol.Checkmark });
         installedContent.Children.Add(new TextBlock { Text = "Installed" });
         installedChip.Child = installedContent;
@@ -228,7 +228,7 @@ public partial class CivArchiveBrowserPage : UserControlBase
         deletedChip.Classes.Add("tag-chip");
         deletedChip.Classes.Add("critical");
         deletedChip.Bind(Visual.IsVisibleProperty, new Binding("IsDeleted"));
-        var deletedContent = new StackPanel();
+        var deletedContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
         deletedContent.Children.Add(new SymbolIcon { Symbol = Symbol.Delete });
         deletedContent.Children.Add(new TextBlock { Text = "Deleted" });
         deletedChip.Child = deletedContent;

@@ -107,7 +107,7 @@ public partial class CivArchiveBrowserPage : UserControlBase, IHandleNavigation
         var backButton = new Button
         {
             Margin = new Thickness(8, 8, 0, 0),
-            Content = new Icon { Value = "fa-solid fa-arrow-left" },
+            Content = new FluentAvalonia.UI.Controls.FASymbolIcon { Symbol = FluentAvalonia.UI.Controls.FASymbol.Back },
         };
         backButton.Classes.Add("transparent");
         backButton.Bind(Button.CommandProperty, new Binding("CloseDetailsCommand"));

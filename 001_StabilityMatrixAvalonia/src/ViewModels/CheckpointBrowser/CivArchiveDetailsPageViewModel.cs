@@ -52,7 +52,7 @@ public partial class CivArchiveDetailsPageViewModel(
     /// The description's paragraphs.
     /// </summary>
     public IReadOnlyList<string> Descriptions =>
-        Model?.Description?.Split("\n\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries) ?? [];
+        Model?.Description?.Split("\n\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList() ?? [];
 
     /// <summary>
     /// The model folders (relative to the data folder) a download can go to.
