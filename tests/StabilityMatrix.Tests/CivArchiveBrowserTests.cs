@@ -91,6 +91,12 @@ public class CivArchiveBrowserTests(ModelSitesFixture fixture) : IClassFixture<M
         Assert.Equal(("CivArchive", 1002, 2101, "LORA"), (info.Source, info.ModelId, info.VersionId, info.ModelType));
         Assert.Contains(Visible<TextBlock>(window), t => t.Text == "Installed");
 
+        // The download menu's command puts the primary file into the chosen models folder.
+        var detailsPage = window.GetVisualDescendants().OfType<CivArchiveDetailsPage>().Single();
+        ((System.Windows.Input.ICommand)detailsPage.Resources["DownloadModelToLocationCommand"]!).Execute(Path.Combine("Models", "VAE"));
+        var chosen = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(file))!, "VAE", "sampleInkStyle.safetensors");
+        await Until(() => File.Exists(chosen + ConnectedModelInfo.FileSuffix), window);
+
         Assert.True(page.GoBack());
         Assert.Null(viewModel.Details);
         Assert.True(viewModel.Results.Single(r => r.Name == "Sample Ink Style").IsInstalled);
