@@ -128,6 +128,12 @@ public partial class App : Application
         services.AddTransient<UpdateDialog>();
         services.AddTransient<OAuthConnectViewModel>();
         services.AddTransient<OAuthConnectDialog>();
+        // CivArchive browser and details pages
+        services.AddSingleton(_ => new CivArchiveApiClient());
+        services.AddSingleton<CivArchiveBrowserViewModel>();
+        services.AddSingleton<CivArchiveBrowserPage>();
+        services.AddTransient<CivArchiveDetailsPageViewModel>();
+        services.AddTransient<CivArchiveDetailsPage>();
         return services;
     }
 }

@@ -30,6 +30,7 @@ namespace ModelSites
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
             app.MapUpdates(Path.Combine(dataDir, "update"));
             app.MapAccounts();
+            app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
             return app;
         }
     }
