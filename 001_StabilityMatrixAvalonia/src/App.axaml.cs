@@ -106,6 +106,19 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // Local models: checkpoints page, model index, organize, categories, delete, safetensor metadata
+        services.AddSingleton<IModelIndexService, ModelIndexService>();
+        services.AddSingleton<ModelOrganizationService>();
+        services.AddSingleton<CheckpointsPageViewModel>();
+        services.AddSingleton<CheckpointsPage>();
+        services.AddTransient<OrganizeModelsDialogViewModel>();
+        services.AddTransient<OrganizeModelsDialog>();
+        services.AddTransient<ModelCategoriesDialogViewModel>();
+        services.AddTransient<ModelCategoriesDialog>();
+        services.AddTransient<ConfirmDeleteDialogViewModel>();
+        services.AddTransient<ConfirmDeleteDialog>();
+        services.AddSingleton<SafetensorMetadataViewModel>();
+        services.AddTransient<SafetensorMetadataDialog>();
         return services;
     }
 }

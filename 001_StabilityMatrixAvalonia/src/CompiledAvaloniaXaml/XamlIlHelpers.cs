@@ -1,5 +1,6 @@
 using Avalonia.Data.Core;
 using Avalonia.Styling;
+using StabilityMatrix.Avalonia.Models.CheckpointOrganizer;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Core.Models.Progress;
 
@@ -47,4 +48,21 @@ public static class XamlIlHelpers
 
     public static IPropertyInfo tns() =>
         new ClrPropertyInfo(nameof(ProgressReport.Percentage), o => ((ProgressReport)o).Percentage, null, typeof(double));
+
+    // The organize preview row (OrganizeModelsDialog Build_2): status, name, current and target
+    // path, note.
+    public static IPropertyInfo vsf() =>
+        new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.Status), o => ((ModelOrganizationPreviewItem)o).Status, null, typeof(ModelOrganizationPreviewStatus));
+
+    public static IPropertyInfo vsh() =>
+        new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.DisplayName), o => ((ModelOrganizationPreviewItem)o).DisplayName, null, typeof(string));
+
+    public static IPropertyInfo vsk() =>
+        new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.CurrentPath), o => ((ModelOrganizationPreviewItem)o).CurrentPath, null, typeof(string));
+
+    public static IPropertyInfo vsn() =>
+        new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.TargetPath), o => ((ModelOrganizationPreviewItem)o).TargetPath, null, typeof(string));
+
+    public static IPropertyInfo vsq() =>
+        new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.Note), o => ((ModelOrganizationPreviewItem)o).Note, null, typeof(string));
 }

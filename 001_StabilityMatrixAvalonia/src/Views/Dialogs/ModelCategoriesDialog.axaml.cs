@@ -8,18 +8,10 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs;
 /// <summary>
 /// Behaviour lives in the bound ModelCategoriesDialogViewModel.
 /// </summary>
-public class ModelCategoriesDialog : UserControlBase
+public partial class ModelCategoriesDialog : UserControlBase
 {
     public ModelCategoriesDialog()
     {
         InitializeComponent();
-    }
-
-    /// <summary>
-    /// Loads the paired .axaml markup; without this call the dialog renders empty.
-    /// </summary>
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
     }
 }

@@ -19,6 +19,8 @@ using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Converters;
 using StabilityMatrix.Avalonia.Models.CheckpointOrganizer;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
+using ItemsRepeater = FluentAvalonia.UI.Controls.ItemsRepeater;
+using StackLayout = FluentAvalonia.UI.Controls.StackLayout;
 using TeachingTip = FluentAvalonia.UI.Controls.TeachingTip;
 using TeachingTipPlacementMode = FluentAvalonia.UI.Controls.TeachingTipPlacementMode;
 

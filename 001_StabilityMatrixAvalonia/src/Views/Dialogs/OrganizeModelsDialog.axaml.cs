@@ -6,11 +6,29 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs;
 public partial class OrganizeModelsDialog : UserControlBase
 {
     /// <summary>
-    /// Layout and bindings come from the paired markup file, not code.
+    /// The layout is built in code (InitializeComponent in OrganizeModelsDialog.2.axaml.cs).
     /// </summary>
     public OrganizeModelsDialog()
     {
-        // Must run first so markup-defined controls exist before use.
+        // Must run first so the built controls exist before use.
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// A preview row (XamlClosure_104.Build_2), built with this dialog as the parent its
+    /// EnumBoolConverter resource is found in.
+    /// </summary>
+    private Control BuildPreviewItem()
+    {
+        var context = new CompiledAvaloniaXaml.XamlIlContext.Context<OrganizeModelsDialog>(
+            null,
+            [],
+            "avares://StabilityMatrix.Avalonia/Views/Dialogs/OrganizeModelsDialog.axaml"
+        )
+        {
+            RootObject = this,
+        };
+        context.PushParent(this);
+        return (Control)XamlClosure_104.Build_2(context);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Data.Core;
 using Avalonia.Layout;
@@ -224,7 +225,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
             private static CompiledBindingExtension CreateBinding(IPropertyInfo property)
             {
                 return new CompiledBindingExtension(
-                    new CompiledBindingPathBuilder(1)
+                    new CompiledBindingPathBuilder()
                         .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()
                 );

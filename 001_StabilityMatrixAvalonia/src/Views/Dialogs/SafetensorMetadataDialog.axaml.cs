@@ -3,18 +3,10 @@ using StabilityMatrix.Avalonia.Controls;
 
 namespace StabilityMatrix.Avalonia.Views.Dialogs;
 
-public class SafetensorMetadataDialog : UserControlBase
+public partial class SafetensorMetadataDialog : UserControlBase
 {
     public SafetensorMetadataDialog()
     {
         InitializeComponent();
-    }
-
-    /// <summary>
-    /// Loads the paired .axaml markup, whose x:Class must name this type.
-    /// </summary>
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
     }
 }

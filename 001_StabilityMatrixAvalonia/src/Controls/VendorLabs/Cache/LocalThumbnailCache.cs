@@ -23,7 +23,7 @@ internal sealed class LocalThumbnailCache(string folder)
     private static readonly TimeSpan TouchInterval = TimeSpan.FromDays(1);
     private int pruneStarted;
 
-    public SKBitmap Decode(string path, int width)
+    public SKBitmap? Decode(string path, int width)
     {
         // A width of zero or less skips the cache and never starts a prune.
         if (width <= 0)
