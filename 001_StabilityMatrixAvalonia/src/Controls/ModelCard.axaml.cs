@@ -14,7 +14,8 @@ public partial class ModelCard : UserControl
     }
 
     /// <summary>
-    /// The model info button runs its command only; the click does not reach the card beneath it.
+    /// The model info button's command does the work (marking the click handled would keep a
+    /// Button from running its command).
     /// </summary>
-    private void ConnectedModelInfoButton_OnClick(object? sender, RoutedEventArgs e) => e.Handled = true;
+    private void ConnectedModelInfoButton_OnClick(object? sender, RoutedEventArgs e) { }
 }

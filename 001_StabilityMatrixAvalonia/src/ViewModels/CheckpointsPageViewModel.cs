@@ -103,7 +103,6 @@ public partial class CheckpointsPageViewModel(IModelIndexService modelIndex, ISe
         dialog.Title = "Model categories";
         dialog.PrimaryButtonText = "Save";
         dialog.CloseButtonText = "Cancel";
-        dialog.DefaultButton = FAContentDialogButton.Primary;
         if (await dialog.ShowAsync() != FAContentDialogResult.Primary)
             return;
         categories.Save();

@@ -141,9 +141,8 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
                     FAIconElement.ForegroundProperty,
                     new DynamicResourceExtension("AccentTextFillColorPrimaryBrush")
                 );
-                // Fixed glyph value for the arrow between current and target path; only the icon's
-                // look depends on it.
-                arrowIcon.Symbol = (FluentSymbol)983656;
+                // The arrow between current and target path.
+                arrowIcon.Symbol = FluentSymbol.ArrowRight;
 
                 // Same font, size and trimming as the current path, so the two paths sit in the
                 // same style one above the other.
