@@ -1,0 +1,215 @@
+using System.Buffers.Binary;
+using System.Text;
+using System.Text.Json;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
+using StabilityMatrix.Avalonia;
+using StabilityMatrix.Avalonia.Models.CheckpointOrganizer;
+using StabilityMatrix.Avalonia.Services;
+using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.Views;
+using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Services;
+
+namespace StabilityMatrix.Tests;
+
+/// <summary>
+/// The local models page and its dialogs, each over a data folder of its own.
+/// </summary>
+public class LocalModelsTests
+{
+    private readonly ModelIndexService index;
+
+    public LocalModelsTests()
+    {
+        var settings = new SettingsManager();
+        settings.SetLibraryDir(Path.Combine(Path.GetTempPath(), "sm-models-" + Guid.NewGuid().ToString("N")));
+        index = new ModelIndexService(settings);
+    }
+
+    private string Write(string relativePath, string content = "abc", string? baseModel = null)
+    {
+        var path = Path.Combine(index.ModelsDir, relativePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, content);
+        if (baseModel is not null)
+            new ConnectedModelInfo { ModelName = Path.GetFileNameWithoutExtension(path), BaseModel = baseModel }.SaveBeside(path);
+        return path;
+    }
+
+    private static async Task<T> WaitFor<T>(Window window)
+        where T : Control
+    {
+        for (var i = 0; i < 300 && !window.GetVisualDescendants().OfType<T>().Any(); i++)
+        {
+            await Task.Delay(10);
+            window.UpdateLayout();
+        }
+        return window.GetVisualDescendants().OfType<T>().Single();
+    }
+
+    [AvaloniaFact]
+    public async Task PageListsModelFilesAsCardsWithHashes_DeleteRemovesOneWithItsPreviewAfterConfirming()
+    {
+        var checkpoint = Write("StableDiffusion/base.safetensors");
+        Write("Lora/style.safetensors", "lora", "SDXL 1.0");
+        Write("Lora/notes.txt");
+
+        var page = new CheckpointsPageViewModel(index, App.Services);
+        var window = new Window { Width = 1280, Height = 900, Content = new CheckpointsPage { DataContext = page } };
+        window.Show(); // loading the page reads the Models folders
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal(["base", "style"], page.Cards.Select(c => c.DisplayName));
+        var card = page.Cards[0];
+        Assert.Equal(SharedFolderType.StableDiffusion, card.ModelType);
+        Assert.Equal("SDXL 1.0", page.Cards[1].BaseModel);
+        Assert.Same(card.Model, index.FindByPath(checkpoint));
+        Assert.Equal(["style"], index.FindByFolderType(SharedFolderType.Lora).Select(m => m.DisplayName));
+
+        await card.LoadAsync();
+        Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", card.Hashes!.Sha256);
+        Assert.Equal("6437B3AC38465133FFB63B75273A8DB548C558465D79DB03FD359C6CD5BD9D85", card.Hashes.Blake3);
+        Assert.Equal("BLAKE3 6437B3AC", card.DisplayHashStatus);
+        window.UpdateLayout();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "BLAKE3 6437B3AC");
+
+        page.SearchQuery = "sty";
+        Assert.Equal(["style"], page.Cards.Select(c => c.DisplayName));
+        page.SearchQuery = null;
+
+        // Delete, as the card's menu asks: the model and the files beside it, permanently.
+        File.WriteAllText(Path.ChangeExtension(checkpoint, ".preview.jpg"), "jpg");
+        var confirm = new ConfirmDeleteDialogViewModel { PathsToDelete = card.Model.SidecarPaths.Prepend(checkpoint).ToList() };
+        var shown = confirm.GetDialog().ShowAsync(window);
+        await WaitFor<ConfirmDeleteDialog>(window);
+        confirm.IsRecycleBinOptOutChecked = true;
+        Assert.True(confirm.ShowActionCannotBeUndoneNotice);
+        confirm.ConfirmDeleteCommand.Execute(null);
+        Assert.Equal(FAContentDialogResult.Primary, await shown);
+        page.Refresh();
+        Assert.False(File.Exists(Path.ChangeExtension(checkpoint, ".preview.jpg")));
+        Assert.False(File.Exists(checkpoint));
+        Assert.Equal(["style"], page.Cards.Select(c => c.DisplayName));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void OrganizeByPatternMovesReadyFilesWithTheirInfo_ConflictsAndSkippedStay()
+    {
+        var ready = Write("Lora/a/pixel.safetensors", baseModel: "SDXL 1.0");
+        File.WriteAllText(Path.ChangeExtension(ready, ".preview.png"), "png");
+        var clash1 = Write("Lora/b/same.safetensors", baseModel: "Pony");
+        var clash2 = Write("Lora/c/same.safetensors", baseModel: "Pony");
+        var skipped = Write("Lora/plain.safetensors");
+        var unchanged = Write("StableDiffusion/SD 1.5/done.ckpt", baseModel: "SD 1.5");
+        index.Refresh();
+        index.SaveCategories([new ModelCategory { Name = "Pixel", Models = ["Lora/a/pixel.safetensors"] }]);
+
+        var organizer = new OrganizeModelsDialogViewModel(new ModelOrganizationService(index), index);
+        organizer.OrganizePattern = "{basemodel}/{file_name}";
+        Assert.Equal("Unknown variable {basemodel}", organizer.PatternError);
+        organizer.OrganizePattern = "../{file_name}";
+        Assert.NotNull(organizer.PatternError);
+        organizer.OrganizePattern = "{base_model}/{file_name}";
+        Assert.Null(organizer.PatternError);
+
+        Assert.Equal(new OrganizeSummary(1, 2, 1, index.ModelsDir), organizer.Summary);
+        var rows = organizer.PreviewItems.ToDictionary(i => i.CurrentPath);
+        Assert.Equal("Lora/SDXL 1.0/pixel.safetensors", rows["Lora/a/pixel.safetensors"].TargetPath);
+        Assert.Equal(ModelOrganizationPreviewStatus.Conflict, rows["Lora/b/same.safetensors"].Status);
+        Assert.Equal(ModelOrganizationPreviewStatus.Skipped, rows["Lora/plain.safetensors"].Status);
+        Assert.Equal(ModelOrganizationPreviewStatus.Unchanged, rows["StableDiffusion/SD 1.5/done.ckpt"].Status);
+        organizer.ShowConflict = false;
+        Assert.DoesNotContain(organizer.PreviewItems, i => i.Status == ModelOrganizationPreviewStatus.Conflict);
+
+        // The dialog shows a row per file, with its target path.
+        var window = new Window { Width = 1000, Height = 900, Content = new OrganizeModelsDialog { DataContext = organizer } };
+        window.Show();
+        window.UpdateLayout();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Lora/SDXL 1.0/pixel.safetensors");
+        window.Close();
+
+        organizer.OrganizeCommand.Execute(null);
+        var moved = Path.Combine(index.ModelsDir, "Lora", "SDXL 1.0", "pixel.safetensors");
+        Assert.True(File.Exists(moved));
+        Assert.True(File.Exists(ConnectedModelInfo.PathBeside(moved)));
+        Assert.True(File.Exists(Path.ChangeExtension(moved, ".preview.png")));
+        Assert.False(File.Exists(ready));
+        Assert.All([clash1, clash2, skipped, unchanged], file => Assert.True(File.Exists(file)));
+        Assert.Equal(["Lora/SDXL 1.0/pixel.safetensors"], index.Categories.Single().Models);
+    }
+
+    [AvaloniaFact]
+    public void CategoriesAssignedToSelectedModelsAreKeptInTheDataFolder()
+    {
+        Write("Lora/one.safetensors");
+        Write("Lora/two.safetensors");
+        index.Refresh();
+        var (one, two) = (index.Models[0], index.Models[1]);
+
+        var dialog = new ModelCategoriesDialogViewModel(index);
+        dialog.Load([one]);
+        dialog.NewCategoryName = "Styles";
+        dialog.AddCategoryCommand.Execute(null);
+        dialog.NewCategoryName = "styles"; // taken, whatever its case
+        dialog.AddCategoryCommand.Execute(null);
+        dialog.NewCategoryName = "Unused";
+        dialog.AddCategoryCommand.Execute(null);
+        dialog.Categories[1].IsChecked = false;
+        dialog.Save();
+
+        var settings = new SettingsManager();
+        settings.SetLibraryDir(Path.GetDirectoryName(index.ModelsDir.FullPath)!);
+        var reread = new ModelIndexService(settings);
+        reread.Refresh();
+        Assert.Equal(["Styles", "Unused"], reread.Categories.Select(c => c.Name));
+        Assert.Equal(["Lora/one.safetensors"], reread.Categories[0].Models);
+        Assert.Empty(reread.Categories[1].Models);
+
+        // Both selected: one is in Styles, the other not, so its box is indeterminate and Save leaves it.
+        dialog = new ModelCategoriesDialogViewModel(reread);
+        dialog.Load([one, two]);
+        Assert.Null(dialog.Categories[0].IsChecked);
+        Assert.False(dialog.Categories[1].IsChecked);
+        dialog.Categories[1].IsChecked = true;
+        dialog.DeleteCategoryCommand.Execute(dialog.Categories[0]);
+        dialog.Save();
+        Assert.Equal(["Unused"], reread.Categories.Select(c => c.Name));
+        Assert.Equal(["Lora/one.safetensors", "Lora/two.safetensors"], reread.Categories[0].Models);
+    }
+
+    [AvaloniaFact]
+    public async Task SafetensorMetadataReadFromTheHeader()
+    {
+        index.ModelsDir.Create();
+        var path = Path.Combine(index.ModelsDir, "meta.safetensors");
+        var tags = JsonSerializer.Serialize(new { a = new Dictionary<string, int> { ["pixel art"] = 4, ["sprite"] = 9 }, b = new Dictionary<string, int> { [" pixel art"] = 6 } });
+        var header = JsonSerializer.SerializeToUtf8Bytes(new Dictionary<string, object> { ["__metadata__"] = new Dictionary<string, string> { ["ss_tag_frequency"] = tags, ["ss_network_dim"] = "32" } });
+        var length = new byte[8];
+        BinaryPrimitives.WriteUInt64LittleEndian(length, (ulong)header.Length);
+        File.WriteAllBytes(path, [.. length, .. header]);
+
+        var metadata = (await SafetensorMetadata.ParseAsync(path))!;
+        Assert.Equal([new("pixel art", 10), new("sprite", 9)], metadata.TagFrequency!);
+        Assert.Equal([new("ss_network_dim", "32")], metadata.OtherMetadata);
+
+        // The dialog shows a button per tag.
+        var viewModel = new SafetensorMetadataViewModel { ModelName = "meta", Metadata = metadata };
+        var window = new Window { Content = new SafetensorMetadataDialog { DataContext = viewModel } };
+        window.Show();
+        window.UpdateLayout();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "sprite");
+        window.Close();
+
+        File.WriteAllBytes(path, [.. new byte[] { 2, 0, 0, 0, 0, 0, 0, 0 }, .. "{}"u8]);
+        Assert.Null(await SafetensorMetadata.ParseAsync(path));
+        File.WriteAllBytes(path, Encoding.UTF8.GetBytes("not a safetensors file"));
+        await Assert.ThrowsAsync<InvalidDataException>(() => SafetensorMetadata.ParseAsync(path));
+    }
+}
