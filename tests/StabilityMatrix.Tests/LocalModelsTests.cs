@@ -162,23 +162,24 @@ public class LocalModelsTests
         dialog.NewCategoryName = "Unused";
         dialog.AddCategoryCommand.Execute(null);
         dialog.Categories[1].IsChecked = false;
+        dialog.MoveCategory(dialog.Categories[1], dialog.Categories[0]); // dragged onto the first row
         dialog.Save();
 
         var settings = new SettingsManager();
         settings.SetLibraryDir(Path.GetDirectoryName(index.ModelsDir.FullPath)!);
         var reread = new ModelIndexService(settings);
         reread.Refresh();
-        Assert.Equal(["Styles", "Unused"], reread.Categories.Select(c => c.Name));
-        Assert.Equal(["Lora/one.safetensors"], reread.Categories[0].Models);
-        Assert.Empty(reread.Categories[1].Models);
+        Assert.Equal(["Unused", "Styles"], reread.Categories.Select(c => c.Name));
+        Assert.Empty(reread.Categories[0].Models);
+        Assert.Equal(["Lora/one.safetensors"], reread.Categories[1].Models);
 
         // Both selected: one is in Styles, the other not, so its box is indeterminate and Save leaves it.
         dialog = new ModelCategoriesDialogViewModel(reread);
         dialog.Load([one, two]);
-        Assert.Null(dialog.Categories[0].IsChecked);
-        Assert.False(dialog.Categories[1].IsChecked);
-        dialog.Categories[1].IsChecked = true;
-        dialog.DeleteCategoryCommand.Execute(dialog.Categories[0]);
+        Assert.False(dialog.Categories[0].IsChecked);
+        Assert.Null(dialog.Categories[1].IsChecked);
+        dialog.Categories[0].IsChecked = true;
+        dialog.DeleteCategoryCommand.Execute(dialog.Categories[1]);
         dialog.Save();
         Assert.Equal(["Unused"], reread.Categories.Select(c => c.Name));
         Assert.Equal(["Lora/one.safetensors", "Lora/two.safetensors"], reread.Categories[0].Models);

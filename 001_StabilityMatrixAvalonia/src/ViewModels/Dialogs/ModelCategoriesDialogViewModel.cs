@@ -72,6 +72,9 @@ public partial class ModelCategoriesDialogViewModel(IModelIndexService modelInde
         NewCategoryName = null;
     }
 
+    public void MoveCategory(ModelCategoryRowViewModel row, ModelCategoryRowViewModel target) =>
+        Categories.Move(Categories.IndexOf(row), Categories.IndexOf(target));
+
     [RelayCommand]
     private void DeleteCategory(ModelCategoryRowViewModel row) => Categories.Remove(row);
 
