@@ -106,6 +106,11 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
     {
         if (image is null)
             return null;
+        if (image.ColorType is not (SKColorType.Rgba8888 or SKColorType.Bgra8888))
+        {
+            using var decoded = image;
+            image = decoded.Copy(SKColorType.Bgra8888);
+        }
         using (image)
         {
             var format = image.ColorType == SKColorType.Rgba8888 ? PixelFormat.Rgba8888 : PixelFormat.Bgra8888;
@@ -273,6 +278,7 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
             CloseButtonText = "Cancel",
             DefaultButton = FAContentDialogButton.Primary,
         };
+        dialog.Opened += (_, _) => box.Focus();
         if (await dialog.ShowAsync() != FAContentDialogResult.Primary || string.IsNullOrWhiteSpace(box.Text))
             return;
         var target = Path.Combine(Path.GetDirectoryName(model.FullPath)!, box.Text.Trim() + Path.GetExtension(model.FullPath));
@@ -302,7 +308,15 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
     {
         var viewModel = page.Services.GetRequiredService<SafetensorMetadataViewModel>();
         viewModel.ModelName = DisplayName;
-        viewModel.Metadata = await SafetensorMetadata.ParseAsync(model.FullPath);
+        try
+        {
+            viewModel.Metadata = await SafetensorMetadata.ParseAsync(model.FullPath);
+        }
+        catch (Exception e) when (e is IOException or InvalidDataException or System.Text.Json.JsonException)
+        {
+            page.Notify("No metadata", $"{model.FileName} could not be read: {e.Message}");
+            return;
+        }
         var dialog = viewModel.GetDialog();
         dialog.CloseButtonText = "Close";
         await dialog.ShowAsync();
