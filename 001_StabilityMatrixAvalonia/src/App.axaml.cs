@@ -134,6 +134,19 @@ public partial class App : Application
         services.AddSingleton<CivArchiveBrowserPage>();
         services.AddTransient<CivArchiveDetailsPageViewModel>();
         services.AddTransient<CivArchiveDetailsPage>();
+        // Local models: checkpoints page, model index, organize, categories, delete, safetensor metadata
+        services.AddSingleton<IModelIndexService, ModelIndexService>();
+        services.AddSingleton<ModelOrganizationService>();
+        services.AddSingleton<CheckpointsPageViewModel>();
+        services.AddSingleton<CheckpointsPage>();
+        services.AddTransient<OrganizeModelsDialogViewModel>();
+        services.AddTransient<OrganizeModelsDialog>();
+        services.AddTransient<ModelCategoriesDialogViewModel>();
+        services.AddTransient<ModelCategoriesDialog>();
+        services.AddTransient<ConfirmDeleteDialogViewModel>();
+        services.AddTransient<ConfirmDeleteDialog>();
+        services.AddSingleton<SafetensorMetadataViewModel>();
+        services.AddTransient<SafetensorMetadataDialog>();
         return services;
     }
 }
