@@ -6,6 +6,7 @@ using Avalonia.Media.Imaging;
 using AsyncAwaitBestPractices;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Injectio.Attributes;
 using NLog;
 using StabilityMatrix.Avalonia.Extensions;
 using StabilityMatrix.Avalonia.Languages;
@@ -15,7 +16,6 @@ using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Core.Exceptions;
 using StabilityMatrix.Core.Models.FileInterfaces;
-using StabilityMatrix.Core.Models.Notifications;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Services;
@@ -89,15 +89,9 @@ public partial class PromptQueueService : ObservableObject, IPromptQueueService
                 if (isDisposed)
                     return;
 
-                var previous = item.PreviewImage;
+                // The preview bitmap belongs to the view model, which releases it; the item only
+                // shows it.
                 item.PreviewImage = preview;
-
-                // The previous preview is a freshly decoded bitmap owned by this
-                // mirror — release its memory instead of leaving it to the GC.
-                if (previous is not null && !ReferenceEquals(previous, preview))
-                {
-                    previous.Dispose();
-                }
             });
         }
 
@@ -541,9 +535,9 @@ public partial class PromptQueueService : ObservableObject, IPromptQueueService
             await Dispatcher
                 .UIThread.InvokeAsync(() =>
                 {
-                    // The live preview is dropped here. A completed item gets its thumbnail from
-                    // its output file afterwards.
-                    DisposePreview(item);
+                    // The live preview (the view model's bitmap) is dropped here. A completed item
+                    // gets its thumbnail from its output file afterwards.
+                    item.PreviewImage = null;
                     if (CurrentItem == item)
                     {
                         CurrentItem = null;
@@ -681,16 +675,14 @@ public partial class PromptQueueService : ObservableObject, IPromptQueueService
         try
         {
             var file = QueueFile;
-            if (!file.Exists)
-            {
-                // Mark ready even though there is nothing to restore: otherwise the
-                // first save after a fresh install would be permanently skipped.
-                isLoaded = true;
-                return;
-            }
-
-            var json = await File.ReadAllTextAsync(file).ConfigureAwait(false);
-            loaded = JsonSerializer.Deserialize<List<PromptQueueItem>>(json, SerializerOptions);
+            // A data folder without a queue file starts with an empty queue (marked loaded, so
+            // that the first save is not skipped).
+            loaded = file.Exists
+                ? JsonSerializer.Deserialize<List<PromptQueueItem>>(
+                    await File.ReadAllTextAsync(file).ConfigureAwait(false),
+                    SerializerOptions
+                )
+                : null;
             await Dispatcher
                 .UIThread.InvokeAsync(() =>
                 {

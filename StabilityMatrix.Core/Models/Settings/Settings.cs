@@ -42,4 +42,11 @@ public class Settings
     /// the key's default.
     /// </summary>
     public Dictionary<string, NotificationOption> NotificationOptions { get; set; } = [];
+
+    // Inference
+
+    /// <summary>
+    /// The ComfyUI server that inference connects to; unset, the SM_COMFYUI_URL variable or ComfyUI's default.
+    /// </summary>
+    public string? InferenceComfyUrl { get; set; }
 }

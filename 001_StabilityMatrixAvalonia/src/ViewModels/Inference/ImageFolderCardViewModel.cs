@@ -14,17 +14,13 @@ using Microsoft.Extensions.DependencyInjection;
 using NLog;
 using AsyncImageLoader;
 using Avalonia.Media.Imaging;
+using Avalonia;
 using StabilityMatrix.Avalonia.Controls;
-using StabilityMatrix.Avalonia.DesignData;
 using StabilityMatrix.Avalonia.Helpers;
 using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Core.Attributes;
-using StabilityMatrix.Core.Database;
-using StabilityMatrix.Core.Extensions;
-using StabilityMatrix.Core.Helper;
-using StabilityMatrix.Core.Helper.Cache;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Database;
 using StabilityMatrix.Core.Models.Settings;
@@ -33,7 +29,7 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using StabilityMatrix.Core.Inference;
-using StabilityMatrix.Core.Models.Messages;
+using StabilityMatrix.Core.Models.FileInterfaces;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -42,11 +38,35 @@ namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 /// </summary>
 [View(typeof(ImageFolderCard))]
 public partial class ImageFolderCardViewModel(
-    IModelIndexService modelIndexService,
     INotificationService notificationService,
     ISettingsManager settingsManager)
     : LoadableViewModelBase
 {
+    /// <summary>
+    /// The data folder's output folder, where the inference tabs save what they generate.
+    /// </summary>
+    [JsonIgnore]
+    public DirectoryPath OutputDir => settingsManager.LibraryDir.JoinDir("Images", "Inference");
+
+    /// <summary>
+    /// Lists the output folder's images, newest first, those whose name has the search text.
+    /// </summary>
+    public void Refresh()
+    {
+        var handler = new LocalImageFileHandler(notificationService);
+        var files = OutputDir.Exists ? Directory.EnumerateFiles(OutputDir, "*.png") : [];
+        LocalImages.Load(
+            files
+                .Where(file => string.IsNullOrEmpty(SearchQuery) || Path.GetFileName(file).Contains(SearchQuery, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(File.GetLastWriteTimeUtc)
+                .Select(file => new LocalImageFile(file, handler))
+        );
+    }
+
+    partial void OnSearchQueryChanged(string? value) => Refresh();
+
+    public override void OnLoaded() => Refresh();
+
     /// <summary>
     /// Not marked JsonIgnore, so it goes through the same serialization as the other public state
     /// of this card.
@@ -57,7 +77,7 @@ public partial class ImageFolderCardViewModel(
     /// Short JSON name "o" is the saved key for this flag; renaming it stops older saved state from
     /// restoring the open state.
     /// </summary>
-    [JsonPropertyName("o")]
+    [property: JsonPropertyName("o")]
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(
         nameof(ImageDeleteCommand),
@@ -78,9 +98,9 @@ public partial class ImageFolderCardViewModel(
     /// <summary>
     /// Saved under the short key "s"; the same rule on renaming applies as for "o".
     /// </summary>
-    [JsonPropertyName("s")]
+    [property: JsonPropertyName("s")]
     [ObservableProperty]
-    private string searchQuery;
+    private string? searchQuery;
 
     /// <summary>
     /// ObservableCollectionExtended raises collection-change notifications, so removals below reach

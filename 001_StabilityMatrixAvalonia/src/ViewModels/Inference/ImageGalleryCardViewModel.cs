@@ -12,17 +12,12 @@ using AsyncImageLoader;
 using Avalonia;
 using Avalonia.Media.Imaging;
 using StabilityMatrix.Avalonia.Controls;
-using StabilityMatrix.Avalonia.DesignData;
 using StabilityMatrix.Avalonia.Helpers;
 using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.Models;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Core.Attributes;
-using StabilityMatrix.Core.Database;
-using StabilityMatrix.Core.Extensions;
-using StabilityMatrix.Core.Helper;
-using StabilityMatrix.Core.Helper.Cache;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Database;
 using StabilityMatrix.Core.Models.Settings;
@@ -31,7 +26,6 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using StabilityMatrix.Core.Inference;
-using StabilityMatrix.Core.Models.Messages;
 using Avalonia.Collections;
 using StabilityMatrix.Core.Models.FileInterfaces;
 
@@ -53,28 +47,30 @@ public partial class ImageGalleryCardViewModel : LoadableViewModelBase
     /// <summary>
     /// Runtime-only; the images are not persisted with the card.
     /// </summary>
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
-    private AvaloniaList<ImageSource> imageSources;
+    [NotifyPropertyChangedFor(nameof(HasMultipleImages), nameof(CanNavigateForward))]
+    private AvaloniaList<ImageSource> imageSources = [];
 
     /// <summary>
-    /// Zero-based position into ImageSources. CanNavigateBack and CanNavigateForward are computed
-    /// from it but raise no change notification of their own here.
+    /// Zero-based position into ImageSources; CanNavigateBack and CanNavigateForward follow it.
     /// </summary>
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanNavigateBack), nameof(CanNavigateForward))]
     private int selectedImageIndex;
 
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
     private ImageSource? selectedImage;
 
     /// <summary>
     /// Computed from the current list on each read; with 0 or 1 images it is false.
     /// </summary>
+    [JsonIgnore]
     public bool HasMultipleImages => ImageSources.Count > 1;
 
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
     private Bitmap? previewImage;
     
@@ -87,4 +83,12 @@ public partial class ImageGalleryCardViewModel : LoadableViewModelBase
     /// </summary>
     [JsonIgnore]
     public bool CanNavigateForward => SelectedImageIndex < ImageSources.Count - 1;
+
+    /// <summary>
+    /// The shown image follows the selected index.
+    /// </summary>
+    partial void OnSelectedImageIndexChanged(int value) =>
+        SelectedImage = value >= 0 && value < ImageSources.Count ? ImageSources[value] : null;
+
+    partial void OnImageSourcesChanged(AvaloniaList<ImageSource> value) => OnSelectedImageIndexChanged(SelectedImageIndex);
 }

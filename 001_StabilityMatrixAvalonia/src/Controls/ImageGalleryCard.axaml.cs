@@ -1,0 +1,6 @@
+namespace StabilityMatrix.Avalonia.Controls;
+
+public partial class ImageGalleryCard : UserControlBase
+{
+    public ImageGalleryCard() => InitializeComponent();
+}

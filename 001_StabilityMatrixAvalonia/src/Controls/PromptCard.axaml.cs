@@ -1,0 +1,6 @@
+namespace StabilityMatrix.Avalonia.Controls;
+
+public partial class PromptCard : UserControlBase
+{
+    public PromptCard() => InitializeComponent();
+}

@@ -1,0 +1,75 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Services;
+
+namespace StabilityMatrix.Avalonia.Services;
+
+public partial class InferenceClientManager(ISettingsManager settingsManager) : ObservableObject, IInferenceClientManager
+{
+    /// <summary>
+    /// The plain scale methods of the ImageScaleBy node, offered after the upscaler models.
+    /// </summary>
+    public const string ScaleMethodPrefix = "scale: ";
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsConnected))]
+    private ComfyClient? client;
+
+    [ObservableProperty]
+    private bool isConnecting;
+
+    [ObservableProperty]
+    private IReadOnlyList<string> models = [];
+
+    [ObservableProperty]
+    private IReadOnlyList<string> samplers = [];
+
+    [ObservableProperty]
+    private IReadOnlyList<string> schedulers = [];
+
+    [ObservableProperty]
+    private IReadOnlyList<string> upscalers = [];
+
+    public bool IsConnected => Client is not null;
+
+    public async Task ConnectAsync(CancellationToken cancellationToken = default)
+    {
+        if (IsConnected || IsConnecting)
+            return;
+        IsConnecting = true;
+        var address = settingsManager.Settings.InferenceComfyUrl;
+        var newClient = new ComfyClient(baseUrl: string.IsNullOrWhiteSpace(address) ? null : new Uri(address));
+        try
+        {
+            await newClient.ConnectAsync(cancellationToken);
+            Models = await newClient.GetNodeOptionNamesAsync("CheckpointLoaderSimple", "ckpt_name", cancellationToken);
+            Samplers = await newClient.GetNodeOptionNamesAsync("KSampler", "sampler_name", cancellationToken);
+            Schedulers = await newClient.GetNodeOptionNamesAsync("KSampler", "scheduler", cancellationToken);
+            var scaleMethods = await newClient.GetNodeOptionNamesAsync("ImageScaleBy", "upscale_method", cancellationToken);
+            Upscalers =
+            [
+                .. await newClient.GetNodeOptionNamesAsync("UpscaleModelLoader", "model_name", cancellationToken),
+                .. scaleMethods.Select(method => ScaleMethodPrefix + method),
+            ];
+            Client = newClient;
+        }
+        catch
+        {
+            await newClient.DisposeAsync();
+            throw;
+        }
+        finally
+        {
+            IsConnecting = false;
+        }
+    }
+
+    public async Task CloseAsync()
+    {
+        if (Client is { } closing)
+        {
+            Client = null;
+            await closing.DisposeAsync();
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+using Avalonia.Collections;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.Input;
+using FluentAvalonia.UI.Controls;
+using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.Models;
+using StabilityMatrix.Avalonia.Models.Inference;
+using StabilityMatrix.Avalonia.Services;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models.FileInterfaces;
+using StabilityMatrix.Core.Services;
+
+namespace StabilityMatrix.Avalonia.ViewModels.Base;
+
+/// <summary>
+/// The base of the inference tabs: each builds its ComfyUI graph from its cards; this queues it,
+/// follows its progress and puts the outputs into the gallery and the data folder's output folder.
+/// </summary>
+public abstract partial class InferenceGenerationViewModelBase : LoadableViewModelBase
+{
+    private const string DefaultFileNameFormat = "{date}_{time}-{model_name}-{seed}";
+
+    protected InferenceGenerationViewModelBase(IServiceProvider services)
+    {
+        Services = services;
+        ClientManager = services.GetRequiredService<IInferenceClientManager>();
+        ImageGalleryCardViewModel = services.GetRequiredService<ImageGalleryCardViewModel>();
+        ImageFolderCardViewModel = services.GetRequiredService<ImageFolderCardViewModel>();
+    }
+
+    protected IServiceProvider Services { get; }
+
+    [JsonIgnore]
+    public IInferenceClientManager ClientManager { get; }
+
+    [JsonIgnore]
+    public abstract InferenceProjectType ProjectType { get; }
+
+    [JsonIgnore]
+    public string TabTitle => Converters.EnumDescriptionConverter.GetDescription(ProjectType);
+
+    [JsonIgnore]
+    public ProgressViewModel OutputProgress { get; } = new();
+
+    [JsonIgnore]
+    public StackCardViewModel StackCardViewModel { get; } = new();
+
+    public ImageGalleryCardViewModel ImageGalleryCardViewModel { get; }
+
+    public ImageFolderCardViewModel ImageFolderCardViewModel { get; }
+
+    /// <summary>
+    /// What the output file names tell: the model, seed and size of the generation.
+    /// </summary>
+    protected record GenerationInfo(string ModelName, long Seed, int Width, int Height);
+
+    /// <summary>
+    /// Adds the tab's nodes to the graph (uploading its source image if it has one).
+    /// </summary>
+    protected abstract Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Generates with the tab's settings; not connected, offers the connection help instead.
+    /// </summary>
+    [RelayCommand(IncludeCancelCommand = true)]
+    private async Task GenerateImage(CancellationToken cancellationToken)
+    {
+        if (!ClientManager.IsConnected)
+        {
+            var help = Services.GetRequiredService<InferenceConnectionHelpViewModel>();
+            if (await help.GetDialog().ShowAsync() != FAContentDialogResult.Primary)
+                return;
+        }
+
+        try
+        {
+            await ClientManager.ConnectAsync(cancellationToken);
+            await RunGenerationAsync(cancellationToken);
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception e)
+        {
+            Services.GetRequiredService<INotificationService>().Show("Generation failed", GenerationError(e), global::Avalonia.Controls.Notifications.NotificationType.Error);
+        }
+    }
+
+    private static string GenerationError(Exception e) =>
+        e is Core.Exceptions.ComfyNodeException node ? $"{node.ErrorData.NodeType}: {node.ErrorData.ExceptionMessage}" : e.Message;
+
+    /// <summary>
+    /// Puts this tab's project on the prompt queue.
+    /// </summary>
+    [RelayCommand]
+    private void AddToQueue() =>
+        Services.GetRequiredService<IPromptQueueService>().Enqueue(
+            new PromptQueueItem
+            {
+                ProjectType = ProjectType,
+                Project = new InferenceProjectDocument { ProjectType = ProjectType, State = SaveStateToJsonObject() },
+            }
+        );
+
+    /// <summary>
+    /// Uploads the card's image to the server; returns the name that LoadImage takes.
+    /// </summary>
+    protected static async Task<string> UploadImageAsync(ComfyClient client, SelectImageCardViewModel card, CancellationToken cancellationToken)
+    {
+        if (card.ImagePath is not { Length: > 0 } path || !File.Exists(path))
+            throw new InvalidOperationException("Select an image first");
+        await using var stream = File.OpenRead(path);
+        return await client.UploadImageAsync(stream, Path.GetFileName(path), cancellationToken);
+    }
+
+    /// <summary>
+    /// Adds the prompt's two encodings and a KSampler over the latent; returns the sampler's id.
+    /// </summary>
+    protected static string AddSampler(
+        ComfyGraph graph, string checkpoint, string latent, PromptCardViewModel prompt, SamplerCardViewModel sampler, SeedCardViewModel seed, int latentOutput = 0)
+    {
+        var positive = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.Prompt, ["clip"] = ComfyGraph.Link(checkpoint, 1) });
+        var negative = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.NegativePrompt, ["clip"] = ComfyGraph.Link(checkpoint, 1) });
+        return graph.Add(
+            "KSampler",
+            new JsonObject
+            {
+                ["model"] = ComfyGraph.Link(checkpoint),
+                ["positive"] = ComfyGraph.Link(positive),
+                ["negative"] = ComfyGraph.Link(negative),
+                ["latent_image"] = ComfyGraph.Link(latent, latentOutput),
+                ["seed"] = seed.Seed,
+                ["steps"] = sampler.Steps,
+                ["cfg"] = sampler.CfgScale,
+                ["sampler_name"] = sampler.SamplerName,
+                ["scheduler"] = sampler.SchedulerName,
+                ["denoise"] = sampler.IsDenoiseStrengthEnabled ? sampler.DenoiseStrength : 1,
+            }
+        );
+    }
+
+    public Task RunGenerationForQueueAsync(CancellationToken cancellationToken) => RunGenerationAsync(cancellationToken);
+
+    protected virtual void OnBeforeGeneration() { }
+
+    private async Task RunGenerationAsync(CancellationToken cancellationToken)
+    {
+        var client = ClientManager.Client ?? throw new InvalidOperationException("Not connected to ComfyUI");
+        OnBeforeGeneration();
+        OutputProgress.IsProgressVisible = true;
+        OutputProgress.IsIndeterminate = true;
+        OutputProgress.Text = "Waiting for the server...";
+        try
+        {
+            var graph = new ComfyGraph();
+            var info = await BuildPromptAsync(graph, client, cancellationToken);
+            var task = await client.QueuePromptAsync(graph, cancellationToken);
+            task.ProgressUpdate += (_, progress) =>
+                Dispatcher.UIThread.Post(() =>
+                {
+                    OutputProgress.IsIndeterminate = false;
+                    OutputProgress.Maximum = progress.Maximum;
+                    OutputProgress.Value = progress.Value;
+                    OutputProgress.Text = $"Step {progress.Value} of {progress.Maximum}";
+                });
+            await using (cancellationToken.Register(() => client.InterruptPromptAsync().ContinueWith(_ => { })))
+                await task.Completion.WaitAsync(cancellationToken);
+
+            var outputs = new List<ImageSource>();
+            foreach (var image in await client.GetOutputImagesAsync(task.Id, cancellationToken))
+            {
+                var file = NewOutputFile(info, Path.GetExtension(image.FileName));
+                await using (var stream = await client.GetImageStreamAsync(image, cancellationToken))
+                await using (var target = File.Create(file))
+                    await stream.CopyToAsync(target, cancellationToken);
+                outputs.Add(new ImageSource(file));
+            }
+
+            ImageGalleryCardViewModel.ImageSources = new AvaloniaList<ImageSource>(outputs);
+            ImageGalleryCardViewModel.SelectedImageIndex = 0;
+            ImageFolderCardViewModel.Refresh();
+        }
+        finally
+        {
+            OutputProgress.ClearProgress();
+        }
+    }
+
+    /// <summary>
+    /// A new file in the output folder, named by the file name pattern of the inference settings.
+    /// </summary>
+    private FilePath NewOutputFile(GenerationInfo info, string extension)
+    {
+        var settingsManager = Services.GetRequiredService<ISettingsManager>();
+        var now = DateTime.Now;
+        var name = (settingsManager.Settings.InferenceOutputImageFileNameFormat ?? DefaultFileNameFormat)
+            .Replace("{date}", now.ToString("yyyy-MM-dd"))
+            .Replace("{time}", now.ToString("HH-mm-ss"))
+            .Replace("{model_name}", Path.GetFileNameWithoutExtension(info.ModelName))
+            .Replace("{seed}", info.Seed.ToString())
+            .Replace("{width}", info.Width.ToString())
+            .Replace("{height}", info.Height.ToString());
+        name = string.Concat(name.Split(Path.GetInvalidFileNameChars()));
+        var dir = ImageFolderCardViewModel.OutputDir;
+        dir.Create();
+        var file = dir.JoinFile(name + extension);
+        for (var i = 1; file.Exists; i++)
+            file = dir.JoinFile($"{name}_{i}{extension}");
+        return file;
+    }
+}

@@ -1,0 +1,48 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using StabilityMatrix.Avalonia.Services;
+using StabilityMatrix.Avalonia.ViewModels.Base;
+
+namespace StabilityMatrix.Avalonia.ViewModels.Inference;
+
+/// <summary>
+/// The sampler's settings: steps, CFG, sampler and scheduler, and (as the tab needs) the size and
+/// the denoise strength.
+/// </summary>
+public partial class SamplerCardViewModel(IInferenceClientManager clientManager) : LoadableViewModelBase
+{
+    [System.Text.Json.Serialization.JsonIgnore]
+    public IInferenceClientManager ClientManager { get; } = clientManager;
+
+    [ObservableProperty]
+    private int steps = 20;
+
+    [ObservableProperty]
+    private double cfgScale = 7;
+
+    [ObservableProperty]
+    private double denoiseStrength = 1;
+
+    [ObservableProperty]
+    private int width = 512;
+
+    [ObservableProperty]
+    private int height = 512;
+
+    [ObservableProperty]
+    private string? selectedSampler;
+
+    [ObservableProperty]
+    private string? selectedScheduler;
+
+    [property: System.Text.Json.Serialization.JsonIgnore]
+    [ObservableProperty]
+    private bool isDimensionsEnabled = true;
+
+    [property: System.Text.Json.Serialization.JsonIgnore]
+    [ObservableProperty]
+    private bool isDenoiseStrengthEnabled;
+
+    public string SamplerName => SelectedSampler ?? ClientManager.Samplers.FirstOrDefault() ?? "euler";
+
+    public string SchedulerName => SelectedScheduler ?? ClientManager.Schedulers.FirstOrDefault() ?? "normal";
+}
