@@ -69,12 +69,8 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     [RelayCommand(IncludeCancelCommand = true)]
     private async Task GenerateImage(CancellationToken cancellationToken)
     {
-        if (!ClientManager.IsConnected)
-        {
-            var help = Services.GetRequiredService<InferenceConnectionHelpViewModel>();
-            if (await help.GetDialog().ShowAsync() != FAContentDialogResult.Primary)
-                return;
-        }
+        if (!ClientManager.IsConnected && !await ShowConnectionHelpAsync())
+            return;
 
         try
         {
@@ -86,6 +82,15 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
         {
             Services.GetRequiredService<INotificationService>().Show("Generation failed", GenerationError(e), global::Avalonia.Controls.Notifications.NotificationType.Error);
         }
+    }
+
+    /// <summary>
+    /// Shows the connection help over the main window; true when the user chose to connect.
+    /// </summary>
+    protected virtual async Task<bool> ShowConnectionHelpAsync()
+    {
+        var help = Services.GetRequiredService<InferenceConnectionHelpViewModel>();
+        return await help.GetDialog().ShowAsync(App.MainWindow) == FAContentDialogResult.Primary;
     }
 
     private static string GenerationError(Exception e) =>

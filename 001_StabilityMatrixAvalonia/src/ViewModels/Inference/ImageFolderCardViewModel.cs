@@ -68,9 +68,9 @@ public partial class ImageFolderCardViewModel(
     public override void OnLoaded() => Refresh();
 
     /// <summary>
-    /// Not marked JsonIgnore, so it goes through the same serialization as the other public state
-    /// of this card.
+    /// Not saved with the card: an unset size has a NaN aspect ratio, which JSON cannot hold.
     /// </summary>
+    [JsonIgnore]
     public Size ImageSize { get; set; }
 
     /// <summary>

@@ -1,0 +1,167 @@
+using System.Buffers.Binary;
+using Avalonia.Headless.XUnit;
+using ComfyUI;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia;
+using StabilityMatrix.Avalonia.Models.Inference;
+using StabilityMatrix.Avalonia.Services;
+using StabilityMatrix.Avalonia.ViewModels;
+using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Core.Services;
+
+namespace StabilityMatrix.Tests;
+
+/// <summary>
+/// The ComfyUI stand-in over a data folder with one checkpoint and one upscaler model.
+/// </summary>
+public sealed class ComfyFixture : IAsyncLifetime
+{
+    private WebApplication app = null!;
+
+    public string Address { get; private set; } = "";
+
+    public async ValueTask InitializeAsync()
+    {
+        var dataDir = Directory.CreateTempSubdirectory("sm-tests-comfy").FullName;
+        Directory.CreateDirectory(Path.Combine(dataDir, "Models", "StableDiffusion"));
+        Directory.CreateDirectory(Path.Combine(dataDir, "Models", "ESRGAN"));
+        File.WriteAllText(Path.Combine(dataDir, "Models", "StableDiffusion", "sample.safetensors"), "weights");
+        File.WriteAllText(Path.Combine(dataDir, "Models", "ESRGAN", "4x-Sample.pth"), "weights");
+        app = ComfyServer.Create(["--urls", "http://127.0.0.1:0", "--data", dataDir]);
+        await app.StartAsync();
+        Address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+    }
+
+    public async ValueTask DisposeAsync() => await app.DisposeAsync();
+}
+
+public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
+{
+    private static readonly string SourceImage = Path.Combine(Path.GetTempPath(), "sm-tests-source.png");
+
+    private async Task<InferenceViewModel> ConnectedPage()
+    {
+        App.Services.GetRequiredService<ISettingsManager>().Transaction(s => s.InferenceComfyUrl = fixture.Address);
+        var page = App.Services.GetRequiredService<InferenceViewModel>();
+        await page.ClientManager.ConnectAsync();
+        if (!File.Exists(SourceImage))
+            File.WriteAllBytes(SourceImage, PlainImage.Png(40, 30, [(10, 20, 30)], 0));
+        return page;
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 500 && !condition(); i++)
+            await Task.Delay(10);
+        Assert.True(condition());
+    }
+
+    /// <summary>
+    /// Each tab generates against the stand-in: its output shows in the gallery, lies in the output
+    /// folder and has the size the tab asked for.
+    /// </summary>
+    [AvaloniaTheory]
+    [InlineData(InferenceProjectType.ImageToImage, 40, 30)]
+    [InlineData(InferenceProjectType.Upscale, 160, 120)]
+    [InlineData(InferenceProjectType.TextToVideo, 64, 48)]
+    [InlineData(InferenceProjectType.ImageToVideo, 64, 48)]
+    public async Task EachTab_GeneratesAnOutputIntoTheGalleryAndTheOutputFolder(InferenceProjectType type, int width, int height)
+    {
+        var page = await ConnectedPage();
+        var tab = page.AddTab(type);
+        foreach (var card in tab.StackCardViewModel.Cards.OfType<SamplerCardViewModel>())
+            (card.Width, card.Height, card.Steps) = (64, 48, 3);
+        if (tab.GetType().GetProperty(nameof(InferenceImageToImageViewModel.SelectImageCardViewModel))?.GetValue(tab) is SelectImageCardViewModel select)
+            select.ImagePath = SourceImage;
+
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+
+        var output = Assert.Single(tab.ImageGalleryCardViewModel.ImageSources).LocalFile!;
+        Assert.Equal(tab.ImageFolderCardViewModel.OutputDir.FullPath, output.Directory?.FullPath);
+        Assert.Contains(tab.ImageFolderCardViewModel.LocalImages, image => image.AbsolutePath == output.FullPath);
+        var png = File.ReadAllBytes(output.FullPath);
+        Assert.Equal((width, height), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
+        page.CloseTabCommand.Execute(tab);
+    }
+
+    /// <summary>
+    /// Two queued projects run one after the other; one whose model the server lacks is marked
+    /// Failed; the queue file holds them as a fresh service reads it.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Queue_RunsProjectsInOrder_MarksAFailingOneFailed_AndItsFileRoundTrips()
+    {
+        var page = await ConnectedPage();
+        var queue = page.PromptQueue;
+        queue.ClearFinished();
+        var first = (InferenceTextToVideoViewModel)page.AddTab(InferenceProjectType.TextToVideo);
+        (first.SamplerCardViewModel.Width, first.SamplerCardViewModel.Height, first.SamplerCardViewModel.Steps) = (32, 32, 5);
+        first.AddToQueueCommand.Execute(null);
+        first.ModelCardViewModel.SelectedModelName = "missing.safetensors";
+        first.AddToQueueCommand.Execute(null);
+        var second = (InferenceImageUpscaleViewModel)page.AddTab(InferenceProjectType.Upscale);
+        second.SelectImageCardViewModel.ImagePath = SourceImage;
+        second.AddToQueueCommand.Execute(null);
+
+        var items = queue.Items.ToList();
+        var started = new List<PromptQueueItem>();
+        queue.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(IPromptQueueService.CurrentItem) && queue.CurrentItem is { } item)
+                started.Add(item);
+        };
+        queue.StartProcessing();
+        await Until(() => !queue.IsProcessing && items.All(i => i.Status != PromptQueueItemStatus.Pending));
+
+        Assert.Equal(items, started);
+        Assert.Equal([PromptQueueItemStatus.Completed, PromptQueueItemStatus.Failed, PromptQueueItemStatus.Completed], items.Select(i => i.Status));
+        Assert.Contains("missing.safetensors", items[1].ErrorMessage);
+        Assert.All([items[0], items[2]], item => Assert.True(File.Exists(Assert.Single(item.OutputImagePaths))));
+        // The tabs' own galleries stay as they were: each item ran in a fresh scope.
+        Assert.Empty(first.ImageGalleryCardViewModel.ImageSources);
+
+        var settingsManager = App.Services.GetRequiredService<ISettingsManager>();
+        await Until(() => File.Exists(settingsManager.LibraryDir.JoinFile("prompt-queue.json")) && File.ReadAllText(settingsManager.LibraryDir.JoinFile("prompt-queue.json")).Contains(Path.GetFileName(items[2].OutputImagePaths[0])));
+        using var reloaded = new PromptQueueService(settingsManager, App.Services.GetRequiredService<IServiceManager<ViewModelBase>>(), page.ClientManager, App.Services.GetRequiredService<INotificationService>());
+        await Until(() => reloaded.Items.Count == 3);
+        Assert.Equal(items.Select(i => (i.Id, i.Status, i.ProjectType)), reloaded.Items.Select(i => (i.Id, i.Status, i.ProjectType)));
+        Assert.Equal(32, reloaded.Items[0].Project.State!["SamplerCardViewModel"]!["Width"]!.GetValue<int>());
+    }
+
+    /// <summary>
+    /// Generating while not connected offers the connection help instead of failing; cancelled, the
+    /// tab stays as it was.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Generate_WhileDisconnected_OpensTheConnectionHelp()
+    {
+        var page = await ConnectedPage();
+        await page.ClientManager.CloseAsync();
+        var tab = new HelpRecordingTab(App.Services);
+
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+
+        Assert.Equal(1, tab.HelpShown);
+        Assert.False(page.ClientManager.IsConnected);
+        Assert.Empty(tab.ImageGalleryCardViewModel.ImageSources);
+    }
+
+    /// <summary>
+    /// A tab whose connection help (a dialog over the main window, which headless tests have not)
+    /// is counted and cancelled.
+    /// </summary>
+    private class HelpRecordingTab(IServiceProvider services) : InferenceTextToVideoViewModel(services)
+    {
+        public int HelpShown { get; private set; }
+
+        protected override Task<bool> ShowConnectionHelpAsync()
+        {
+            HelpShown++;
+            return Task.FromResult(false);
+        }
+    }
+}
