@@ -142,6 +142,10 @@ public partial class App : Application
         services.AddTransient<PromptCard>();
         services.AddTransient<ImageGalleryCard>();
         services.AddTransient<ImageFolderCard>();
+        services.AddTransient<IPAdapterCardViewModel>();
+        services.AddTransient<LayerDiffuseCardViewModel>();
+        services.AddTransient<IPAdapterCard>();
+        services.AddTransient<LayerDiffuseCard>();
         return services;
     }
 }

@@ -133,6 +133,30 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     }
 
     /// <summary>
+    /// A tab's project saves to a file and opens again as a new tab of its type with its settings.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Project_SavedToAFile_OpensAsANewTabWithItsSettings()
+    {
+        var page = await ConnectedPage();
+        var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
+        tab.PromptCardViewModel.Prompt = "a lighthouse";
+        tab.SeedCardViewModel.Seed = 1234;
+        tab.SelectImageCardViewModel.ImagePath = SourceImage;
+        var file = Path.Combine(Path.GetTempPath(), $"sm-tests-{Guid.NewGuid():N}.smproj");
+
+        page.SaveProject(tab, file);
+        var opened = Assert.IsType<InferenceImageToImageViewModel>(page.OpenProject(file));
+
+        Assert.NotSame(tab, opened);
+        Assert.Same(opened, page.SelectedTab);
+        Assert.Equal("a lighthouse", opened.PromptCardViewModel.Prompt);
+        Assert.Equal(1234, opened.SeedCardViewModel.Seed);
+        Assert.Equal(SourceImage, opened.SelectImageCardViewModel.ImagePath);
+        Assert.Equal(0.7, opened.SamplerCardViewModel.DenoiseStrength);
+    }
+
+    /// <summary>
     /// Generating while not connected offers the connection help instead of failing; cancelled, the
     /// tab stays as it was.
     /// </summary>

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Avalonia.Services;
 
@@ -27,6 +28,10 @@ public interface IInferenceClientManager : INotifyPropertyChanged
     /// The upscaler model files the server finds, then its plain scale methods.
     /// </summary>
     IReadOnlyList<string> Upscalers { get; }
+
+    IReadOnlyList<HybridModelFile> IpAdapterModels { get; }
+
+    IReadOnlyList<HybridModelFile> ClipVisionModels { get; }
 
     /// <summary>
     /// Connects to the address in the settings (else SM_COMFYUI_URL, else ComfyUI's default) and

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Services;
@@ -30,6 +31,12 @@ public partial class InferenceClientManager(ISettingsManager settingsManager) : 
     [ObservableProperty]
     private IReadOnlyList<string> upscalers = [];
 
+    [ObservableProperty]
+    private IReadOnlyList<HybridModelFile> ipAdapterModels = [];
+
+    [ObservableProperty]
+    private IReadOnlyList<HybridModelFile> clipVisionModels = [];
+
     public bool IsConnected => Client is not null;
 
     public async Task ConnectAsync(CancellationToken cancellationToken = default)
@@ -51,6 +58,10 @@ public partial class InferenceClientManager(ISettingsManager settingsManager) : 
                 .. await newClient.GetNodeOptionNamesAsync("UpscaleModelLoader", "model_name", cancellationToken),
                 .. scaleMethods.Select(method => ScaleMethodPrefix + method),
             ];
+            IpAdapterModels = (await newClient.GetNodeOptionNamesAsync("IPAdapterModelLoader", "ipadapter_file", cancellationToken))
+                .Select(HybridModelFile.FromRemote).ToList();
+            ClipVisionModels = (await newClient.GetNodeOptionNamesAsync("CLIPVisionLoader", "clip_name", cancellationToken))
+                .Select(HybridModelFile.FromRemote).ToList();
             Client = newClient;
         }
         catch

@@ -60,6 +60,8 @@ public static class ComfyEndpoints
             {
                 case "CheckpointLoaderSimple": required["ckpt_name"] = Choices(state.ModelFiles("StableDiffusion")); break;
                 case "UpscaleModelLoader": required["model_name"] = Choices(state.ModelFiles("ESRGAN")); break;
+                case "IPAdapterModelLoader": required["ipadapter_file"] = Choices(state.ModelFiles("IpAdapter")); break;
+                case "CLIPVisionLoader": required["clip_name"] = Choices(state.ModelFiles("ClipVision")); break;
                 case "KSampler":
                     required["sampler_name"] = Choices(ComfyState.Samplers);
                     required["scheduler"] = Choices(ComfyState.Schedulers);

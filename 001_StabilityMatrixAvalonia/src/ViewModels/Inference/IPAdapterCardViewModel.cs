@@ -8,27 +8,25 @@ using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.Logging;
 using NLog;
 using StabilityMatrix.Avalonia.Controls;
-using StabilityMatrix.Avalonia.Extensions;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Core.Inference;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Attributes;
-using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models.Api;
 using StabilityMatrix.Core.Models.Api.Comfy;
-using StabilityMatrix.Core.Models.Inference;
-using StabilityMatrix.Core.Models.Packages.Extensions;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
-public partial class IPAdapterCardViewModel : LoadableViewModelBase, IImageGalleryComponent
+[View(typeof(IPAdapterCard))]
+public partial class IPAdapterCardViewModel : LoadableViewModelBase
 {
     public SelectImageCardViewModel SelectImageCardViewModel { get; }
     /// <summary>
     /// Exposed so bindings can reach the connected client's model lists for the pickers below.
     /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
     public IInferenceClientManager ClientManager { get; }
     
     /// <summary>
@@ -37,10 +35,10 @@ public partial class IPAdapterCardViewModel : LoadableViewModelBase, IImageGalle
     [ObservableProperty] private HybridModelFile? selectedModel;
     [ObservableProperty] private HybridModelFile? selectedClipVisionModel;
     /// <summary>
-    /// Declared get-only but never assigned by the constructor shown, so it stays null unless set
-    /// elsewhere.
+    /// How the adapter's weight is spread over the model's layers, as IPAdapter's nodes name them.
     /// </summary>
-    public IReadOnlyList<string> WeightTypes { get; }
+    public IReadOnlyList<string> WeightTypes { get; } =
+        ["linear", "ease in", "ease out", "ease in-out", "reverse in-out", "weak input", "weak output", "weak middle", "strong middle", "style transfer", "composition"];
     [ObservableProperty] private string? selectedWeightType;
     /// <summary>
     /// Weight and EndAt start at 1 and StartAt at 0, so by default the adapter applies at full

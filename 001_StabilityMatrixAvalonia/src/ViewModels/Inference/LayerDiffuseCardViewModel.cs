@@ -3,13 +3,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.Controls;
-using StabilityMatrix.Avalonia.DesignData;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Api.Comfy;
 using StabilityMatrix.Core.Models.Inference;
-using StabilityMatrix.Core.Models.Packages.Extensions;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -23,8 +21,7 @@ public partial class LayerDiffuseCardViewModel : LoadableViewModelBase
     private LayerDiffuseMode selectedMode;
 
     /// <summary>
-    /// Exposes LayerDiffuseMode.ValidModes directly, so the selectable list only changes if that
-    /// set changes.
+    /// Every mode of the enum, None included.
     /// </summary>
-    public IEnumerable<LayerDiffuseMode> AvailableModes { get; } = LayerDiffuseMode.ValidModes;
+    public IEnumerable<LayerDiffuseMode> AvailableModes { get; } = Enum.GetValues<LayerDiffuseMode>();
 }

@@ -1,0 +1,6 @@
+namespace StabilityMatrix.Avalonia.Controls;
+
+public partial class IPAdapterCard : UserControlBase
+{
+    public IPAdapterCard() => InitializeComponent();
+}

@@ -1,0 +1,6 @@
+namespace StabilityMatrix.Avalonia.Controls;
+
+public partial class LayerDiffuseCard : UserControlBase
+{
+    public LayerDiffuseCard() => InitializeComponent();
+}
