@@ -1,5 +1,3 @@
-using StabilityMatrix.Core.Models.Database;
-
 namespace StabilityMatrix.Core.Models;
 
 /// <summary>

@@ -11,7 +11,7 @@ public class InferenceWorkflowProfileTests
         new()
         {
             RelativePath = path,
-            Local = new LocalModelFile { RelativePath = path, ConnectedModelInfo = new ConnectedModelInfo { BaseModel = baseModel } },
+            Local = new LocalModelFile { FullPath = path, RelativePath = path, ConnectedModelInfo = new ConnectedModelInfo { BaseModel = baseModel } },
         };
 
     [Fact]
