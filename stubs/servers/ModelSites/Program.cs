@@ -28,6 +28,7 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapCivitAi(Path.Combine(dataDir, "civitai"));
             return app;
         }
     }

@@ -1,0 +1,60 @@
+using System.Net.Http.Json;
+using StabilityMatrix.Core.Models.Api;
+
+namespace StabilityMatrix.Core.Api;
+
+/// <summary>
+/// Reads CivitAI's models API: one model with its versions, files and images, and models queries.
+/// </summary>
+public class CivitApiClient
+{
+    /// <summary>
+    /// The environment variable that points the client at another site (e.g. the local stand-in).
+    /// </summary>
+    public const string BaseUrlVariable = "SM_CIVITAI_URL";
+
+    public const string DefaultBaseUrl = "https://civitai.com";
+
+    private readonly HttpClient httpClient;
+
+    public CivitApiClient(HttpClient? httpClient = null, Uri? baseUrl = null)
+    {
+        this.httpClient = httpClient ?? new HttpClient();
+        BaseUrl = SiteUrl.Resolve(baseUrl, BaseUrlVariable, DefaultBaseUrl);
+    }
+
+    /// <summary>
+    /// The site's root, ending in '/'.
+    /// </summary>
+    public Uri BaseUrl { get; }
+
+    public async Task<CivitModel> GetModelAsync(int modelId, CancellationToken cancellationToken = default) =>
+        await httpClient.GetFromJsonAsync<CivitModel>(new Uri(BaseUrl, $"api/v1/models/{modelId}"), cancellationToken)
+            .ConfigureAwait(false)
+        ?? throw new HttpRequestException($"No model {modelId}");
+
+    public async Task<CivitModelsPage> GetModelsAsync(
+        CivitModelsRequest request,
+        CancellationToken cancellationToken = default
+    )
+    {
+        var query = new List<string> { $"limit={request.Limit}", $"page={request.Page}" };
+        if (request.Query is { Length: > 0 } text)
+            query.Add("query=" + Uri.EscapeDataString(text));
+        query.AddRange((request.Types ?? []).Select(type => "types=" + Uri.EscapeDataString(type)));
+        query.AddRange((request.BaseModels ?? []).Select(model => "baseModels=" + Uri.EscapeDataString(model)));
+        if (request.Ids is { Count: > 0 } ids)
+            query.Add("ids=" + string.Join(",", ids));
+        if (request.Sort is not null)
+            query.Add("sort=" + Uri.EscapeDataString(request.Sort));
+        if (request.Nsfw is { } nsfw)
+            query.Add("nsfw=" + (nsfw ? "true" : "false"));
+        var url = new Uri(BaseUrl, "api/v1/models?" + string.Join("&", query));
+        return await httpClient.GetFromJsonAsync<CivitModelsPage>(url, cancellationToken).ConfigureAwait(false) ?? new();
+    }
+
+    /// <summary>
+    /// The model's page on the site.
+    /// </summary>
+    public Uri GetModelPageUrl(int modelId) => new(BaseUrl, $"models/{modelId}");
+}
