@@ -106,6 +106,12 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // CivitAI model details page and bulk download dialog
+        services.AddSingleton(_ => new CivitApiClient());
+        services.AddTransient<CivitDetailsPageViewModel>();
+        services.AddTransient<CivitDetailsPage>();
+        services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
+        services.AddTransient<ConfirmBulkDownloadDialog>();
         return services;
     }
 }

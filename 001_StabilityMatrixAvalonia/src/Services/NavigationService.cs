@@ -18,8 +18,15 @@ public class NavigationService<T>(IServiceProvider serviceProvider) : INavigatio
         this.frame = frame;
     }
 
-    public void NavigateTo(ViewModelBase viewModel) => 
-        Frame.NavigateFromObject(viewModel, new FAFrameNavigationOptions());
+    /// <summary>
+    /// Shows the view model's view; a page that is not one of the shell's (e.g. a details page)
+    /// goes on the back stack, so Back returns to the page it was opened from.
+    /// </summary>
+    public void NavigateTo(ViewModelBase viewModel) =>
+        Frame.NavigateFromObject(
+            viewModel,
+            new FAFrameNavigationOptions { IsNavigationStackEnabled = viewModel is not PageViewModelBase }
+        );
 
     public void NavigateTo<TViewModel>()
         where TViewModel : ViewModelBase => NavigateTo(serviceProvider.GetRequiredService<TViewModel>());

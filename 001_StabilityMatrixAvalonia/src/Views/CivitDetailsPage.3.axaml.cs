@@ -6,8 +6,9 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Interactivity;
-using AvaloniaEdit;
+using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using FluentAvalonia.UI.Input;
@@ -15,26 +16,19 @@ using Injectio.Attributes;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
 using StabilityMatrix.Avalonia.Controls;
-using StabilityMatrix.Avalonia.DesignData;
-using StabilityMatrix.Avalonia.Extensions;
 using StabilityMatrix.Avalonia.Languages;
-using StabilityMatrix.Avalonia.Messages;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
-using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models;
-using StabilityMatrix.Core.Models.Api.Comfy;
-using StabilityMatrix.Core.Models.Api.Comfy.NodeTypes;
 using StabilityMatrix.Core.Models.FileInterfaces;
-using StabilityMatrix.Core.Models.PackageModification;
 using StabilityMatrix.Core.Models.Progress;
 using StabilityMatrix.Core.Services;
-using StabilityMatrix.Core.Utility;
 
 namespace StabilityMatrix.Avalonia.Views;
 
     /// <inheritdoc />
-    [RegisterTransient<CivitDetailsPage, CivitDetailsViewModel>]
+    [RegisterTransient<CivitDetailsPage>]
     public partial class CivitDetailsPage : UserControlBase
     {
         /// <summary>
@@ -43,6 +37,18 @@ namespace StabilityMatrix.Avalonia.Views;
         public CivitDetailsPage()
         {
             InitializeComponent();
+
+            // The folder menu gets one item per download location each time it opens.
+            var folderFlyout = (FAMenuFlyout)DownloadButton.Flyout!;
+            folderFlyout.Opening += (_, _) =>
+                folderFlyout.ItemsSource = ((DataContext as CivitDetailsPageViewModel)?.DownloadFolderMenuItems ?? [])
+                    .Select(location =>
+                    {
+                        var item = CreateDownloadLocationMenuItem();
+                        item.DataContext = location;
+                        return item;
+                    })
+                    .ToList();
         }
 
         /// <inheritdoc />
@@ -57,6 +63,16 @@ namespace StabilityMatrix.Avalonia.Views;
 
             // The handler is added before base.OnLoaded runs.
             base.OnLoaded(e);
+        }
+
+        /// <summary>
+        /// A right click selects the file row under the pointer, so the context menu acts on it.
+        /// </summary>
+        private void DataGrid_OnPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            if (e.GetCurrentPoint(this).Properties.IsRightButtonPressed
+                && (e.Source as Visual)?.FindAncestorOfType<DataGridRow>(true)?.DataContext is { } file)
+                CivitFilesDataGrid.SelectedItem = file;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -15,6 +16,7 @@ using FluentAvalonia.UI.Input;
 using Projektanker.Icons.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Converters;
+using IconSource = FluentAvalonia.UI.Controls.FAIconSource;
 
 namespace StabilityMatrix.Avalonia.Views
 {
@@ -110,9 +112,11 @@ namespace StabilityMatrix.Avalonia.Views
                 earlyAccessIcon.Margin = new Thickness(0, 2, 8, 0);
                 earlyAccessIcon.HorizontalAlignment = HorizontalAlignment.Left;
                 earlyAccessIcon.VerticalAlignment = VerticalAlignment.Center;
-                // Visibility binds directly to EarlyAccessEndsAt rather than to a bool, so whether
-                // the coin icon shows depends on how that value converts.
-                earlyAccessIcon.Bind(Visual.IsVisibleProperty, new Binding("ModelVersion.EarlyAccessEndsAt"));
+                // The coin icon shows while the version has an early access end date.
+                earlyAccessIcon.Bind(
+                    Visual.IsVisibleProperty,
+                    new Binding("ModelVersion.EarlyAccessEndsAt") { Converter = ObjectConverters.IsNotNull }
+                );
                 ToolTip.SetTip(earlyAccessIcon, "Early Access");
                 earlyAccessIcon.Value = "fa-solid fa-coins";
 

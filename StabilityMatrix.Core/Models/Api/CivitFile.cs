@@ -51,20 +51,21 @@ public record CivitFile
             : Name;
 
     [JsonIgnore]
-    public string FullFilesSize
+    public string FullFilesSize => FormatSize(SizeKb);
+
+    /// <summary>
+    /// A size in kilobytes as a short text in the fitting unit, e.g. 2048 → "2 MB".
+    /// </summary>
+    public static string FormatSize(double kiloBytes)
     {
-        get
+        string[] units = ["KB", "MB", "GB", "TB"];
+        var unit = 0;
+        while (kiloBytes >= 1024 && unit < units.Length - 1)
         {
-            string[] units = ["KB", "MB", "GB", "TB"];
-            var size = SizeKb;
-            var unit = 0;
-            while (size >= 1024 && unit < units.Length - 1)
-            {
-                size /= 1024;
-                unit++;
-            }
-            return size.ToString("0.##", CultureInfo.CurrentCulture) + " " + units[unit];
+            kiloBytes /= 1024;
+            unit++;
         }
+        return kiloBytes.ToString("0.##", CultureInfo.CurrentCulture) + " " + units[unit];
     }
 }
 

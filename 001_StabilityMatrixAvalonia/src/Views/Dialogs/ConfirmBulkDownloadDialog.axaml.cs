@@ -7,7 +7,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs;
 /// <summary>
 /// Compiled bindings in the XAML expect a ConfirmBulkDownloadDialogViewModel DataContext.
 /// </summary>
-public class ConfirmBulkDownloadDialog : UserControlBase
+public partial class ConfirmBulkDownloadDialog : UserControlBase
 {
     public ConfirmBulkDownloadDialog()
     {
