@@ -187,6 +187,13 @@ public partial class App : Application
         services.AddTransient<LayerDiffuseCardViewModel>();
         services.AddTransient<IPAdapterCard>();
         services.AddTransient<LayerDiffuseCard>();
+        // CivitAI model details page and bulk download dialog
+        services.AddSingleton(_ => new CivitApiClient());
+        services.AddTransient<CivitDetailsPageViewModel>();
+        services.AddTransient<CivitDetailsPage>();
+        services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
+        services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
+        services.AddTransient<ConfirmBulkDownloadDialog>();
         return services;
     }
 }

@@ -31,6 +31,7 @@ namespace ModelSites
             app.MapUpdates(Path.Combine(dataDir, "update"));
             app.MapAccounts();
             app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
+            app.MapCivitAi(Path.Combine(dataDir, "civitai"));
             return app;
         }
     }
