@@ -15,6 +15,7 @@ using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia;
@@ -106,6 +107,10 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // Package manager: packages, GitHub, install steps
+        services.AddSingleton(_ => new GithubApiClient());
+        services.AddSingleton<IPackageFactory, PackageFactory>();
+        services.AddSingleton<PackageInstaller>();
         return services;
     }
 }

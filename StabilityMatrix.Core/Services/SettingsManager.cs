@@ -103,6 +103,8 @@ public class SettingsManager : ISettingsManager
                 Settings =
                     JsonSerializer.Deserialize<Settings>(File.ReadAllText(file), SerializerOptions)
                     ?? new Settings();
+                foreach (var package in Settings.InstalledPackages)
+                    package.FullPath = Path.Combine(LibraryDir, package.LibraryPath);
             }
             catch (JsonException ex)
             {

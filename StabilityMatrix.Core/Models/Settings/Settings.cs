@@ -1,3 +1,5 @@
+using StabilityMatrix.Core.Models;
+
 namespace StabilityMatrix.Core.Models.Settings;
 
 /// <summary>
@@ -42,4 +44,10 @@ public class Settings
     /// the key's default.
     /// </summary>
     public Dictionary<string, NotificationOption> NotificationOptions { get; set; } = [];
+
+    // Package manager
+
+    public List<InstalledPackage> InstalledPackages { get; set; } = [];
+
+    public Guid? ActiveInstalledPackageId { get; set; }
 }

@@ -1,0 +1,8 @@
+namespace StabilityMatrix.Core.Models.Packages;
+
+public interface IPackageFactory
+{
+    IReadOnlyList<BasePackage> GetAllAvailablePackages();
+
+    BasePackage? FindPackageByName(string? packageName);
+}
