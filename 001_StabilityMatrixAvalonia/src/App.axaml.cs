@@ -9,10 +9,12 @@ using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models.Packages;
@@ -111,6 +113,18 @@ public partial class App : Application
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
         services.AddSingleton<PackageInstaller>();
+        services.AddSingleton<PackageManagerViewModel>();
+        services.AddSingleton<PackageManagerPage>();
+        services.AddSingleton<MainPackageManagerViewModel>();
+        services.AddSingleton<MainPackageManagerView>();
+        services.AddTransient<PackageCardViewModel>();
+        services.AddTransient<PackageInstallBrowserViewModel>();
+        services.AddSingleton<PackageInstallBrowserView>();
+        services.AddTransient<PackageInstallDetailView>();
+        services.AddTransient<PackageImportViewModel>();
+        services.AddTransient<PackageImportDialog>();
+        services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
+        services.AddTransient<ConfirmPackageDeleteDialog>();
         return services;
     }
 }

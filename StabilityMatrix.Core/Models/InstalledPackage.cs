@@ -35,12 +35,6 @@ public class InstalledPackage
 
     public SharedFolderMethod PreferredSharedFolderMethod { get; set; } = SharedFolderMethod.Symlink;
 
-    public TorchIndex? PreferredTorchIndex { get; set; }
-
-    public string? PythonVersion { get; set; }
-
-    public bool UseSharedOutputFolder { get; set; }
-
     public DateTimeOffset? InstalledDate { get; set; }
 
     public List<LaunchOption> LaunchArgs { get; set; } = [];

@@ -12,6 +12,11 @@ namespace StabilityMatrix.Core.Services;
 /// </summary>
 public class PackageInstaller(ISettingsManager settingsManager)
 {
+    /// <summary>
+    /// Raised after a package is installed, imported or deleted.
+    /// </summary>
+    public event EventHandler? InstalledPackagesChanged;
+
     public DirectoryPath PackagesDir => settingsManager.LibraryDir.JoinDir("Packages");
 
     public DirectoryPath ModelsDir => settingsManager.LibraryDir.JoinDir("Models");
@@ -59,6 +64,7 @@ public class PackageInstaller(ISettingsManager settingsManager)
 
         settingsManager.Transaction(s => s.InstalledPackages.Add(installedPackage));
         progress?.Report(new ProgressReport(1, 1, "Installed"));
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
         return installedPackage;
     }
 
@@ -73,6 +79,7 @@ public class PackageInstaller(ISettingsManager settingsManager)
         installedPackage.LibraryPath = Path.GetRelativePath(settingsManager.LibraryDir, folder);
         installedPackage.FullPath = folder.FullPath;
         settingsManager.Transaction(s => s.InstalledPackages.Add(installedPackage));
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
         return installedPackage;
     }
 
@@ -88,6 +95,7 @@ public class PackageInstaller(ISettingsManager settingsManager)
             if (s.ActiveInstalledPackageId == installedPackage.Id)
                 s.ActiveInstalledPackageId = null;
         });
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
     }
 
     private static void DeleteFolder(DirectoryInfo folder)

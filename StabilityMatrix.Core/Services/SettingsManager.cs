@@ -104,7 +104,7 @@ public class SettingsManager : ISettingsManager
                     JsonSerializer.Deserialize<Settings>(File.ReadAllText(file), SerializerOptions)
                     ?? new Settings();
                 foreach (var package in Settings.InstalledPackages)
-                    package.FullPath = Path.Combine(LibraryDir, package.LibraryPath);
+                    package.FullPath = Path.GetFullPath(Path.Combine(LibraryDir, package.LibraryPath));
             }
             catch (JsonException ex)
             {

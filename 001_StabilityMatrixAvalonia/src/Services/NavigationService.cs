@@ -19,7 +19,7 @@ public class NavigationService<T>(IServiceProvider serviceProvider) : INavigatio
     }
 
     public void NavigateTo(ViewModelBase viewModel) => 
-        Frame.NavigateFromObject(viewModel, new FAFrameNavigationOptions());
+        Frame.NavigateFromObject(viewModel, new FAFrameNavigationOptions { IsNavigationStackEnabled = true });
 
     public void NavigateTo<TViewModel>()
         where TViewModel : ViewModelBase => NavigateTo(serviceProvider.GetRequiredService<TViewModel>());

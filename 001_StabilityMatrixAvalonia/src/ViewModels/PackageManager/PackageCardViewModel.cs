@@ -1,0 +1,40 @@
+using Avalonia.Platform.Storage;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Models.Packages;
+
+namespace StabilityMatrix.Avalonia.ViewModels.PackageManager;
+
+/// <summary>
+/// An installed package's card: its name, kind and version, and what can be done with it.
+/// </summary>
+public partial class PackageCardViewModel(IPackageFactory packageFactory, IServiceProvider serviceProvider) : ViewModelBase
+{
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(BasePackage))]
+    private InstalledPackage? package;
+
+    /// <summary>
+    /// Its kind of package, when the program still offers it.
+    /// </summary>
+    public BasePackage? BasePackage => packageFactory.FindPackageByName(Package?.PackageName);
+
+    /// <summary>
+    /// Asks for the package's name and deletes its folder and record.
+    /// </summary>
+    [RelayCommand]
+    private async Task Delete()
+    {
+        var confirm = serviceProvider.GetRequiredService<ConfirmPackageDeleteDialogViewModel>();
+        confirm.Package = Package!;
+        await confirm.GetDialog().ShowAsync();
+    }
+
+    [RelayCommand]
+    private Task OpenFolder() =>
+        App.MainWindow?.Launcher.LaunchDirectoryInfoAsync(new DirectoryInfo(Package!.FullPath)) ?? Task.CompletedTask;
+}
