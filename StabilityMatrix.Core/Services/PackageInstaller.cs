@@ -75,6 +75,8 @@ public class PackageInstaller(ISettingsManager settingsManager)
     {
         if (settingsManager.Settings.InstalledPackages.Any(p => p.FullPath == folder.FullPath))
             throw new InvalidOperationException($"{folder} is an installed package already");
+        if (folder.FullPath == PackagesDir.FullPath || !folder.Exists)
+            throw new InvalidOperationException($"{folder} is not a package folder");
         var installedPackage = NewRecord(package, folder.Name, version, SharedFolderMethod.None);
         installedPackage.LibraryPath = Path.GetRelativePath(settingsManager.LibraryDir, folder);
         installedPackage.FullPath = folder.FullPath;

@@ -104,6 +104,8 @@ public class PackageManagerTests(ModelSitesFixture fixture) : IClassFixture<Mode
         var record = Assert.Single(SavedPackages(), p => p.FullPath == folder);
         Assert.Equal((name, "hello-webui", "dev", "abc1234"), (record.DisplayName, record.PackageName, record.Version.InstalledBranch, record.Version.InstalledCommitSha));
         await Assert.ThrowsAsync<InvalidOperationException>(import.Import); // once only
+        import.PackagePath = Path.Combine(Settings.LibraryDir, "Packages"); // not the folder of all packages
+        await Assert.ThrowsAsync<InvalidOperationException>(import.Import);
     }
 
     [AvaloniaFact]

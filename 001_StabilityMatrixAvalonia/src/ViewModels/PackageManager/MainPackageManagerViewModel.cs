@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Avalonia.Controls.Notifications;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
@@ -22,6 +23,7 @@ public partial class MainPackageManagerViewModel : ViewModelBase
     private readonly ISettingsManager settingsManager;
     private readonly IServiceProvider serviceProvider;
     private readonly INavigationService<PackageManagerViewModel> navigationService;
+    private readonly INotificationService notificationService;
 
     public ObservableCollection<PackageCardViewModel> Packages { get; } = [];
 
@@ -29,9 +31,11 @@ public partial class MainPackageManagerViewModel : ViewModelBase
         ISettingsManager settingsManager,
         PackageInstaller packageInstaller,
         IServiceProvider serviceProvider,
-        INavigationService<PackageManagerViewModel> navigationService
+        INavigationService<PackageManagerViewModel> navigationService,
+        INotificationService notificationService
     )
     {
+        this.notificationService = notificationService;
         this.settingsManager = settingsManager;
         this.serviceProvider = serviceProvider;
         this.navigationService = navigationService;
@@ -77,7 +81,15 @@ public partial class MainPackageManagerViewModel : ViewModelBase
             return;
         var import = serviceProvider.GetRequiredService<PackageImportViewModel>();
         import.PackagePath = Path.TrimEndingDirectorySeparator(path);
-        if (await import.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
+        if (await import.GetDialog().ShowAsync() != FAContentDialogResult.Primary)
+            return;
+        try
+        {
             await import.Import();
+        }
+        catch (InvalidOperationException e)
+        {
+            notificationService.Show("Import failed", e.Message, NotificationType.Error);
+        }
     }
 }
