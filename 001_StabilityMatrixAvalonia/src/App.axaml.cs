@@ -19,6 +19,7 @@ using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
+using StabilityMatrix.Core.Updater;
 
 namespace StabilityMatrix.Avalonia;
 
@@ -41,15 +42,21 @@ public partial class App : Application
         var settingsManager = Services.GetRequiredService<ISettingsManager>();
         if (SettingsManager.FindLibraryDir() is { } libraryDir)
             settingsManager.SetLibraryDir(libraryDir);
+        settingsManager.RegisterOnLibraryDirSet(_ => MainSettingsViewModel.ApplyCulture(settingsManager.Settings));
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var mainWindow = Services.GetRequiredService<MainWindow>();
             desktop.MainWindow = mainWindow;
 
-            // No data folder chosen yet: ask for one over the main window.
-            if (!settingsManager.IsLibraryDirSet)
-                mainWindow.Opened += async (_, _) => await SelectDataDirectory(desktop);
+            // No data folder chosen yet: ask for one over the main window; then look for an update.
+            mainWindow.Opened += async (_, _) =>
+            {
+                if (!settingsManager.IsLibraryDirSet)
+                    await SelectDataDirectory(desktop);
+                if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
+                    await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
+            };
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -109,6 +116,40 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // Main settings, account, and the dialogs opened from settings (property grid, changelog, update, sign-in)
+        services.AddSingleton(_ => new UpdateHelper());
+        services.AddSingleton<IAccountsService>(provider => new AccountsService(provider.GetRequiredService<ISettingsManager>()));
+        services.AddSingleton<MainSettingsViewModel>();
+        services.AddSingleton<MainSettingsPage>();
+        services.AddSingleton<AccountSettingsViewModel>();
+        services.AddSingleton<AccountSettingsPage>();
+        services.AddTransient<PropertyGridViewModel>();
+        services.AddTransient<PropertyGridDialog>();
+        services.AddTransient<ChangelogViewModel>();
+        services.AddTransient<ChangelogDialog>();
+        services.AddSingleton<UpdateViewModel>();
+        services.AddTransient<UpdateDialog>();
+        services.AddTransient<OAuthConnectViewModel>();
+        services.AddTransient<OAuthConnectDialog>();
+        // CivArchive browser and details pages
+        services.AddSingleton(_ => new CivArchiveApiClient());
+        services.AddSingleton<CivArchiveBrowserViewModel>();
+        services.AddSingleton<CivArchiveBrowserPage>();
+        services.AddTransient<CivArchiveDetailsPageViewModel>();
+        services.AddTransient<CivArchiveDetailsPage>();
+        // Local models: checkpoints page, model index, organize, categories, delete, safetensor metadata
+        services.AddSingleton<IModelIndexService, ModelIndexService>();
+        services.AddSingleton<ModelOrganizationService>();
+        services.AddSingleton<CheckpointsPageViewModel>();
+        services.AddSingleton<CheckpointsPage>();
+        services.AddTransient<OrganizeModelsDialogViewModel>();
+        services.AddTransient<OrganizeModelsDialog>();
+        services.AddTransient<ModelCategoriesDialogViewModel>();
+        services.AddTransient<ModelCategoriesDialog>();
+        services.AddTransient<ConfirmDeleteDialogViewModel>();
+        services.AddTransient<ConfirmDeleteDialog>();
+        services.AddSingleton<SafetensorMetadataViewModel>();
+        services.AddTransient<SafetensorMetadataDialog>();
         // Package manager: packages, GitHub, install steps
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();

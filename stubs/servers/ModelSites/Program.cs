@@ -28,6 +28,9 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapUpdates(Path.Combine(dataDir, "update"));
+            app.MapAccounts();
+            app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
             app.MapGitHub(Path.Combine(dataDir, "github"));
             return app;
         }
