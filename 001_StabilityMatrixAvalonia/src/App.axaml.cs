@@ -12,13 +12,16 @@ using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
+using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Avalonia.Views.Inference;
+using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
 using StabilityMatrix.Core.Updater;
 
@@ -194,6 +197,22 @@ public partial class App : Application
         services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
         services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
         services.AddTransient<ConfirmBulkDownloadDialog>();
+        // Package manager: packages, GitHub, install steps
+        services.AddSingleton(_ => new GithubApiClient());
+        services.AddSingleton<IPackageFactory, PackageFactory>();
+        services.AddSingleton<PackageInstaller>();
+        services.AddSingleton<PackageManagerViewModel>();
+        services.AddSingleton<PackageManagerPage>();
+        services.AddSingleton<MainPackageManagerViewModel>();
+        services.AddSingleton<MainPackageManagerView>();
+        services.AddTransient<PackageCardViewModel>();
+        services.AddTransient<PackageInstallBrowserViewModel>();
+        services.AddSingleton<PackageInstallBrowserView>();
+        services.AddTransient<PackageInstallDetailView>();
+        services.AddTransient<PackageImportViewModel>();
+        services.AddTransient<PackageImportDialog>();
+        services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
+        services.AddTransient<ConfirmPackageDeleteDialog>();
         return services;
     }
 }

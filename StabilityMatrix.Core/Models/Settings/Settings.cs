@@ -68,4 +68,10 @@ public class Settings : ObservableObject
     /// The ComfyUI server that inference connects to; unset, the SM_COMFYUI_URL variable or ComfyUI's default.
     /// </summary>
     public string? InferenceComfyUrl { get; set; }
+
+    // Package manager
+
+    public List<InstalledPackage> InstalledPackages { get; set; } = [];
+
+    public Guid? ActiveInstalledPackageId { get; set; }
 }
