@@ -58,6 +58,8 @@ public partial class App : Application
             {
                 if (!settingsManager.IsLibraryDirSet)
                     await SelectDataDirectory(desktop);
+                if (settingsManager.IsLibraryDirSet && settingsManager.Settings.InstalledPackages.Count == 0 && !settingsManager.LibraryDir.JoinFile("settings.json").Exists)
+                    await OfferFirstPackage(settingsManager);
                 if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
                     await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
             };
@@ -81,6 +83,29 @@ public partial class App : Application
 
         if (!viewModel.IsPortableMode)
             await File.WriteAllTextAsync(SettingsManager.LibraryDirChoiceFile, viewModel.SelectedDirectory);
+    }
+
+    /// <summary>
+    /// First start in a new data folder: offers a package to install, and once one is installed
+    /// the recommended models; the saved settings mark the folder as set up, also when skipped.
+    /// </summary>
+    private static async Task OfferFirstPackage(ISettingsManager settingsManager)
+    {
+        var chooser = Services.GetRequiredService<NewOneClickInstallViewModel>();
+        if (await chooser.GetDialog().ShowAsync() == FAContentDialogResult.Primary && chooser.ChosenPackage is { } package)
+        {
+            var installer = Services.GetRequiredService<OneClickInstallViewModel>();
+            installer.SelectedPackage = package;
+            var dialog = installer.GetDialog();
+            dialog.Opened += (_, _) => installer.InstallCommand.Execute(null);
+            if (await dialog.ShowAsync() == FAContentDialogResult.Primary)
+            {
+                var models = Services.GetRequiredService<RecommendedModelsViewModel>();
+                if (await models.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
+                    _ = models.DownloadSelectedAsync();
+            }
+        }
+        settingsManager.Transaction(_ => { });
     }
 
     /// <summary>
@@ -213,6 +238,13 @@ public partial class App : Application
         services.AddTransient<PackageImportDialog>();
         services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
         services.AddTransient<ConfirmPackageDeleteDialog>();
+        // First start: one-click install of a package and the recommended models
+        services.AddTransient<NewOneClickInstallViewModel>();
+        services.AddTransient<NewOneClickInstallDialog>();
+        services.AddTransient<OneClickInstallViewModel>();
+        services.AddTransient<OneClickInstallDialog>();
+        services.AddTransient<RecommendedModelsViewModel>();
+        services.AddTransient<RecommendedModelsDialog>();
         return services;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -38,14 +39,13 @@ public partial class NewOneClickInstallDialog : UserControlBase
 
         // Only a ComfyUI package anchors the tip; with no ComfyUI in the shown list the tip stays
         // closed and has no target.
-        var inferencePackage = PackagesRepeater?.ItemsSource?.Cast<BasePackage>().FirstOrDefault(p => p is ComfyUI);
+        var packages = PackagesRepeater?.ItemsSource as IEnumerable;
+        var inferencePackage = packages?.Cast<BasePackage>().FirstOrDefault(p => p is ComfyUI);
         if (inferencePackage is not null)
         {
             // TryGetElement returns null when the ComfyUI card is not realized yet, leaving the
             // tip untargeted.
-            inferenceTip.Target = PackagesRepeater?.TryGetElement(
-                PackagesRepeater.ItemsSource?.IndexOf(inferencePackage) ?? 0
-            );
+            inferenceTip.Target = PackagesRepeater?.TryGetElement(packages!.IndexOf(inferencePackage));
             inferenceTip.IsOpen = true;
             inferenceTip.CloseButtonCommand = null;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Core.Models.Packages;
@@ -16,11 +15,6 @@ public partial class OneClickInstallDialog : UserControl
     public OneClickInstallDialog()
     {
         InitializeComponent();
-    }
-
-    protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
-    {
-        base.OnApplyTemplate(e);
     }
 
     /// <summary>
