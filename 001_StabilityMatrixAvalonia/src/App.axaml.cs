@@ -58,8 +58,7 @@ public partial class App : Application
             {
                 if (!settingsManager.IsLibraryDirSet)
                     await SelectDataDirectory(desktop);
-                if (settingsManager.IsLibraryDirSet && settingsManager.Settings.InstalledPackages.Count == 0 && !settingsManager.LibraryDir.JoinFile("settings.json").Exists)
-                    await OfferFirstPackage(settingsManager);
+                await OfferFirstPackage(Services);
                 if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
                     await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
             };
@@ -86,22 +85,27 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// First start in a new data folder: offers a package to install, and once one is installed
-    /// the recommended models; the saved settings mark the folder as set up, also when skipped.
+    /// First start in a new data folder (no settings saved, no package): offers a package to
+    /// install, and once one is installed the recommended models; the settings then saved mark the
+    /// folder as set up, also when skipped.
     /// </summary>
-    private static async Task OfferFirstPackage(ISettingsManager settingsManager)
+    public static async Task OfferFirstPackage(IServiceProvider services, TopLevel? owner = null)
     {
-        var chooser = Services.GetRequiredService<NewOneClickInstallViewModel>();
-        if (await chooser.GetDialog().ShowAsync() == FAContentDialogResult.Primary && chooser.ChosenPackage is { } package)
+        var settingsManager = services.GetRequiredService<ISettingsManager>();
+        if (!settingsManager.IsLibraryDirSet || settingsManager.Settings.InstalledPackages.Count > 0 || settingsManager.LibraryDir.JoinFile("settings.json").Exists)
+            return;
+        owner ??= MainWindow!;
+        var chooser = services.GetRequiredService<NewOneClickInstallViewModel>();
+        if (await chooser.GetDialog().ShowAsync(owner) == FAContentDialogResult.Primary && chooser.ChosenPackage is { } package)
         {
-            var installer = Services.GetRequiredService<OneClickInstallViewModel>();
+            var installer = services.GetRequiredService<OneClickInstallViewModel>();
             installer.SelectedPackage = package;
             var dialog = installer.GetDialog();
             dialog.Opened += (_, _) => installer.InstallCommand.Execute(null);
-            if (await dialog.ShowAsync() == FAContentDialogResult.Primary)
+            if (await dialog.ShowAsync(owner) == FAContentDialogResult.Primary)
             {
-                var models = Services.GetRequiredService<RecommendedModelsViewModel>();
-                if (await models.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
+                var models = services.GetRequiredService<RecommendedModelsViewModel>();
+                if (await models.GetDialog().ShowAsync(owner) == FAContentDialogResult.Primary)
                     _ = models.DownloadSelectedAsync();
             }
         }
