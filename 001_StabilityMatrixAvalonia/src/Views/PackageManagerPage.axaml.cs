@@ -7,7 +7,7 @@ namespace StabilityMatrix.Avalonia.Views;
 
 /// <summary>
 /// The package manager's frame: the installed packages, and the install pages opened over them.
-/// Back goes back within the frame first.
+/// The shell's Back goes back within the frame first.
 /// </summary>
 public partial class PackageManagerPage : UserControlBase, IHandleNavigation
 {
@@ -30,6 +30,4 @@ public partial class PackageManagerPage : UserControlBase, IHandleNavigation
     }
 
     public bool GoBack() => navigationService.GoBack();
-
-    private void BackButton_OnClick(object? sender, global::Avalonia.Interactivity.RoutedEventArgs e) => GoBack();
 }

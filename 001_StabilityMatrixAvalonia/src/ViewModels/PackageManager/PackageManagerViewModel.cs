@@ -14,7 +14,7 @@ public class PackageManagerViewModel(MainPackageManagerViewModel mainPackageMana
 {
     public override string Title => "Packages";
 
-    public override FAIconSource IconSource => new FASymbolIconSource { Symbol = FASymbol.Folder };
+    public override FAIconSource IconSource => new FASymbolIconSource { Symbol = FASymbol.AllApps };
 
     public MainPackageManagerViewModel MainPackageManager { get; } = mainPackageManager;
 }
