@@ -1,4 +1,4 @@
-// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB): serves the sample data in data/ on 127.0.0.1.
+// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB, PyPI): serves the sample data in data/ on 127.0.0.1.
 using ModelSites;
 
 ModelSitesServer.Create(args).Run();
@@ -28,6 +28,7 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapPyPi(Path.Combine(dataDir, "pypi"));
             return app;
         }
     }
