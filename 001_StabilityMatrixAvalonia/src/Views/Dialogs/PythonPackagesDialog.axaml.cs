@@ -6,7 +6,7 @@ public partial class PythonPackagesDialog : UserControlBase
 {
     public PythonPackagesDialog()
     {
-        // Loads the XAML layout; its compiled bindings expect a PythonPackagesDialogViewModel.
+        // Loads the XAML layout; its compiled bindings expect a PythonPackagesViewModel.
         InitializeComponent();
     }
 }
