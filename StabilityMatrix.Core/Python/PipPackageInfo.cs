@@ -12,8 +12,10 @@ public record PipPackageInfo(
 )
 {
     /// <summary>
-    /// The packages of `pip list --format=json` output.
+    /// The packages of `pip list --format=json` output (its JSON line; warnings may stand around it).
     /// </summary>
-    public static IReadOnlyList<PipPackageInfo> ParseList(string json) =>
-        JsonSerializer.Deserialize<List<PipPackageInfo>>(json) ?? [];
+    public static IReadOnlyList<PipPackageInfo> ParseList(string output) =>
+        JsonSerializer.Deserialize<List<PipPackageInfo>>(
+            output.Split('\n').FirstOrDefault(line => line.TrimStart().StartsWith('[')) ?? "[]"
+        ) ?? [];
 }
