@@ -111,6 +111,12 @@ public partial class App : Application
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
         services.AddSingleton<PackageInstaller>();
+        // Python environment dialogs of an installed package
+        services.AddSingleton(_ => new PyPiApiClient());
+        services.AddTransient<PythonPackagesViewModel>();
+        services.AddTransient<PythonPackagesDialog>();
+        services.AddTransient<PythonPackageSpecifiersViewModel>();
+        services.AddTransient<PythonPackageSpecifiersDialog>();
         return services;
     }
 }

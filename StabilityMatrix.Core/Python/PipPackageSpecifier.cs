@@ -24,6 +24,39 @@ public partial record PipPackageSpecifier(string Name, string? Constraint = null
             ? SeparatorsRegex().Replace(match.Groups[1].Value, "-").ToLowerInvariant()
             : null;
 
+    /// <summary>
+    /// pip install's arguments for requirement lines (as in requirements.txt) with the package's
+    /// overrides applied: an Update replaces its package's requirement (or adds it), a Remove drops it.
+    /// Option lines ("--extra-index-url URL") stay as arguments; comments and blank lines go.
+    /// </summary>
+    public static List<string> ApplyOverrides(
+        IEnumerable<string> requirements,
+        IEnumerable<PipPackageSpecifierOverride> overrides
+    )
+    {
+        var active = overrides
+            .Where(o => o.Action != PipPackageSpecifierOverrideAction.None && !string.IsNullOrWhiteSpace(o.Name))
+            .ToList();
+        var overridden = active.Select(o => NormalizedName(o.Name!)).ToHashSet();
+        var arguments = new List<string>();
+        foreach (var line in requirements.Select(l => CommentRegex().Replace(l, "").Trim()).Where(l => l.Length > 0))
+        {
+            if (line.StartsWith('-'))
+                arguments.AddRange(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            else if (!overridden.Contains(NormalizedName(line)))
+                arguments.Add(line);
+        }
+        arguments.AddRange(
+            active
+                .Where(o => o.Action == PipPackageSpecifierOverrideAction.Update)
+                .Select(o => new PipPackageSpecifier(o.Name!.Trim(), o.Constraint, o.Version?.Trim()).ToString())
+        );
+        return arguments;
+    }
+
+    [GeneratedRegex(@"(^|\s)#.*$")]
+    private static partial Regex CommentRegex();
+
     [GeneratedRegex(@"^\s*([A-Za-z0-9][A-Za-z0-9._-]*)")]
     private static partial Regex NameRegex();
 

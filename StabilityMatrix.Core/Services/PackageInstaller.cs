@@ -1,3 +1,4 @@
+using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.FileInterfaces;
 using StabilityMatrix.Core.Models.Packages;
@@ -10,7 +11,7 @@ namespace StabilityMatrix.Core.Services;
 /// Installs packages into the data folder's Packages folder, imports existing folders as packages
 /// and deletes them, keeping the installed-package records in the settings.
 /// </summary>
-public class PackageInstaller(ISettingsManager settingsManager)
+public class PackageInstaller(ISettingsManager settingsManager, PyPiApiClient? pyPiApiClient = null)
 {
     public DirectoryPath PackagesDir => settingsManager.LibraryDir.JoinDir("Packages");
 
@@ -46,7 +47,9 @@ public class PackageInstaller(ISettingsManager settingsManager)
         try
         {
             await package.DownloadPackage(location, version, progress, cancellationToken).ConfigureAwait(false);
-            await package.InstallPackage(location, progress, onOutput, cancellationToken).ConfigureAwait(false);
+            await package
+                .InstallPackage(location, progress, onOutput, cancellationToken, installedPackage.PipOverrides, (pyPiApiClient ?? new()).PipIndexArgs)
+                .ConfigureAwait(false);
             progress?.Report(new ProgressReport(0, 0, "Linking the shared model folders"));
             package.SetupModelFolders(location, ModelsDir, sharedFolderMethod);
         }

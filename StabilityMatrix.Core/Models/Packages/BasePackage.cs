@@ -121,22 +121,31 @@ public class BasePackage
 
     /// <summary>
     /// Makes its Python environment (venv in its folder) and installs its requirements with pip,
-    /// from no index: the requirements must be at hand (standard library only, or local files).
+    /// the package's pip overrides applied, from no index: the requirements must be at hand
+    /// (standard library only, or local files), or on the find-links page that indexArgs name.
     /// </summary>
     public async Task InstallPackage(
         DirectoryPath installLocation,
         IProgress<ProgressReport>? progress = null,
         Action<string>? onOutput = null,
-        CancellationToken cancellationToken = default
+        CancellationToken cancellationToken = default,
+        IReadOnlyList<PipPackageSpecifierOverride>? pipOverrides = null,
+        IReadOnlyList<string>? indexArgs = null
     )
     {
         var venv = new PyVenvRunner(installLocation.JoinDir("venv"));
         progress?.Report(new ProgressReport(0, 0, "Creating the Python environment"));
         await venv.Setup(onOutput, cancellationToken).ConfigureAwait(false);
-        if (installLocation.JoinFile(RequirementsFile).Exists)
+        var requirementsFile = installLocation.JoinFile(RequirementsFile);
+        var requirements = PipPackageSpecifier.ApplyOverrides(
+            requirementsFile.Exists ? await File.ReadAllLinesAsync(requirementsFile, cancellationToken).ConfigureAwait(false) : [],
+            pipOverrides ?? []
+        );
+        if (requirements.Count > 0)
         {
             progress?.Report(new ProgressReport(0, 0, "Installing the requirements"));
-            await venv.PipInstall(["--no-index", "-r", RequirementsFile], installLocation, onOutput, cancellationToken).ConfigureAwait(false);
+            await venv.PipInstall([.. indexArgs is { Count: > 0 } ? indexArgs : ["--no-index"], .. requirements], installLocation, onOutput, cancellationToken)
+                .ConfigureAwait(false);
         }
     }
 
