@@ -13,6 +13,11 @@ namespace StabilityMatrix.Core.Services;
 /// </summary>
 public class PackageInstaller(ISettingsManager settingsManager, PyPiApiClient? pyPiApiClient = null)
 {
+    /// <summary>
+    /// Raised after a package is installed, imported or deleted.
+    /// </summary>
+    public event EventHandler? InstalledPackagesChanged;
+
     public DirectoryPath PackagesDir => settingsManager.LibraryDir.JoinDir("Packages");
 
     public DirectoryPath ModelsDir => settingsManager.LibraryDir.JoinDir("Models");
@@ -62,6 +67,7 @@ public class PackageInstaller(ISettingsManager settingsManager, PyPiApiClient? p
 
         settingsManager.Transaction(s => s.InstalledPackages.Add(installedPackage));
         progress?.Report(new ProgressReport(1, 1, "Installed"));
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
         return installedPackage;
     }
 
@@ -76,6 +82,7 @@ public class PackageInstaller(ISettingsManager settingsManager, PyPiApiClient? p
         installedPackage.LibraryPath = Path.GetRelativePath(settingsManager.LibraryDir, folder);
         installedPackage.FullPath = folder.FullPath;
         settingsManager.Transaction(s => s.InstalledPackages.Add(installedPackage));
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
         return installedPackage;
     }
 
@@ -91,6 +98,7 @@ public class PackageInstaller(ISettingsManager settingsManager, PyPiApiClient? p
             if (s.ActiveInstalledPackageId == installedPackage.Id)
                 s.ActiveInstalledPackageId = null;
         });
+        InstalledPackagesChanged?.Invoke(this, EventArgs.Empty);
     }
 
     private static void DeleteFolder(DirectoryInfo folder)
