@@ -184,7 +184,6 @@ public partial class PythonPackagesViewModel(PyPiApiClient pyPiApiClient, INotif
     {
         var dialog = base.GetDialog();
         dialog.CloseButtonText = Resources.Action_Close;
-        dialog.Resources["ContentDialogMaxWidth"] = 1000.0;
         return dialog;
     }
 }

@@ -1,11 +1,14 @@
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Models.FileInterfaces;
 using StabilityMatrix.Core.Models.Packages;
+using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.PackageManager;
 
@@ -37,4 +40,27 @@ public partial class PackageCardViewModel(IPackageFactory packageFactory, IServi
     [RelayCommand]
     private Task OpenFolder() =>
         App.MainWindow?.Launcher.LaunchDirectoryInfoAsync(new DirectoryInfo(Package!.FullPath)) ?? Task.CompletedTask;
+
+    /// <summary>
+    /// The packages of its Python environment (its venv folder).
+    /// </summary>
+    [RelayCommand]
+    private async Task ShowPythonPackages()
+    {
+        var dialog = serviceProvider.GetRequiredService<PythonPackagesViewModel>();
+        dialog.VenvPath = new DirectoryPath(Package!.FullPath).JoinDir("venv");
+        await dialog.GetDialog().ShowAsync();
+    }
+
+    /// <summary>
+    /// Edits its pip overrides; Save keeps them with the installed package.
+    /// </summary>
+    [RelayCommand]
+    private async Task ShowPipOverrides()
+    {
+        var dialog = serviceProvider.GetRequiredService<PythonPackageSpecifiersViewModel>();
+        dialog.LoadSpecifiers(Package!.PipOverrides);
+        if (await dialog.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
+            serviceProvider.GetRequiredService<ISettingsManager>().Transaction(_ => Package.PipOverrides = dialog.GetSpecifiers());
+    }
 }
