@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace StabilityMatrix.Avalonia.Controls;
 
 /// <summary>
-/// A link button: a click opens its NavigateUri through the window's launcher. Looks like Avalonia's HyperlinkButton.
+/// A button drawn as a link, styled as Avalonia's hyperlink button.
 /// </summary>
 public class HyperlinkIconButton : HyperlinkButton
 {
