@@ -1,4 +1,4 @@
-// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB): serves the sample data in data/ on 127.0.0.1.
+// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB, GitHub, PyPI): serves the sample data in data/ on 127.0.0.1.
 using ModelSites;
 
 ModelSitesServer.Create(args).Run();
@@ -32,6 +32,8 @@ namespace ModelSites
             app.MapAccounts();
             app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
             app.MapCivitAi(Path.Combine(dataDir, "civitai"));
+            app.MapGitHub(Path.Combine(dataDir, "github"));
+            app.MapPyPi(Path.Combine(dataDir, "pypi"));
             return app;
         }
     }
