@@ -5,15 +5,19 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
 using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
@@ -150,6 +154,49 @@ public partial class App : Application
         services.AddTransient<ConfirmDeleteDialog>();
         services.AddSingleton<SafetensorMetadataViewModel>();
         services.AddTransient<SafetensorMetadataDialog>();
+        // Inference: the ComfyUI connection, the prompt queue, the inference page and its tabs
+        services.AddSingleton<IInferenceClientManager, InferenceClientManager>();
+        services.AddSingleton(typeof(IServiceManager<>), typeof(ServiceManager<>));
+        services.AddSingleton<IPromptQueueService, PromptQueueService>();
+        services.AddSingleton<InferenceViewModel>();
+        services.AddSingleton<InferencePage>();
+        services.AddTransient<InferenceProjectTypePickerViewModel>();
+        services.AddTransient<InferenceProjectTypePickerDialog>();
+        services.AddTransient<InferenceConnectionHelpViewModel>();
+        services.AddTransient<InferenceConnectionHelpDialog>();
+        services.AddScoped<InferenceImageToImageViewModel>();
+        services.AddScoped<InferenceImageUpscaleViewModel>();
+        services.AddScoped<InferenceTextToVideoViewModel>();
+        services.AddScoped<InferenceImageToVideoViewModel>();
+        services.AddTransient<InferenceImageToImageView>();
+        services.AddTransient<InferenceImageUpscaleView>();
+        services.AddTransient<InferenceTextToVideoView>();
+        services.AddTransient<InferenceImageToVideoView>();
+        services.AddTransient<ImageGalleryCardViewModel>();
+        services.AddTransient<ImageFolderCardViewModel>();
+        services.AddTransient<SelectImageCardViewModel>();
+        services.AddTransient<PromptCardViewModel>();
+        services.AddTransient<ModelCardViewModel>();
+        services.AddTransient<SamplerCardViewModel>();
+        services.AddTransient<SeedCardViewModel>();
+        services.AddTransient<UpscalerCardViewModel>();
+        services.AddTransient<VideoOutputSettingsCardViewModel>();
+        services.AddTransient<StackCard>();
+        services.AddTransient<SelectImageCard>();
+        services.AddTransient<PromptCard>();
+        services.AddTransient<ImageGalleryCard>();
+        services.AddTransient<ImageFolderCard>();
+        services.AddTransient<IPAdapterCardViewModel>();
+        services.AddTransient<LayerDiffuseCardViewModel>();
+        services.AddTransient<IPAdapterCard>();
+        services.AddTransient<LayerDiffuseCard>();
+        // CivitAI model details page and bulk download dialog
+        services.AddSingleton(_ => new CivitApiClient());
+        services.AddTransient<CivitDetailsPageViewModel>();
+        services.AddTransient<CivitDetailsPage>();
+        services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
+        services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
+        services.AddTransient<ConfirmBulkDownloadDialog>();
         // Package manager: packages, GitHub, install steps
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
@@ -166,6 +213,12 @@ public partial class App : Application
         services.AddTransient<PackageImportDialog>();
         services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
         services.AddTransient<ConfirmPackageDeleteDialog>();
+        // Python environment dialogs of an installed package
+        services.AddSingleton(_ => new PyPiApiClient());
+        services.AddTransient<PythonPackagesViewModel>();
+        services.AddTransient<PythonPackagesDialog>();
+        services.AddTransient<PythonPackageSpecifiersViewModel>();
+        services.AddTransient<PythonPackageSpecifiersDialog>();
         return services;
     }
 }

@@ -62,6 +62,12 @@ public class Settings : ObservableObject
     /// The name of the connected account; null when none is connected.
     /// </summary>
     public string? AccountName { get; set; }
+    // Inference
+
+    /// <summary>
+    /// The ComfyUI server that inference connects to; unset, the SM_COMFYUI_URL variable or ComfyUI's default.
+    /// </summary>
+    public string? InferenceComfyUrl { get; set; }
 
     // Package manager
 

@@ -230,7 +230,7 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
     {
         if (model.ConnectedModelInfo is not { } info)
             return;
-        if (page.ConnectedModelActions is { } actions)
+        if (page.ConnectedModelActions is { } actions && info.Source == "CivitAI")
         {
             await actions.ShowConnectedModelAsync(model);
             return;
