@@ -89,6 +89,29 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     }
 
     /// <summary>
+    /// An output keeps the settings it was made with; the image folder card deletes it from the folder
+    /// and its list.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ImageFolderCard_ListsOutputsWithTheirSettings_DeleteRemovesTheFile()
+    {
+        var page = await ConnectedPage();
+        var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
+        tab.SelectImageCardViewModel.ImagePath = SourceImage;
+        tab.PromptCardViewModel.Prompt = "a red barn";
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+        var folder = tab.ImageFolderCardViewModel;
+        var image = folder.LocalImages.Single(i => i.AbsolutePath == tab.ImageGalleryCardViewModel.ImageSources[0].LocalFile!.FullPath);
+
+        Assert.Equal("a red barn", image.GenerationParameters?.PositivePrompt);
+        Assert.Equal(tab.SeedCardViewModel.Seed, image.GenerationParameters?.Seed);
+        await folder.ImageClickCommand.ExecuteAsync(image);
+        await folder.ImageDeleteCommand.ExecuteAsync(image);
+        Assert.False(File.Exists(image.AbsolutePath));
+        Assert.DoesNotContain(image, folder.LocalImages);
+    }
+
+    /// <summary>
     /// Two queued projects run one after the other; one whose model the server lacks is marked
     /// Failed; the queue file holds them as a fresh service reads it.
     /// </summary>

@@ -11,6 +11,7 @@ using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.FileInterfaces;
 using StabilityMatrix.Core.Services;
 
@@ -54,14 +55,26 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     public ImageFolderCardViewModel ImageFolderCardViewModel { get; }
 
     /// <summary>
-    /// What the output file names tell: the model, seed and size of the generation.
+    /// The settings a generation is made with, kept in its output images and told by their names.
     /// </summary>
-    protected record GenerationInfo(string ModelName, long Seed, int Width, int Height);
+    protected static GenerationParameters Parameters(string model, PromptCardViewModel prompt, SamplerCardViewModel sampler, SeedCardViewModel seed) =>
+        new()
+        {
+            ModelName = model,
+            PositivePrompt = prompt.Prompt,
+            NegativePrompt = prompt.NegativePrompt,
+            Seed = seed.Seed,
+            Steps = sampler.Steps,
+            CfgScale = sampler.CfgScale,
+            Sampler = sampler.SamplerName,
+            Width = sampler.Width,
+            Height = sampler.Height,
+        };
 
     /// <summary>
     /// Adds the tab's nodes to the graph (uploading its source image if it has one).
     /// </summary>
-    protected abstract Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken);
+    protected abstract Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken);
 
     /// <summary>
     /// Generates with the tab's settings; not connected, offers the connection help instead.
@@ -178,8 +191,11 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
             {
                 var file = NewOutputFile(info, Path.GetExtension(image.FileName));
                 await using (var stream = await client.GetImageStreamAsync(image, cancellationToken))
-                await using (var target = File.Create(file))
-                    await stream.CopyToAsync(target, cancellationToken);
+                using (var bytes = new MemoryStream())
+                {
+                    await stream.CopyToAsync(bytes, cancellationToken);
+                    await File.WriteAllBytesAsync(file, info.WriteToPng(bytes.ToArray()), cancellationToken);
+                }
                 outputs.Add(new ImageSource(file));
             }
 
@@ -196,14 +212,14 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     /// <summary>
     /// A new file in the output folder, named by the file name pattern of the inference settings.
     /// </summary>
-    private FilePath NewOutputFile(GenerationInfo info, string extension)
+    private FilePath NewOutputFile(GenerationParameters info, string extension)
     {
         var settingsManager = Services.GetRequiredService<ISettingsManager>();
         var now = DateTime.Now;
         var name = (settingsManager.Settings.InferenceOutputImageFileNameFormat ?? DefaultFileNameFormat)
             .Replace("{date}", now.ToString("yyyy-MM-dd"))
             .Replace("{time}", now.ToString("HH-mm-ss"))
-            .Replace("{model_name}", Path.GetFileNameWithoutExtension(info.ModelName))
+            .Replace("{model_name}", Path.GetFileNameWithoutExtension(info.ModelName ?? ""))
             .Replace("{seed}", info.Seed.ToString())
             .Replace("{width}", info.Width.ToString())
             .Replace("{height}", info.Height.ToString());

@@ -5,6 +5,7 @@ using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -44,7 +45,7 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
 
     protected override void OnBeforeGeneration() => SeedCardViewModel.GenerateNewSeed();
 
-    protected override async Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
+    protected override async Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
     {
         var image = await UploadImageAsync(client, SelectImageCardViewModel, cancellationToken);
         var model = ModelCardViewModel.RequireModelName();
@@ -54,6 +55,6 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
         var sampled = AddSampler(graph, checkpoint, latent, PromptCardViewModel, SamplerCardViewModel, SeedCardViewModel);
         var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
         graph.Add("SaveImage", new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Inference" });
-        return new GenerationInfo(model, SeedCardViewModel.Seed, SamplerCardViewModel.Width, SamplerCardViewModel.Height);
+        return Parameters(model, PromptCardViewModel, SamplerCardViewModel, SeedCardViewModel);
     }
 }

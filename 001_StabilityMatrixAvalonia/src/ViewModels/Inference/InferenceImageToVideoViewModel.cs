@@ -6,6 +6,7 @@ using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
 using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -47,7 +48,7 @@ public class InferenceImageToVideoViewModel : InferenceGenerationViewModelBase
 
     protected override void OnBeforeGeneration() => SeedCardViewModel.GenerateNewSeed();
 
-    protected override async Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
+    protected override async Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
     {
         var image = await UploadImageAsync(client, SelectImageCardViewModel, cancellationToken);
         var model = ModelCardViewModel.RequireModelName();
@@ -71,6 +72,6 @@ public class InferenceImageToVideoViewModel : InferenceGenerationViewModelBase
             "SaveAnimatedPNG",
             new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Video", ["fps"] = VideoOutputSettingsCardViewModel.Fps }
         );
-        return new GenerationInfo(model, SeedCardViewModel.Seed, sampler.Width, sampler.Height);
+        return Parameters(model, PromptCardViewModel, sampler, SeedCardViewModel);
     }
 }

@@ -6,6 +6,7 @@ using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -29,7 +30,7 @@ public class InferenceImageUpscaleViewModel : InferenceGenerationViewModelBase
 
     public SelectImageCardViewModel SelectImageCardViewModel { get; }
 
-    protected override async Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
+    protected override async Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
     {
         var image = await UploadImageAsync(client, SelectImageCardViewModel, cancellationToken);
         var upscaler =
@@ -55,6 +56,6 @@ public class InferenceImageUpscaleViewModel : InferenceGenerationViewModelBase
             );
         }
         graph.Add("SaveImage", new JsonObject { ["images"] = ComfyGraph.Link(upscaled), ["filename_prefix"] = "Upscale" });
-        return new GenerationInfo(upscaler, 0, 0, 0);
+        return new GenerationParameters { ModelName = upscaler };
     }
 }

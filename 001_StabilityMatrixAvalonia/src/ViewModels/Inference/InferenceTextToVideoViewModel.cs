@@ -6,6 +6,7 @@ using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
 using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Inference;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -43,7 +44,7 @@ public class InferenceTextToVideoViewModel : InferenceGenerationViewModelBase
 
     protected override void OnBeforeGeneration() => SeedCardViewModel.GenerateNewSeed();
 
-    protected override Task<GenerationInfo> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
+    protected override Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
     {
         var model = ModelCardViewModel.RequireModelName();
         var sampler = SamplerCardViewModel;
@@ -58,6 +59,6 @@ public class InferenceTextToVideoViewModel : InferenceGenerationViewModelBase
             "SaveAnimatedPNG",
             new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Video", ["fps"] = VideoOutputSettingsCardViewModel.Fps }
         );
-        return Task.FromResult(new GenerationInfo(model, SeedCardViewModel.Seed, sampler.Width, sampler.Height));
+        return Task.FromResult(Parameters(model, PromptCardViewModel, sampler, SeedCardViewModel));
     }
 }
