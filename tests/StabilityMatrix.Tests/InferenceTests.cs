@@ -1,5 +1,8 @@
 using System.Buffers.Binary;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
 using ComfyUI;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -10,7 +13,9 @@ using StabilityMatrix.Avalonia.Models.Inference;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Tests;
@@ -153,6 +158,27 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         await Until(() => reloaded.Items.Count == 3);
         Assert.Equal(items.Select(i => (i.Id, i.Status, i.ProjectType)), reloaded.Items.Select(i => (i.Id, i.Status, i.ProjectType)));
         Assert.Equal(32, reloaded.Items[0].Project.State!["SamplerCardViewModel"]!["Width"]!.GetValue<int>());
+    }
+
+    /// <summary>
+    /// The new tab picker lists the four project types; a card's button picks its type and closes it.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ProjectTypePicker_CardPicksItsTypeAndCloses()
+    {
+        var picker = App.Services.GetRequiredService<InferenceProjectTypePickerViewModel>();
+        var window = new Window { Width = 1280, Height = 900 };
+        window.Show();
+        var shown = picker.GetDialog().ShowAsync(window);
+        await Until(() => { window.UpdateLayout(); return window.GetVisualDescendants().OfType<InferenceProjectTypePickerDialog>().Any(); });
+
+        var cards = window.GetVisualDescendants().OfType<Button>().Where(b => b.DataContext is InferenceProjectTypeInfo).ToList();
+        Assert.Equal(Enum.GetValues<InferenceProjectType>(), cards.Select(b => ((InferenceProjectTypeInfo)b.DataContext!).ProjectType));
+        cards[2].Command!.Execute(cards[2].CommandParameter);
+
+        Assert.Equal(FAContentDialogResult.Primary, await shown);
+        Assert.Equal(InferenceProjectType.TextToVideo, picker.SelectedProjectType);
+        window.Close();
     }
 
     /// <summary>
