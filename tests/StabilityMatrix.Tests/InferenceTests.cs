@@ -79,7 +79,7 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         var page = await ConnectedPage();
         var tab = page.AddTab(type);
         foreach (var card in tab.StackCardViewModel.Cards.OfType<SamplerCardViewModel>())
-            (card.Width, card.Height, card.Steps) = (64, 48, 3);
+            (card.SelectedDimension, card.Steps) = ("64 x 48", 3); // a favourite size sets both boxes
         if (tab.GetType().GetProperty(nameof(InferenceImageToImageViewModel.SelectImageCardViewModel))?.GetValue(tab) is SelectImageCardViewModel select)
             select.ImagePath = SourceImage;
 

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
@@ -8,8 +9,29 @@ namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 /// The sampler's settings: steps, CFG, sampler and scheduler, and (as the tab needs) the size and
 /// the denoise strength.
 /// </summary>
-public partial class SamplerCardViewModel(IInferenceClientManager clientManager) : LoadableViewModelBase
+public partial class SamplerCardViewModel(IInferenceClientManager clientManager, ISettingsManager settingsManager) : LoadableViewModelBase
 {
+    /// <summary>
+    /// How much the size boxes step, and the favourite sizes, as the inference settings keep them.
+    /// </summary>
+    public int DimensionStepChange => settingsManager.Settings.InferenceDimensionStepChange;
+
+    public IReadOnlyList<string> SavedDimensions => settingsManager.Settings.SavedInferenceDimensions;
+
+    /// <summary>
+    /// A favourite size ("width x height") chosen from the list sets both boxes.
+    /// </summary>
+    [property: System.Text.Json.Serialization.JsonIgnore]
+    [ObservableProperty]
+    private string? selectedDimension;
+
+    partial void OnSelectedDimensionChanged(string? value)
+    {
+        var parts = value?.Split('x', StringSplitOptions.TrimEntries);
+        if (parts is [var w, var h] && int.TryParse(w, out var newWidth) && int.TryParse(h, out var newHeight))
+            (Width, Height) = (newWidth, newHeight);
+    }
+
     [System.Text.Json.Serialization.JsonIgnore]
     public IInferenceClientManager ClientManager { get; } = clientManager;
 
