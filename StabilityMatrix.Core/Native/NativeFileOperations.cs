@@ -17,4 +17,38 @@ public static class NativeFileOperations
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share"),
             "Trash"
         );
+
+    /// <summary>
+    /// Moves the file to the recycle bin: Windows' through its shell, the macOS Trash folder, or
+    /// the freedesktop.org home trash with its .trashinfo record.
+    /// </summary>
+    public static void MoveToRecycleBin(string path)
+    {
+        if (OperatingSystem.IsWindows())
+        {
+            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(
+                path,
+                Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs,
+                Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin
+            );
+            return;
+        }
+
+        var trash = OperatingSystem.IsMacOS()
+            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".Trash")
+            : Path.Combine(LinuxTrashDir, "files");
+        Directory.CreateDirectory(trash);
+        var name = Path.GetFileName(path);
+        for (var i = 1; File.Exists(Path.Combine(trash, name)); i++)
+            name = $"{Path.GetFileNameWithoutExtension(path)}.{i}{Path.GetExtension(path)}";
+        if (!OperatingSystem.IsMacOS())
+        {
+            var info = Directory.CreateDirectory(Path.Combine(LinuxTrashDir, "info")).FullName;
+            File.WriteAllText(
+                Path.Combine(info, name + ".trashinfo"),
+                $"[Trash Info]\nPath={Uri.EscapeDataString(Path.GetFullPath(path)).Replace("%2F", "/")}\nDeletionDate={DateTime.Now:yyyy-MM-ddTHH:mm:ss}\n"
+            );
+        }
+        File.Move(path, Path.Combine(trash, name));
+    }
 }

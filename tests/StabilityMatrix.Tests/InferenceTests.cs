@@ -101,6 +101,8 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     public async Task ImageFolderCard_ListsOutputsWithTheirSettings_DeleteRemovesTheFile()
     {
         var page = await ConnectedPage();
+        // Deleted for good: the tests leave the home folder's trash alone.
+        App.Services.GetRequiredService<ISettingsManager>().Transaction(s => s.IsInferenceImageBrowserUseRecycleBinForDelete = false);
         var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
         tab.SelectImageCardViewModel.ImagePath = SourceImage;
         tab.PromptCardViewModel.Prompt = "a red barn";

@@ -5,14 +5,17 @@ using Avalonia.Platform.Storage;
 using SkiaSharp;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Core.Models.Database;
+using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.Helpers;
 
 /// <summary>
 /// An image file's actions through the main window: its clipboard, launcher and save picker.
 /// </summary>
-public class LocalImageFileHandler(INotificationService notificationService) : ILocalImageFileHandler
+public class LocalImageFileHandler(INotificationService notificationService, ISettingsManager settingsManager) : ILocalImageFileHandler
 {
+    public bool UseRecycleBin => settingsManager.Settings.IsInferenceImageBrowserUseRecycleBinForDelete;
+
     public async Task CopyTextAsync(string text)
     {
         if (App.MainWindow?.Clipboard is { } clipboard)

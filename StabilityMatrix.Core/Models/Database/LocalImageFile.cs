@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
+using StabilityMatrix.Native;
 
 namespace StabilityMatrix.Core.Models.Database;
 
@@ -8,6 +9,11 @@ namespace StabilityMatrix.Core.Models.Database;
 /// </summary>
 public interface ILocalImageFileHandler
 {
+    /// <summary>
+    /// Whether deleting moves the file to the recycle bin (where there is one).
+    /// </summary>
+    bool UseRecycleBin { get; }
+
     Task CopyTextAsync(string text);
 
     Task CopyFileAsync(string path);
@@ -35,7 +41,10 @@ public partial class LocalImageFile(string absolutePath, ILocalImageFileHandler 
     [RelayCommand]
     private Task Delete()
     {
-        File.Delete(AbsolutePath);
+        if (handler.UseRecycleBin && NativeFileOperations.IsRecycleBinAvailable)
+            NativeFileOperations.MoveToRecycleBin(AbsolutePath);
+        else
+            File.Delete(AbsolutePath);
         return Task.CompletedTask;
     }
 

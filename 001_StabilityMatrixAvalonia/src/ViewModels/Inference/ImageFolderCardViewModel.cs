@@ -53,7 +53,7 @@ public partial class ImageFolderCardViewModel(
     /// </summary>
     public void Refresh()
     {
-        var handler = new LocalImageFileHandler(notificationService);
+        var handler = new LocalImageFileHandler(notificationService, settingsManager);
         var files = OutputDir.Exists ? Directory.EnumerateFiles(OutputDir, "*.png") : [];
         LocalImages.Load(
             files
