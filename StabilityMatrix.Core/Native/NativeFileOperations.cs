@@ -19,10 +19,10 @@ public static class NativeFileOperations
         );
 
     /// <summary>
-    /// Moves the file to the recycle bin: Windows' through its shell, the macOS Trash folder, or
-    /// the freedesktop.org home trash with its .trashinfo record.
+    /// Moves a file to the recycle bin: the shell's on Windows, ~/.Trash on macOS, and on Linux the
+    /// freedesktop.org home trash (the file in Trash/files, where it came from in Trash/info).
     /// </summary>
-    public static void MoveToRecycleBin(string path)
+    public static void MoveFileToRecycleBin(string path)
     {
         if (OperatingSystem.IsWindows())
         {
@@ -33,17 +33,17 @@ public static class NativeFileOperations
             );
             return;
         }
-
         var trash = OperatingSystem.IsMacOS()
             ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".Trash")
             : Path.Combine(LinuxTrashDir, "files");
         Directory.CreateDirectory(trash);
         var name = Path.GetFileName(path);
-        for (var i = 1; File.Exists(Path.Combine(trash, name)); i++)
+        for (var i = 2; File.Exists(Path.Combine(trash, name)) || Directory.Exists(Path.Combine(trash, name)); i++)
             name = $"{Path.GetFileNameWithoutExtension(path)}.{i}{Path.GetExtension(path)}";
         if (!OperatingSystem.IsMacOS())
         {
-            var info = Directory.CreateDirectory(Path.Combine(LinuxTrashDir, "info")).FullName;
+            var info = Path.Combine(LinuxTrashDir, "info");
+            Directory.CreateDirectory(info);
             File.WriteAllText(
                 Path.Combine(info, name + ".trashinfo"),
                 $"[Trash Info]\nPath={Uri.EscapeDataString(Path.GetFullPath(path)).Replace("%2F", "/")}\nDeletionDate={DateTime.Now:yyyy-MM-ddTHH:mm:ss}\n"

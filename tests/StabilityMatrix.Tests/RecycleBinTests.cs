@@ -15,7 +15,7 @@ public class RecycleBinTests
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         try
         {
-            NativeFileOperations.MoveToRecycleBin(file);
+            NativeFileOperations.MoveFileToRecycleBin(file);
         }
         finally
         {

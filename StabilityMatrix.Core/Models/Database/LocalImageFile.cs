@@ -42,7 +42,7 @@ public partial class LocalImageFile(string absolutePath, ILocalImageFileHandler 
     private Task Delete()
     {
         if (handler.UseRecycleBin && NativeFileOperations.IsRecycleBinAvailable)
-            NativeFileOperations.MoveToRecycleBin(AbsolutePath);
+            NativeFileOperations.MoveFileToRecycleBin(AbsolutePath);
         else
             File.Delete(AbsolutePath);
         return Task.CompletedTask;

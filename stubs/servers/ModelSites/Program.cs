@@ -28,6 +28,10 @@ namespace ModelSites
             var app = builder.Build();
             app.MapHuggingFace(Path.Combine(dataDir, "huggingface"));
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
+            app.MapUpdates(Path.Combine(dataDir, "update"));
+            app.MapAccounts();
+            app.MapCivArchive(Path.Combine(dataDir, "civarchive"));
+            app.MapCivitAi(Path.Combine(dataDir, "civitai"));
             return app;
         }
     }
