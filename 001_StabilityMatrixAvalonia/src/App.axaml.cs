@@ -242,6 +242,12 @@ public partial class App : Application
         services.AddTransient<PackageImportDialog>();
         services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
         services.AddTransient<ConfirmPackageDeleteDialog>();
+        // Python environment dialogs of an installed package
+        services.AddSingleton(_ => new PyPiApiClient());
+        services.AddTransient<PythonPackagesViewModel>();
+        services.AddTransient<PythonPackagesDialog>();
+        services.AddTransient<PythonPackageSpecifiersViewModel>();
+        services.AddTransient<PythonPackageSpecifiersDialog>();
         // First start: one-click install of a package and the recommended models
         services.AddTransient<NewOneClickInstallViewModel>();
         services.AddTransient<NewOneClickInstallDialog>();
