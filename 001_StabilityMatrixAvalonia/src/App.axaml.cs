@@ -15,6 +15,7 @@ using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
 using StabilityMatrix.Core.Updater;
 
@@ -128,6 +129,10 @@ public partial class App : Application
         services.AddTransient<UpdateDialog>();
         services.AddTransient<OAuthConnectViewModel>();
         services.AddTransient<OAuthConnectDialog>();
+        // Package manager: packages, GitHub, install steps
+        services.AddSingleton(_ => new GithubApiClient());
+        services.AddSingleton<IPackageFactory, PackageFactory>();
+        services.AddSingleton<PackageInstaller>();
         return services;
     }
 }

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Core.Models.Settings;
 
@@ -62,4 +63,10 @@ public class Settings : ObservableObject
     /// The name of the connected account; null when none is connected.
     /// </summary>
     public string? AccountName { get; set; }
+
+    // Package manager
+
+    public List<InstalledPackage> InstalledPackages { get; set; } = [];
+
+    public Guid? ActiveInstalledPackageId { get; set; }
 }

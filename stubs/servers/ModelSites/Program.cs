@@ -1,4 +1,4 @@
-// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB): serves the sample data in data/ on 127.0.0.1.
+// Stand-in for the model sites the program reads (HuggingFace, OpenModelDB, GitHub): serves the sample data in data/ on 127.0.0.1.
 using ModelSites;
 
 ModelSitesServer.Create(args).Run();
@@ -30,6 +30,7 @@ namespace ModelSites
             app.MapOpenModelDb(Path.Combine(dataDir, "openmodeldb"));
             app.MapUpdates(Path.Combine(dataDir, "update"));
             app.MapAccounts();
+            app.MapGitHub(Path.Combine(dataDir, "github"));
             return app;
         }
     }
