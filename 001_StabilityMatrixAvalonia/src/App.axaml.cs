@@ -9,13 +9,16 @@ using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models.Packages;
+using StabilityMatrix.Core.Models.Packages.Extensions;
 using StabilityMatrix.Core.Services;
 using StabilityMatrix.Core.Updater;
 
@@ -133,6 +136,12 @@ public partial class App : Application
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
         services.AddSingleton<PackageInstaller>();
+        // Package extensions: the extension browser and the workflow's required-nodes dialog
+        services.AddSingleton<PackageExtensionManager>(provider => new(provider.GetRequiredService<GithubApiClient>(), provider.GetRequiredService<ISettingsManager>()));
+        services.AddTransient<PackageExtensionBrowserViewModel>();
+        services.AddTransient<PackageExtensionBrowserView>();
+        services.AddTransient<WorkflowNodesDialogViewModel>();
+        services.AddTransient<WorkflowNodesDialog>();
         return services;
     }
 }

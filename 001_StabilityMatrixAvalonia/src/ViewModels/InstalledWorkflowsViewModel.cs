@@ -149,13 +149,17 @@ public partial class InstalledWorkflowsViewModel(ISettingsManager settingsManage
     private Task OpenDetails(InstalledWorkflow workflow) => EditMetadata(workflow);
 
     /// <summary>
-    /// Checking a workflow's custom nodes needs an installed ComfyUI package and the extension index,
-    /// which this program does not have yet (the nodes dialog is not built): the menu item stays disabled.
+    /// Shows the custom nodes the workflow needs, for an installed package, and installs the ticked ones.
     /// </summary>
-    [RelayCommand(CanExecute = nameof(CanCheckRequiredNodes))]
-    private void CheckRequiredNodes(InstalledWorkflow workflow) { }
-
-    private static bool CanCheckRequiredNodes(InstalledWorkflow workflow) => false;
+    [RelayCommand]
+    private async Task CheckRequiredNodes(InstalledWorkflow workflow)
+    {
+        var nodes = services.GetRequiredService<WorkflowNodesDialogViewModel>();
+        nodes.Workflow = workflow;
+        _ = nodes.LoadAsync();
+        if (await nodes.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
+            await nodes.InstallSelectedAsync();
+    }
 
     [RelayCommand]
     private Task OpenInExplorer(InstalledWorkflow workflow) => RevealAsync(workflow.FilePath.Directory!);

@@ -31,6 +31,7 @@ namespace ModelSites
             app.MapUpdates(Path.Combine(dataDir, "update"));
             app.MapAccounts();
             app.MapGitHub(Path.Combine(dataDir, "github"));
+            app.MapGitHubRawFiles(Path.Combine(dataDir, "github"));
             return app;
         }
     }

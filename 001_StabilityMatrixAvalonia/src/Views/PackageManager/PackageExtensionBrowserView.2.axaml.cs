@@ -16,8 +16,6 @@ using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.Models;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.PackageManager;
-using StabilityMatrix.Core.Extensions;
-using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models.Packages.Extensions;
 
 namespace StabilityMatrix.Avalonia.Views.PackageManager;
@@ -26,21 +24,21 @@ public partial class PackageExtensionBrowserView : UserControlBase
 {
     private static FileUriConverter CreateFileUriConverter() => new();
 
-    private static StandardUICommand CreateAddCommand(string commandPath) =>
+    private StandardUICommand CreateAddCommand(string commandPath) =>
         CreateUICommand(commandPath, "Add", "Add");
 
-    private static StandardUICommand CreateDeleteCommand(string commandPath) =>
+    private StandardUICommand CreateDeleteCommand(string commandPath) =>
         CreateUICommand(commandPath, "Delete", "Delete");
 
-    private static StandardUICommand CreateUICommand(string commandPath, string icon, string label)
+    private StandardUICommand CreateUICommand(string commandPath, string icon, string label)
     {
         var command = new StandardUICommand();
-        // Binds the command to a path on whatever DataContext the command ends up with, so the
-        // path is resolved at runtime and a wrong path fails silently rather than at compile time.
-        command.Bind(XamlUICommand.CommandProperty, new Binding(commandPath));
+        // The command is a resource, outside the visual tree, so it binds the path on this view's
+        // DataContext; a wrong path fails silently rather than at compile time.
+        command.Bind(XamlUICommand.CommandProperty, new Binding("DataContext." + commandPath) { Source = this });
         // Goes through the XAML icon converter so a plain symbol name like "Add" becomes an
         // IconSource; the cast and null-forgiving operator assume the name always converts.
-        command.IconSource = (IconSource)
+        command.IconSource = (FAIconSource)
             new IconSourceConverter().ConvertFrom(null!, CultureInfo.InvariantCulture, icon)!;
         command.Label = label;
         return command;

@@ -1,4 +1,3 @@
-using System.Reactive.Linq;
 using AsyncImageLoader;
 using Avalonia.Animation;
 using Avalonia.Collections;
@@ -15,6 +14,6 @@ namespace StabilityMatrix.Avalonia.Views.PackageManager;
 /// Holds no members of its own; behaviour comes from UserControlBase and the compiled bindings in
 /// markup.
 /// </summary>
-public class PackageExtensionBrowserView : UserControlBase
+public partial class PackageExtensionBrowserView : UserControlBase
 {
 }

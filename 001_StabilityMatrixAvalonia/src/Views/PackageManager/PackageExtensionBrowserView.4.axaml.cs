@@ -8,6 +8,8 @@ using Avalonia.Media;
 using Projektanker.Icons.Avalonia;
 using SpacedGridControl.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
+using StabilityMatrix.Avalonia.Models;
+using StabilityMatrix.Core.Models.Packages.Extensions;
 
 namespace StabilityMatrix.Avalonia.Views.PackageManager;
 
@@ -140,6 +142,77 @@ public partial class PackageExtensionBrowserView : UserControlBase
         // IsSelected that the card's click toggles.
         selectedCheckBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
 
+        return selectButton;
+    }
+
+    /// <summary>
+    /// Builds the card for one extension of the index: its title, author, description and page link,
+    /// with the same click-to-select shell as the installed card.
+    /// </summary>
+    private Control BuildAvailableExtensionCard(SelectableItem<PackageExtension> item)
+    {
+        var titleText = new TextBlock { FontSize = 16, FontWeight = FontWeight.Light, [!TextBlock.TextProperty] = new Binding("Title") };
+        var authorText = new TextBlock { FontSize = 13, [!TextBlock.TextProperty] = new Binding("Author") { FallbackValue = "" } };
+        authorText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorTertiaryBrush"));
+        var descriptionText = new TextBlock
+        {
+            FontSize = 13,
+            FontWeight = FontWeight.Light,
+            TextWrapping = TextWrapping.Wrap,
+            [!TextBlock.TextProperty] = new Binding("Description") { FallbackValue = "" }
+        };
+        descriptionText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorSecondaryBrush"));
+        var sourceLinkButton = new HyperlinkIconButton { Margin = new Thickness(0), Padding = new Thickness(8), Content = "GitHub" };
+        sourceLinkButton.Bind(HyperlinkIconButton.NavigateUriProperty, new Binding("Reference") { FallbackValue = "" });
+        return BuildSelectableCard(titleText, authorText, descriptionText, sourceLinkButton);
+    }
+
+    /// <summary>
+    /// Builds the card for one extension of a pack: its title and the version saved with it.
+    /// </summary>
+    private Control BuildPackExtensionCard()
+    {
+        var titleText = new TextBlock { FontSize = 16, FontWeight = FontWeight.Light, [!TextBlock.TextProperty] = new Binding("Extension.Title") };
+        var versionText = new TextBlock { FontSize = 13, [!TextBlock.TextProperty] = new Binding("Version") { TargetNullValue = "Latest" } };
+        versionText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorTertiaryBrush"));
+        return BuildSelectableCard(titleText, versionText);
+    }
+
+    /// <summary>
+    /// A card whose click toggles IsSelected, showing the item's lines (bound on Item) beside its check box.
+    /// </summary>
+    private static Control BuildSelectableCard(params Control[] lines)
+    {
+        var infoPanel = new StackPanel { Orientation = Orientation.Vertical, Spacing = 4 };
+        infoPanel.Bind(DataContextProperty, new Binding("Item"));
+        infoPanel.Children.AddRange(lines);
+
+        var selectedCheckBox = new CheckBox { Margin = new Thickness(0, 0, 16, 0), HorizontalAlignment = HorizontalAlignment.Right };
+        Grid.SetColumn(selectedCheckBox, 1);
+        selectedCheckBox.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
+
+        var card = new Card
+        {
+            Margin = new Thickness(4),
+            Padding = new Thickness(12),
+            CornerRadius = new CornerRadius(8),
+            Content = new SpacedGrid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Children = { infoPanel, selectedCheckBox } }
+        };
+        card.Classes.Add("transparent-full");
+
+        var selectButton = new Button
+        {
+            Margin = new Thickness(4, 0, 0, 8),
+            Padding = new Thickness(-5),
+            HorizontalAlignment = HorizontalAlignment.Stretch,
+            HorizontalContentAlignment = HorizontalAlignment.Stretch,
+            Background = Brushes.Transparent,
+            BorderBrush = Brushes.Transparent,
+            CornerRadius = new CornerRadius(8),
+            Content = card
+        };
+        selectButton.Classes.Add("transparent-full");
+        selectButton.Bind(Button.CommandProperty, new Binding("ToggleIsSelectedCommand"));
         return selectButton;
     }
 }

@@ -14,7 +14,8 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
-using Avalonia.VisualTree;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using SpacedGridControl.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
@@ -22,13 +23,18 @@ using StabilityMatrix.Avalonia.Models;
 using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Core.Attributes;
 using Lang = StabilityMatrix.Avalonia.Languages.Resources;
+using CommandBar = FluentAvalonia.UI.Controls.CommandBar;
+using CommandBarButton = FluentAvalonia.UI.Controls.CommandBarButton;
+using CommandBarDefaultLabelPosition = FluentAvalonia.UI.Controls.CommandBarDefaultLabelPosition;
+using CommandBarSeparator = FluentAvalonia.UI.Controls.CommandBarSeparator;
 using MenuFlyout = Avalonia.Controls.MenuFlyout;
 
 namespace StabilityMatrix.Avalonia.Views.PackageManager;
 
-[Transient]
 public partial class PackageExtensionBrowserView : UserControlBase
 {
+    private PackageExtensionBrowserViewModel? ViewModel => DataContext as PackageExtensionBrowserViewModel;
+
     /// <summary>
     /// Templates, converters and commands are registered as deferred resources before any tab is
     /// built. CreateItemsView and the pack delete menu item look them up with FindResource while
@@ -39,13 +45,13 @@ public partial class PackageExtensionBrowserView : UserControlBase
     {
         var resources = (ResourceDictionary)Resources;
         resources.AddDeferred("FileUriConverter", _ => CreateFileUriConverter());
-        resources.AddDeferred("AddInstalledExtensionsToPackCommand", _ => CreateAddInstalledExtensionsToPackCommand());
-        resources.AddDeferred("AddExtensionsToPackCommand", _ => CreateAddExtensionsToPackCommand());
-        resources.AddDeferred("DeleteExtensionPackCommand", _ => CreateDeleteExtensionPackCommand());
-        resources.AddDeferred("SetExtensionVersionCommand", _ => CreateSetExtensionVersionCommand());
-        resources.AddDeferred("PackageExtensionTemplate", _ => CreatePackageExtensionTemplate());
-        resources.AddDeferred("InstalledPackageExtensionTemplate", _ => CreateInstalledPackageExtensionTemplate());
-        resources.AddDeferred("ExtensionPackTemplate", _ => CreateExtensionPackTemplate());
+        resources.AddDeferred("AddInstalledExtensionsToPackCommand", _ => CreateAddCommand("AddInstalledExtensionsToPackCommand"));
+        resources.AddDeferred("AddExtensionsToPackCommand", _ => CreateAddCommand("AddExtensionsToPackCommand"));
+        resources.AddDeferred("DeleteExtensionPackCommand", _ => CreateDeleteCommand("DeleteExtensionPackCommand"));
+        resources.AddDeferred("SetExtensionVersionCommand", _ => CreateUICommand("SetExtensionVersionCommand", "Switch", "Change Version"));
+        resources.AddDeferred("PackageExtensionTemplate", _ => CreateExtensionItemTemplate(BuildAvailableExtensionCard));
+        resources.AddDeferred("InstalledPackageExtensionTemplate", _ => new FuncDataTemplate<object>((_, _) => BuildInstalledExtensionCard()));
+        resources.AddDeferred("ExtensionPackTemplate", _ => new FuncDataTemplate<object>((_, _) => BuildPackExtensionCard()));
 
         Styles.Add(
             new Style(x =>
@@ -78,7 +84,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         // model clear or set the text.
         searchBox.Bind(
             TextBox.TextProperty,
-            new Binding("AvailableItemsSearchCollection.SearchText", BindingMode.TwoWay)
+            new Binding("AvailableItemsSearchCollection.SearchText") { Mode = BindingMode.TwoWay }
         );
 
         var headerGrid = new SpacedGrid
@@ -114,7 +120,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         actions.Children.Add(
             CreateSaveAsPackButton(
                 "CreateExtensionPackFromAvailableCommand",
-                CreateAddAvailableToPackItemTemplate()
+                AddExtensionsToPackMenuItemTemplate
             )
         );
 
@@ -146,7 +152,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         // is relative to it. The available tab instead binds the full path from the view model.
         // The refresh button is a separate child of headerGrid and still sees the view model.
         searchBox.Bind(StyledElement.DataContextProperty, new Binding("InstalledItemsSearchCollection"));
-        searchBox.Bind(TextBox.TextProperty, new Binding("SearchText", BindingMode.TwoWay));
+        searchBox.Bind(TextBox.TextProperty, new Binding("SearchText") { Mode = BindingMode.TwoWay });
 
         var headerGrid = new SpacedGrid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), ColumnSpacing = 8 };
         headerGrid.Children.Add(searchBox);
@@ -169,7 +175,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         actions.Children.Add(
             CreateSaveAsPackButton(
                 "CreateExtensionPackFromInstalledCommand",
-                CreateAddInstalledToPackItemTemplate()
+                AddInstalledExtensionsToPackMenuItemTemplate
             )
         );
         actions.Children.Add(
@@ -281,7 +287,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         {
             Command = (ICommand?)this.FindResource("DeleteExtensionPackCommand"),
             Header = Lang.Action_Delete,
-            Icon = "Delete"
+            Icon = new SymbolIcon { Symbol = Symbol.Delete }
         };
         deleteMenuItem.Bind(MenuItem.CommandParameterProperty, new Binding("SelectedExtensionPack"));
 
@@ -295,7 +301,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
             Padding = new Thickness(8),
             Background = new ImmutableSolidColorBrush(0x22000000),
             SelectionMode = SelectionMode.AlwaysSelected,
-            ItemTemplate = CreateExtensionPackListItemTemplate(),
+            ItemTemplate = PackNameTemplate,
             ContextFlyout = packsContextFlyout
         };
         // The pack list fills column 0 across all three rows. The command bar sits in row 0 of
@@ -310,7 +316,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         // Pack commands
         var installPackButton = new CommandBarButton
         {
-            IconSource = (IconSource)new IconSourceConverter().ConvertFrom("Download")!,
+            IconSource = (FAIconSource)new IconSourceConverter().ConvertFrom("Download")!,
             Label = Lang.Label_InstallExtensionPack
         };
         installPackButton.Classes.Add("accent");
@@ -319,14 +325,14 @@ public partial class PackageExtensionBrowserView : UserControlBase
         var openPackFolderButton = new CommandBarButton
         {
             Margin = new Thickness(8, 0, 0, 0),
-            IconSource = (IconSource)new IconSourceConverter().ConvertFrom("OpenFolder")!,
+            IconSource = (FAIconSource)new IconSourceConverter().ConvertFrom("OpenFolder")!,
             Label = OperatingSystem.IsMacOS() ? Lang.Action_OpenInFinder : Lang.Action_OpenInExplorer
         };
         openPackFolderButton.Bind(Button.CommandProperty, new Binding("OpenExtensionPackFolderCommand"));
 
         var deletePackButton = new CommandBarButton
         {
-            IconSource = (IconSource)new IconSourceConverter().ConvertFrom("Delete")!,
+            IconSource = (FAIconSource)new IconSourceConverter().ConvertFrom("Delete")!,
             Label = Lang.Action_Delete
         };
         deletePackButton.Classes.Add("danger");
@@ -373,7 +379,6 @@ public partial class PackageExtensionBrowserView : UserControlBase
             RowDefinitions = new RowDefinitions("Auto,Auto,*")
         };
         packsGrid.Bind(Visual.IsVisibleProperty, new Binding("!!ExtensionPacks.Count"));
-        packsGrid.Children.Add(loadingPanel);
         packsGrid.Children.Add(packsListBox);
         packsGrid.Children.Add(commandBar);
         packsGrid.Children.Add(itemsView);
@@ -382,6 +387,7 @@ public partial class PackageExtensionBrowserView : UserControlBase
         var root = new Grid();
         root.Children.Add(emptyState);
         root.Children.Add(packsGrid);
+        root.Children.Add(loadingPanel);
 
         return new TabItem
         {
@@ -509,32 +515,22 @@ public partial class PackageExtensionBrowserView : UserControlBase
     }
 
     /// <summary>
-    /// Focuses the search box only when the newly selected tab is the last visible one. An empty
-    /// AddedItems, which happens on deselection, returns early. Cast throws if a tab item is not a
-    /// TabItem, so only TabItem instances may be added to the control.
+    /// Focuses the newly selected tab's search box. Selection changes of the lists inside the tabs
+    /// bubble up here too and are ignored.
     /// </summary>
     private void TabControl_OnSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        // When the selection changes to the last visible tab, focus on the search box
-        if (e.AddedItems.Count <= 0)
+        if (e.Source != sender || e.AddedItems.Count <= 0)
         {
             return;
         }
 
-        var tabControl = (sender as TabControl)!;
         var addedTab = e.AddedItems.Cast<TabItem>().First();
-        var lastVisibleTab = tabControl.GetVisualDescendants().OfType<TabItem>()
-            .LastOrDefault(tab => tab.IsVisible);
 
-        if (addedTab != lastVisibleTab)
-        {
-            return;
-        }
-
-        // A tab without a TextBox yields null here, and the null-conditional call then does
-        // nothing.
-        var searchBox = addedTab.FindDescendantOfType<TextBox>();
-        searchBox?.Focus();
+        // The tab's content is not in the visual tree yet; a tab without a TextBox yields null
+        // here, and the null-conditional call then does nothing.
+        var searchBox = (addedTab.Content as Control)?.GetLogicalDescendants().OfType<TextBox>().FirstOrDefault();
+        Dispatcher.UIThread.Post(() => searchBox?.Focus());
     }
 }
 

@@ -1,0 +1,4 @@
+# Sample custom nodes: PromptJoin
+NODE_CLASS_MAPPINGS = {
+    "PromptJoin": type("PromptJoin", (), {}),
+}
