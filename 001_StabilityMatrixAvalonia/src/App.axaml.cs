@@ -136,6 +136,18 @@ public partial class App : Application
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
         services.AddSingleton<PackageInstaller>();
+        services.AddSingleton<PackageManagerViewModel>();
+        services.AddSingleton<PackageManagerPage>();
+        services.AddSingleton<MainPackageManagerViewModel>();
+        services.AddSingleton<MainPackageManagerView>();
+        services.AddTransient<PackageCardViewModel>();
+        services.AddTransient<PackageInstallBrowserViewModel>();
+        services.AddSingleton<PackageInstallBrowserView>();
+        services.AddTransient<PackageInstallDetailView>();
+        services.AddTransient<PackageImportViewModel>();
+        services.AddTransient<PackageImportDialog>();
+        services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
+        services.AddTransient<ConfirmPackageDeleteDialog>();
         // Package extensions: the extension browser and the workflow's required-nodes dialog
         services.AddSingleton<PackageExtensionManager>(provider => new(provider.GetRequiredService<GithubApiClient>(), provider.GetRequiredService<ISettingsManager>()));
         services.AddTransient<PackageExtensionBrowserViewModel>();

@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace StabilityMatrix.Avalonia.Controls;
 
 /// <summary>
-/// A button drawn as a link, styled as Avalonia's hyperlink button.
+/// A link button: a click opens its NavigateUri through the window's launcher. Looks like Avalonia's HyperlinkButton.
 /// </summary>
 public class HyperlinkIconButton : HyperlinkButton
 {
