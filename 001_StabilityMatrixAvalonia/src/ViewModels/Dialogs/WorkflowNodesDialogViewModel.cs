@@ -65,8 +65,12 @@ public partial class WorkflowNodesDialogViewModel(
     {
         if (Workflow is null)
             return;
-        SelectedPackage ??= AvailablePackages.FirstOrDefault(p => p.Id == settingsManager.Settings.ActiveInstalledPackageId)
-            ?? AvailablePackages.FirstOrDefault();
+        if (SelectedPackage is null && AvailablePackages.Count > 0)
+        {
+            // choosing it loads again
+            SelectedPackage = AvailablePackages.FirstOrDefault(p => p.Id == settingsManager.Settings.ActiveInstalledPackageId) ?? AvailablePackages[0];
+            return;
+        }
         IsLoading = true;
         try
         {

@@ -2,6 +2,7 @@ using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Core.Models;
@@ -32,6 +33,17 @@ public partial class PackageCardViewModel(IPackageFactory packageFactory, IServi
         var confirm = serviceProvider.GetRequiredService<ConfirmPackageDeleteDialogViewModel>();
         confirm.Package = Package!;
         await confirm.GetDialog().ShowAsync();
+    }
+
+    /// <summary>
+    /// Opens the package's extensions in the package manager's frame.
+    /// </summary>
+    [RelayCommand]
+    private void OpenExtensions()
+    {
+        var extensions = serviceProvider.GetRequiredService<PackageExtensionBrowserViewModel>();
+        extensions.Package = Package;
+        serviceProvider.GetRequiredService<INavigationService<PackageManagerViewModel>>().NavigateTo(extensions);
     }
 
     [RelayCommand]
