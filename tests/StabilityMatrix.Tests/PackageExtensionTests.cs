@@ -119,9 +119,11 @@ public class PackageExtensionTests(ModelSitesFixture fixture) : IClassFixture<Mo
     {
         var package = await InstallSamplePackage();
         var index = await Manager.GetIndexAsync();
-        await Manager.InstallExtensionAsync(package, index.Single(e => e.Title == "Image Tools"), "v1.0.0");
-        await Manager.InstallExtensionAsync(package, index.Single(e => e.Title == "Prompt Tools"));
+        await Manager.InstallExtensionAsync(package, index.Single(e => e.Title == "Image Tools"), "dev");
+        await Manager.InstallExtensionAsync(package, index.Single(e => e.Title == "Prompt Tools"), "v1.0.0");
         var (viewModel, window) = await OpenBrowser(package);
+        var devVersion = viewModel.InstalledItemsSearchCollection.Items[0].Item.Version; // a branch at a commit
+        Assert.StartsWith("dev@", devVersion);
         var name = "Pack " + Guid.NewGuid().ToString("N")[..8];
 
         viewModel.SelectAllInstalledExtensionsCommand.Execute(null);
@@ -137,7 +139,7 @@ public class PackageExtensionTests(ModelSitesFixture fixture) : IClassFixture<Mo
         otherViewModel.SelectedExtensionPack = otherViewModel.ExtensionPacks.Single(p => p.Name == name);
         await otherViewModel.InstallExtensionPackCommand.ExecuteAsync(null);
         Assert.Equal(
-            [("Image Tools", "v1.0.0"), ("Prompt Tools", "v1.1.0")],
+            [("Image Tools", devVersion), ("Prompt Tools", "v1.0.0")],
             otherViewModel.InstalledItemsSearchCollection.Items.Select(i => (i.Item.Definition.Title, i.Item.Version))
         );
 

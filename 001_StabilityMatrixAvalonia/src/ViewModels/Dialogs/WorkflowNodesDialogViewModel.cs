@@ -119,6 +119,7 @@ public partial class WorkflowNodesDialogViewModel(
     public override FAContentDialog GetDialog()
     {
         var dialog = base.GetDialog();
+        dialog.Resources["ContentDialogMaxWidth"] = 650d; // the view is 550 wide, besides the dialog's padding
         dialog.PrimaryButtonText = "Install selected";
         dialog.CloseButtonText = "Close";
         dialog.DefaultButton = FAContentDialogButton.Primary;

@@ -214,7 +214,7 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
             CloseButtonText = "Cancel",
             DefaultButton = FAContentDialogButton.Primary,
         };
-        if (await dialog.ShowAsync() == FAContentDialogResult.Primary && comboBox.SelectedItem is string version)
+        if (await dialog.ShowAsync(App.MainWindow) == FAContentDialogResult.Primary && comboBox.SelectedItem is string version)
             await RunEach([extension], e => PackageExtensionManager.SetVersionAsync(e.Directory, version));
     }
 
@@ -305,6 +305,7 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
             CloseButtonText = "Cancel",
             DefaultButton = FAContentDialogButton.Primary,
         };
-        return await dialog.ShowAsync() == FAContentDialogResult.Primary ? textBox.Text : null;
+        dialog.Opened += (_, _) => textBox.Focus();
+        return await dialog.ShowAsync(App.MainWindow) == FAContentDialogResult.Primary ? textBox.Text : null;
     }
 }

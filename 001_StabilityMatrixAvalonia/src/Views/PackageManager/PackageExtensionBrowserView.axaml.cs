@@ -442,10 +442,11 @@ public partial class PackageExtensionBrowserView : UserControlBase
     {
         var addToExistingPackItem = new MenuItem { Header = Lang.Label_AddToExistingPack };
         // "Add to existing pack" is hidden while no packs exist, leaving only the new-pack entry.
-        // The existing packs become the submenu items, rendered with the given template.
+        // The existing packs become the submenu items, rendered with the given template (as the
+        // item template: among DataTemplates it would also replace the item's own header).
         addToExistingPackItem.Bind(Visual.IsVisibleProperty, new Binding("!!ExtensionPacks.Count"));
         addToExistingPackItem.Bind(ItemsControl.ItemsSourceProperty, new Binding("ExtensionPacks"));
-        addToExistingPackItem.DataTemplates.Add(packTemplate);
+        addToExistingPackItem.ItemTemplate = packTemplate;
 
         var newPackItem = new MenuItem { Header = Lang.Label_NewExtensionPack };
         newPackItem.Bind(MenuItem.CommandProperty, new Binding(newPackCommandPath));

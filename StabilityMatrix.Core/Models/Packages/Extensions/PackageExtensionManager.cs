@@ -120,10 +120,15 @@ public class PackageExtensionManager(GithubApiClient githubApi, ISettingsManager
     }
 
     /// <summary>
-    /// Checks out a tag (detached) or a branch.
+    /// Checks out a tag (detached), a branch, or a branch at a commit ("branch@sha", as versions are shown).
     /// </summary>
-    public static async Task SetVersionAsync(DirectoryPath dir, string version, CancellationToken cancellationToken = default) =>
-        (await Git(dir, ["checkout", "-q", version], cancellationToken)).EnsureSuccess($"git checkout {version}");
+    public static async Task SetVersionAsync(DirectoryPath dir, string version, CancellationToken cancellationToken = default)
+    {
+        var (branch, sha) = version.Split('@') is [var b, var s] ? (b, s) : (version, null);
+        (await Git(dir, ["checkout", "-q", branch], cancellationToken)).EnsureSuccess($"git checkout {branch}");
+        if (sha is not null)
+            (await Git(dir, ["reset", "-q", "--hard", sha], cancellationToken)).EnsureSuccess($"git reset {sha}");
+    }
 
     /// <summary>
     /// The packs saved for the kind of package, by name.
