@@ -154,8 +154,7 @@ public class PackageExtensionTests(ModelSitesFixture fixture) : IClassFixture<Mo
         var package = await InstallSamplePackage();
         var index = await Manager.GetIndexAsync();
         await Manager.InstallExtensionAsync(package, index.Single(e => e.Title == "Hello Nodes"));
-        var file = Path.Combine(Settings.LibraryDir, "Workflows", $"nodes-{Guid.NewGuid():N}.json");
-        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        var file = Path.Combine(Path.GetTempPath(), $"sm-nodes-{Guid.NewGuid():N}.json"); // not in the Workflows folder the workflow tests count
         File.WriteAllText(
             file,
             """

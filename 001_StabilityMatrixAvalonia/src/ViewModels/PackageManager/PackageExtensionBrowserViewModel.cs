@@ -25,17 +25,17 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
 {
     private readonly PackageExtensionManager extensionManager;
     private readonly INotificationService notificationService;
-    private readonly INavigationService<MainWindowViewModel> navigationService;
+    private readonly MainWindowViewModel mainWindow;
 
     public PackageExtensionBrowserViewModel(
         PackageExtensionManager extensionManager,
         INotificationService notificationService,
-        INavigationService<MainWindowViewModel> navigationService
+        MainWindowViewModel mainWindow
     )
     {
         this.extensionManager = extensionManager;
         this.notificationService = notificationService;
-        this.navigationService = navigationService;
+        this.mainWindow = mainWindow;
         AvailableItemsSearchCollection.PropertyChanged += (_, _) => OnPropertyChanged(nameof(ShowNoExtensionsFoundMessage));
     }
 
@@ -194,7 +194,7 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
     }
 
     [RelayCommand]
-    private void OpenSettings() => navigationService.NavigateTo<SettingsViewModel>();
+    private void OpenSettings() => mainWindow.CurrentPage = mainWindow.Pages.OfType<SettingsViewModel>().First();
 
     /// <summary>
     /// Checks the extension out at another of its versions, chosen from its tags and branches.
