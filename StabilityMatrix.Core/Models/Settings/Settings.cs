@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Core.Models.Settings;
 
@@ -63,6 +62,12 @@ public class Settings : ObservableObject
     /// The name of the connected account; null when none is connected.
     /// </summary>
     public string? AccountName { get; set; }
+    // Inference
+
+    /// <summary>
+    /// The ComfyUI server that inference connects to; unset, the SM_COMFYUI_URL variable or ComfyUI's default.
+    /// </summary>
+    public string? InferenceComfyUrl { get; set; }
 
     // Package manager
 
