@@ -22,6 +22,7 @@ using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models.Packages;
+using StabilityMatrix.Core.Models.Packages.Extensions;
 using StabilityMatrix.Core.Services;
 using StabilityMatrix.Core.Updater;
 
@@ -255,6 +256,12 @@ public partial class App : Application
         services.AddTransient<OneClickInstallDialog>();
         services.AddTransient<RecommendedModelsViewModel>();
         services.AddTransient<RecommendedModelsDialog>();
+        // Package extensions: the extension browser and the workflow's required-nodes dialog
+        services.AddSingleton<PackageExtensionManager>(provider => new(provider.GetRequiredService<GithubApiClient>(), provider.GetRequiredService<ISettingsManager>()));
+        services.AddTransient<PackageExtensionBrowserViewModel>();
+        services.AddTransient<PackageExtensionBrowserView>();
+        services.AddTransient<WorkflowNodesDialogViewModel>();
+        services.AddTransient<WorkflowNodesDialog>();
         return services;
     }
 }

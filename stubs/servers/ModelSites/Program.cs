@@ -34,6 +34,7 @@ namespace ModelSites
             app.MapCivitAi(Path.Combine(dataDir, "civitai"));
             app.MapGitHub(Path.Combine(dataDir, "github"));
             app.MapPyPi(Path.Combine(dataDir, "pypi"));
+            app.MapGitHubRawFiles(Path.Combine(dataDir, "github"));
             return app;
         }
     }
