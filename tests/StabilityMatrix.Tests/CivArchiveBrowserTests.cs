@@ -10,6 +10,7 @@ using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Api.CivArchive;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -29,16 +30,6 @@ public class CivArchiveBrowserTests(ModelSitesFixture fixture) : IClassFixture<M
         var window = new Window { Width = 1280, Height = 900, Content = page };
         window.Show();
         return (window, page);
-    }
-
-    private static async Task Until(Func<bool> condition, Window window)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-        {
-            await Task.Delay(10);
-            window.UpdateLayout();
-        }
-        Assert.True(condition());
     }
 
     private static string[] Names(CivArchiveBrowserViewModel viewModel) => viewModel.Results.Select(r => r.Name).ToArray();

@@ -12,6 +12,7 @@ using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -27,16 +28,6 @@ public class CivitDetailsPageTests(ModelSitesFixture fixture) : IClassFixture<Mo
             App.Services.GetRequiredService<INavigationService<MainWindowViewModel>>(),
             App.Services
         );
-
-    private static async Task Until(Func<bool> condition, Window window)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-        {
-            await Task.Delay(10);
-            window.UpdateLayout();
-        }
-        Assert.True(condition());
-    }
 
     [AvaloniaFact]
     public async Task LoadedModel_DownloadsItsFileToAFolderPickedFromTheMenu_WithItsInfo_DeleteRemovesIt()

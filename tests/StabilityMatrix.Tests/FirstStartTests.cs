@@ -12,6 +12,7 @@ using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.FileInterfaces;
 using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -32,16 +33,6 @@ public class FirstStartTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
     }
 
     private static T? Shown<T>(Window window) => window.GetVisualDescendants().OfType<T>().FirstOrDefault();
-
-    private static async Task Until(Func<bool> condition, Window window)
-    {
-        for (var i = 0; i < 6000 && !condition(); i++)
-        {
-            await Task.Delay(10);
-            window.UpdateLayout();
-        }
-        Assert.True(condition());
-    }
 
     private static List<InstalledPackage> SavedPackages(DirectoryPath libraryDir)
     {

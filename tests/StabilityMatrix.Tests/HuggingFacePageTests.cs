@@ -9,6 +9,7 @@ using StabilityMatrix.Avalonia.ViewModels.HuggingFacePage;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -34,16 +35,6 @@ public class HuggingFacePageTests(ModelSitesFixture fixture) : IClassFixture<Mod
         var window = new Window { Width = width, Height = 400, Content = new HuggingFacePage { DataContext = viewModel } };
         window.Show();
         return window;
-    }
-
-    private static async Task Until(Func<bool> condition, Action? step = null)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-        {
-            step?.Invoke();
-            await Task.Delay(10);
-        }
-        Assert.True(condition());
     }
 
     [AvaloniaFact]
@@ -81,7 +72,7 @@ public class HuggingFacePageTests(ModelSitesFixture fixture) : IClassFixture<Mod
         // Every stand-in repository's id holds an "a": 5 results in pages of 2, each asked for
         // when the results are scrolled to their end.
         viewModel.SearchQuery = "a";
-        await Until(() => viewModel.SearchResults.Count == 2);
+        await Until(() => viewModel.SearchResults.Count >= 2); // the layout may ask for the next page at once
         window.UpdateLayout();
         var results = window.GetVisualDescendants().OfType<ScrollViewer>().Single(v => v.IsEffectivelyVisible && v.Extent.Height > v.Viewport.Height);
         await Until(

@@ -17,6 +17,7 @@ using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -56,13 +57,6 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         if (!File.Exists(SourceImage))
             File.WriteAllBytes(SourceImage, PlainImage.Png(40, 30, [(10, 20, 30)], 0));
         return page;
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-            await Task.Delay(10);
-        Assert.True(condition());
     }
 
     /// <summary>

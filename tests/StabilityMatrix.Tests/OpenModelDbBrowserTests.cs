@@ -12,6 +12,7 @@ using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -34,16 +35,6 @@ public class OpenModelDbBrowserTests(ModelSitesFixture fixture) : IClassFixture<
         var window = new Window { Width = 1280, Height = 900, Content = new OpenModelDbBrowserPage { DataContext = viewModel } };
         window.Show();
         return window;
-    }
-
-    private static async Task Until(Func<bool> condition, Window window)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-        {
-            await Task.Delay(10);
-            window.UpdateLayout();
-        }
-        Assert.True(condition());
     }
 
     private static string[] Names(OpenModelDbBrowserViewModel viewModel) =>

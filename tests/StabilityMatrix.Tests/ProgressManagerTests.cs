@@ -11,6 +11,7 @@ using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.Progress;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -21,13 +22,6 @@ public class ProgressManagerTests
     private static TrackedDownload NewDownload(FileServer server) =>
         App.Services.GetRequiredService<ITrackedDownloadService>()
             .NewDownload(server.Url, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "model.bin"));
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 1000 && !condition(); i++)
-            await Task.Delay(10);
-        Assert.True(condition());
-    }
 
     [AvaloniaFact]
     public async Task Download_ShowsOnPage_ReachesFullProgress_AndClearFinishedRemovesIt()

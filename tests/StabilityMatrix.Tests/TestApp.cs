@@ -19,3 +19,23 @@ public static class TestApp
         return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 }
+
+public static class Wait
+{
+    /// <summary>
+    /// Waits until the condition holds, running the step between looks; bound by time, not by count,
+    /// since under load the stand-ins' first answers take seconds.
+    /// </summary>
+    public static async Task Until(Func<bool> condition, Action? step = null)
+    {
+        var waited = System.Diagnostics.Stopwatch.StartNew();
+        while (waited.Elapsed < TimeSpan.FromSeconds(60) && !condition())
+        {
+            step?.Invoke();
+            await Task.Delay(10);
+        }
+        Assert.True(condition());
+    }
+
+    public static Task Until(Func<bool> condition, global::Avalonia.Controls.Window window) => Until(condition, window.UpdateLayout);
+}

@@ -23,6 +23,11 @@ public class ImageCache(Func<string> folder)
         var file = await fetches.GetOrAdd(url, FetchAsync);
         if (file == url)
             fetches.TryRemove(url, out _); // try again next time
+        else if (!File.Exists(file.LocalPath)) // the cached file is gone (another data folder, a cleared cache)
+        {
+            fetches.TryRemove(url, out _);
+            file = await fetches.GetOrAdd(url, FetchAsync);
+        }
         return file;
     }
 
