@@ -1,5 +1,8 @@
 using System.Buffers.Binary;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
 using ComfyUI;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -10,7 +13,9 @@ using StabilityMatrix.Avalonia.Models.Inference;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.Base;
+using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Tests;
@@ -89,6 +94,29 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     }
 
     /// <summary>
+    /// An output keeps the settings it was made with; the image folder card deletes it from the folder
+    /// and its list.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ImageFolderCard_ListsOutputsWithTheirSettings_DeleteRemovesTheFile()
+    {
+        var page = await ConnectedPage();
+        var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
+        tab.SelectImageCardViewModel.ImagePath = SourceImage;
+        tab.PromptCardViewModel.Prompt = "a red barn";
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+        var folder = tab.ImageFolderCardViewModel;
+        var image = folder.LocalImages.Single(i => i.AbsolutePath == tab.ImageGalleryCardViewModel.ImageSources[0].LocalFile!.FullPath);
+
+        Assert.Equal("a red barn", image.GenerationParameters?.PositivePrompt);
+        Assert.Equal(tab.SeedCardViewModel.Seed, image.GenerationParameters?.Seed);
+        await folder.ImageClickCommand.ExecuteAsync(image);
+        await folder.ImageDeleteCommand.ExecuteAsync(image);
+        Assert.False(File.Exists(image.AbsolutePath));
+        Assert.DoesNotContain(image, folder.LocalImages);
+    }
+
+    /// <summary>
     /// Two queued projects run one after the other; one whose model the server lacks is marked
     /// Failed; the queue file holds them as a fresh service reads it.
     /// </summary>
@@ -130,6 +158,27 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         await Until(() => reloaded.Items.Count == 3);
         Assert.Equal(items.Select(i => (i.Id, i.Status, i.ProjectType)), reloaded.Items.Select(i => (i.Id, i.Status, i.ProjectType)));
         Assert.Equal(32, reloaded.Items[0].Project.State!["SamplerCardViewModel"]!["Width"]!.GetValue<int>());
+    }
+
+    /// <summary>
+    /// The new tab picker lists the four project types; a card's button picks its type and closes it.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ProjectTypePicker_CardPicksItsTypeAndCloses()
+    {
+        var picker = App.Services.GetRequiredService<InferenceProjectTypePickerViewModel>();
+        var window = new Window { Width = 1280, Height = 900 };
+        window.Show();
+        var shown = picker.GetDialog().ShowAsync(window);
+        await Until(() => { window.UpdateLayout(); return window.GetVisualDescendants().OfType<InferenceProjectTypePickerDialog>().Any(); });
+
+        var cards = window.GetVisualDescendants().OfType<Button>().Where(b => b.DataContext is InferenceProjectTypeInfo).ToList();
+        Assert.Equal(Enum.GetValues<InferenceProjectType>(), cards.Select(b => ((InferenceProjectTypeInfo)b.DataContext!).ProjectType));
+        cards[2].Command!.Execute(cards[2].CommandParameter);
+
+        Assert.Equal(FAContentDialogResult.Primary, await shown);
+        Assert.Equal(InferenceProjectType.TextToVideo, picker.SelectedProjectType);
+        window.Close();
     }
 
     /// <summary>
