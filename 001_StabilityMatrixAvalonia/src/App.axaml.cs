@@ -194,6 +194,13 @@ public partial class App : Application
         services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
         services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
         services.AddTransient<ConfirmBulkDownloadDialog>();
+        // Inference dialogs: model picker, mask and annotation editors, missing model downloads
+        services.AddTransient<ModelPickerDialogViewModel>();
+        services.AddTransient<ModelPickerDialog>();
+        services.AddTransient<DownloadMissingModelsViewModel>();
+        services.AddTransient<DownloadMissingModelsDialog>();
+        services.AddTransient<DownloadResourceViewModel>();
+        services.AddTransient<DownloadResourceDialog>();
         return services;
     }
 }

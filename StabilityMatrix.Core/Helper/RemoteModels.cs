@@ -1,3 +1,4 @@
+using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models;
 
 namespace StabilityMatrix.Core.Helper;
@@ -8,6 +9,28 @@ namespace StabilityMatrix.Core.Helper;
 public record RemoteResource(Uri Url, SharedFolderType ContextType)
 {
     public string FileName => Path.GetFileName(Url.AbsolutePath);
+
+    private bool IsHuggingFace => Url.Host == "huggingface.co";
+
+    /// <summary>
+    /// Where the file downloads from: a HuggingFace file from the site SM_HUGGINGFACE_URL names,
+    /// where that is set.
+    /// </summary>
+    public Uri DownloadUrl =>
+        IsHuggingFace
+            ? new Uri(SiteUrl.Resolve(null, HuggingFaceApiClient.BaseUrlVariable, HuggingFaceApiClient.DefaultBaseUrl), Url.PathAndQuery.TrimStart('/'))
+            : Url;
+
+    /// <summary>
+    /// The repository's owner for HuggingFace files.
+    /// </summary>
+    public string? Author { get; init; }
+
+    public Uri? InfoUrl { get; init; }
+
+    public string? LicenseType { get; init; }
+
+    public Uri? LicenseUrl { get; init; }
 }
 
 /// <summary>
@@ -16,10 +39,18 @@ public record RemoteResource(Uri Url, SharedFolderType ContextType)
 public static class RemoteModels
 {
     private static RemoteResource HuggingFace(string repoAndPath, SharedFolderType type) =>
-        new(new Uri($"https://huggingface.co/{repoAndPath}"), type);
+        new(new Uri($"https://huggingface.co/{repoAndPath}"), type)
+        {
+            Author = repoAndPath.Split('/')[0],
+            InfoUrl = new Uri($"https://huggingface.co/{string.Join('/', repoAndPath.Split('/')[..2])}"),
+        };
 
     public static RemoteResource FluxVae { get; } =
-        HuggingFace("black-forest-labs/FLUX.1-schnell/resolve/main/ae.safetensors", SharedFolderType.VAE);
+        HuggingFace("black-forest-labs/FLUX.1-schnell/resolve/main/ae.safetensors", SharedFolderType.VAE) with
+        {
+            LicenseType = "Apache 2.0",
+            LicenseUrl = new Uri("https://www.apache.org/licenses/LICENSE-2.0"),
+        };
     public static RemoteResource QwenImageVae { get; } =
         HuggingFace("Comfy-Org/Qwen-Image_ComfyUI/resolve/main/split_files/vae/qwen_image_vae.safetensors", SharedFolderType.VAE);
     public static RemoteResource Flux2Vae { get; } =

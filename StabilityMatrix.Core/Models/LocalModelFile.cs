@@ -26,6 +26,11 @@ public class LocalModelFile
 
     public string DisplayName => ConnectedModelInfo?.ModelName ?? Path.GetFileNameWithoutExtension(FullPath);
 
+    /// <summary>
+    /// The user's categories that hold this model, where a list of models fills them in.
+    /// </summary>
+    public IReadOnlyList<ModelCategory> Categories { get; set; } = [];
+
     public string? PreviewImagePath => PreviewPaths(FullPath).FirstOrDefault(File.Exists);
 
     /// <summary>

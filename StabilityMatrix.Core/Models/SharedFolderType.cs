@@ -38,5 +38,8 @@ public enum SharedFolderType
     TextEncoders,
 
     [Description("Other")]
-    None
+    None,
+
+    [Description("Diffusion Models")]
+    DiffusionModels,
 }

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Xaml.Interactivity;
+using ItemsRepeater = FluentAvalonia.UI.Controls.FAItemsRepeater;
 
 namespace StabilityMatrix.Avalonia.Behaviors;
 

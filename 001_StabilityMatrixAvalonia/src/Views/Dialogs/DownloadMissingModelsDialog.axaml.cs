@@ -1,7 +1,6 @@
 using Avalonia.Interactivity;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
-using StabilityMatrix.Core.Models.Packages.Extensions;
 
 namespace StabilityMatrix.Avalonia.Views.Dialogs;
 

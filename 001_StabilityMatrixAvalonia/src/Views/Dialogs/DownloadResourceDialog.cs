@@ -25,8 +25,7 @@ public partial class DownloadResourceDialog : UserControlBase
 
     private void LicenseButton_OnTapped(object sender, TappedEventArgs e)
     {
-        // Assumes DataContext is a DownloadResourceViewModel whose resource has a LicenseUrl;
-        // otherwise the cast or null-forgiving access throws on tap.
-        ProcessRunner.OpenUrl(((DownloadResourceViewModel)DataContext!).Resource.LicenseUrl!.ToString());
+        if ((DataContext as DownloadResourceViewModel)?.Resource.LicenseUrl is { } url)
+            ProcessRunner.OpenUrl(url.ToString());
     }
 }

@@ -24,8 +24,7 @@ public partial class ModelPickerDialog : UserControlBase
     private Control BuildModelGridCard()
     {
         // The fixed 188x272 size keeps cards uniform in the grid. The card has 8px padding on each
-        // side, leaving 172px of width for the square 188px image row, which is cropped by
-        // UniformToFill and clipping.
+        // side, leaving 172px of width for the square 172px image row.
         var root = new Grid { Width = 188, Height = 272 };
 
         var card = new Border
@@ -47,7 +46,7 @@ public partial class ModelPickerDialog : UserControlBase
         {
             RowDefinitions = new RowDefinitions
             {
-                new RowDefinition(188, GridUnitType.Pixel),
+                new RowDefinition(172, GridUnitType.Pixel),
                 new RowDefinition(1, GridUnitType.Star)
             },
             RowSpacing = 8
@@ -67,7 +66,7 @@ public partial class ModelPickerDialog : UserControlBase
         // share row 0.
         previewImage.Bind(
             Visual.IsVisibleProperty,
-            new Binding("Model.PreviewImagePath")
+            new Binding("Local.PreviewImagePath")
             {
                 Converter = this.FindResource("FileExistsConverter") as IValueConverter,
                 FallbackValue = "False"
@@ -78,7 +77,7 @@ public partial class ModelPickerDialog : UserControlBase
         // to an empty source.
         previewImage.Bind(
             BetterAsyncImage.SourceProperty,
-            new Binding("Model.PreviewImagePath")
+            new Binding("Local.PreviewImagePath")
             {
                 Converter = this.FindResource("FileUriConverter") as IValueConverter,
                 FallbackValue = ""
@@ -100,7 +99,7 @@ public partial class ModelPickerDialog : UserControlBase
                 Converter = BoolConverters.Or,
                 Bindings =
                 {
-                    new Binding("Model.PreviewImagePath")
+                    new Binding("Local.PreviewImagePath")
                     {
                         Converter = this.FindResource("FileNotExistsConverter") as IValueConverter
                     },
@@ -137,9 +136,9 @@ public partial class ModelPickerDialog : UserControlBase
                 Converter = this.FindResource("ModelPickerNsfwOverlayVisibilityConverter") as IMultiValueConverter,
                 Bindings =
                 {
-                    new Binding("DataContext.ShowNsfwImages") { Source = this },
-                    new Binding("Model.ConnectedModelInfo.Nsfw"),
-                    new Binding("Model.PreviewImagePath"),
+                    new Binding("DataContext.ShowNsfw") { Source = this },
+                    new Binding("Local.ConnectedModelInfo.Nsfw"),
+                    new Binding("Local.PreviewImagePath"),
                     new Binding("State") { Source = previewImage }
                 }
             }
@@ -186,7 +185,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         nsfwName.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorTertiaryBrush"));
-        nsfwName.Bind(TextBlock.TextProperty, new Binding("Model.DisplayName") { FallbackValue = "" });
+        nsfwName.Bind(TextBlock.TextProperty, new Binding("Local.DisplayName") { FallbackValue = "" });
         nsfwPanel.Children.Add(nsfwName);
 
         content.Children.Add(nsfwOverlay);
@@ -216,7 +215,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis,
             TextWrapping = TextWrapping.Wrap
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("Model.DisplayName") { FallbackValue = "" });
+        nameText.Bind(TextBlock.TextProperty, new Binding("Local.DisplayName") { FallbackValue = "" });
         infoPanel.Children.Add(nameText);
 
         var fileText = new TextBlock
@@ -226,7 +225,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         fileText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorSecondaryBrush"));
-        fileText.Bind(TextBlock.TextProperty, new Binding("Model.FileName") { FallbackValue = "" });
+        fileText.Bind(TextBlock.TextProperty, new Binding("FileName") { FallbackValue = "" });
         infoPanel.Children.Add(fileText);
 
         content.Children.Add(infoPanel);
@@ -275,7 +274,7 @@ public partial class ModelPickerDialog : UserControlBase
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
-                    AncestorType = typeof(ItemsRepeater)
+                    AncestorType = typeof(FAControls.ItemsRepeater)
                 }
             }
         );

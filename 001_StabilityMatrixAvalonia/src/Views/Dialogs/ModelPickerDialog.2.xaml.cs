@@ -70,19 +70,4 @@ public partial class ModelPickerDialog : UserControlBase
         );
         return textBlock;
     }
-
-    private Control BuildSecondOptionsPresenter()
-    {
-        return new ItemsPresenter();
-    }
-
-    private Control BuildSecondOptionText()
-    {
-        var textBlock = new TextBlock();
-        textBlock.Bind(
-            TextBlock.TextProperty,
-            new Binding { Converter = this.FindResource("EnumStringConverter") as IValueConverter }
-        );
-        return textBlock;
-    }
 }

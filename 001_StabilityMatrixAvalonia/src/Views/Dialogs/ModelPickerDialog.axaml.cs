@@ -15,6 +15,8 @@ using Avalonia.Threading;
 using FluentIcons.Avalonia.Fluent;
 using FluentIcons.Common;
 using SpacedGridControl.Avalonia;
+using Avalonia.Xaml.Interactivity;
+using StabilityMatrix.Avalonia.Behaviors;
 using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
@@ -24,6 +26,9 @@ using FAItemsRepeater = FluentAvalonia.UI.Controls.ItemsRepeater;
 using FASymbol = FluentAvalonia.UI.Controls.Symbol;
 using FASymbolIcon = FluentAvalonia.UI.Controls.SymbolIcon;
 using FlowLayout = FluentAvalonia.UI.Controls.FlowLayout;
+using UniformGridLayout = FluentAvalonia.UI.Controls.UniformGridLayout;
+using UniformGridLayoutItemsJustification = FluentAvalonia.UI.Controls.UniformGridLayoutItemsJustification;
+using UniformGridLayoutItemsStretch = FluentAvalonia.UI.Controls.UniformGridLayoutItemsStretch;
 using FlowLayoutLineAlignment = FluentAvalonia.UI.Controls.FlowLayoutLineAlignment;
  
 namespace StabilityMatrix.Avalonia.Views.Dialogs;
@@ -44,6 +49,9 @@ public partial class ModelPickerDialog : UserControlBase
     private void InitializeComponent()
     {
         var nameScope = new NameScope();
+        MinWidth = 700;
+        MinHeight = 180;
+        FontSize = 14;
 
         Name = "Root";
         nameScope.Register("Root", this);
@@ -78,7 +86,7 @@ public partial class ModelPickerDialog : UserControlBase
         {
             Name = "SearchBox",
             VerticalContentAlignment = VerticalAlignment.Center,
-            [!TextBox.TextProperty] = new Binding("SearchText", BindingMode.TwoWay),
+            [!TextBox.TextProperty] = new Binding("SearchText") { Mode = BindingMode.TwoWay },
             Watermark = "Search name, base model, tags, categories...",
             InnerLeftContent = searchIcon,
         };
@@ -224,7 +232,7 @@ public partial class ModelPickerDialog : UserControlBase
                             [!FAItemsRepeater.ItemsSourceProperty] = new Binding("BaseModelOptions"),
                             Layout = CreateChipFlowLayout(),
                             ItemTemplate = new FuncDataTemplate<BaseModelOptionViewModel>(
-                                (_, _) => CreateBaseModelOptionItem()
+                                (_, _) => BuildFilterToggleButton()
                             ),
                         },
                     },
@@ -280,7 +288,7 @@ public partial class ModelPickerDialog : UserControlBase
                             [!FAItemsRepeater.ItemsSourceProperty] = new Binding("CategoryOptions"),
                             Layout = CreateChipFlowLayout(),
                             ItemTemplate = new FuncDataTemplate<CategoryOptionViewModel>(
-                                (_, _) => CreateCategoryOptionItem()
+                                (_, _) => BuildFilterToggleButton()
                             ),
                         },
                     },
@@ -322,10 +330,10 @@ public partial class ModelPickerDialog : UserControlBase
                             [!ItemsControl.ItemsSourceProperty] = new Binding("SortModes"),
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedSortMode"),
                             Template = new FuncControlTemplate<ListBox>(
-                                (_, scope) => CreateSortModeListTemplate(scope)
+                                (_, _) => BuildFirstOptionsPresenter()
                             ),
                             ItemTemplate = new FuncDataTemplate<CheckpointSortMode>(
-                                (_, _) => CreateSortModeItem()
+                                (_, _) => BuildFirstOptionText()
                             ),
                         },
                         new Separator { Margin = new Thickness(8) },
@@ -334,10 +342,10 @@ public partial class ModelPickerDialog : UserControlBase
                             [!ItemsControl.ItemsSourceProperty] = new Binding("SortDirections"),
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedSortDirection"),
                             Template = new FuncControlTemplate<ListBox>(
-                                (_, scope) => CreateSortDirectionListTemplate(scope)
+                                (_, _) => BuildFirstOptionsPresenter()
                             ),
                             ItemTemplate = new FuncDataTemplate<ListSortDirection>(
-                                (_, _) => CreateSortDirectionItem()
+                                (_, _) => BuildFirstOptionText()
                             ),
                         },
                     },
@@ -395,11 +403,11 @@ public partial class ModelPickerDialog : UserControlBase
                 Converter = BoolConverters.And,
                 Bindings = { new Binding("IsGridView"), new Binding("HasResults") },
             },
-            Content = new ItemsRepeater
+            Content = new FAItemsRepeater
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
                 HorizontalCacheLength = 300,
-                [!ItemsRepeater.ItemsSourceProperty] = new Binding("FilteredModels"),
+                [!FAItemsRepeater.ItemsSourceProperty] = new Binding("FilteredModels"),
                 VerticalCacheLength = 500,
                 Layout = new UniformGridLayout
                 {
@@ -410,9 +418,10 @@ public partial class ModelPickerDialog : UserControlBase
                     MinItemWidth = 188,
                     MinRowSpacing = 10,
                 },
-                ItemTemplate = new FuncDataTemplate<HybridModelFile>((_, _) => CreateModelGridItem()),
+                ItemTemplate = new FuncDataTemplate<HybridModelFile>((_, _) => BuildModelGridCard()),
             },
         };
+        Interaction.GetBehaviors(modelGrid.Content as AvaloniaObject).Add(new ItemsRepeaterHiddenChangesBehavior());
 
         var emptyState = new StackPanel
         {
@@ -502,7 +511,7 @@ public partial class ModelPickerDialog : UserControlBase
                     [Grid.ColumnProperty] = 3,
                     MinWidth = 80,
                     Classes = { "accent" },
-                    [!Button.CommandProperty] = new Binding("SelectModelCommand"),
+                    [!Button.CommandProperty] = new Binding("ConfirmModelCommand"),
                     [!Button.CommandParameterProperty] = new Binding("SelectedModel"),
                     Content = "Select",
                     [!IsEnabledProperty] = new Binding("SelectedModel")
@@ -546,7 +555,7 @@ public partial class ModelPickerDialog : UserControlBase
         {
             VerticalAlignment = VerticalAlignment.Center,
             FontSize = 12,
-            [!FAIconElement.ForegroundProperty] = new DynamicResourceExtension("TextFillColorSecondary"),
+            [!FAIconElement.ForegroundProperty] = new DynamicResourceExtension("TextFillColorSecondaryBrush"),
             Symbol = FASymbol.ChevronDown,
         };
 

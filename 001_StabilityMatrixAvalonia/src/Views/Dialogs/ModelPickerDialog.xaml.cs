@@ -17,23 +17,26 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
     /// </summary>
     public partial class ModelPickerDialog : UserControlBase
     {
-        private void AddResources()
-        {
-            Resources.Add("FileUriConverter", new FileUriConverter());
-            Resources.Add("CategoryChipsConverter", new CategoryChipsConverter());
-            Resources.Add("FileExistsConverter", new FileExistsConverter());
-            Resources.Add("FileNotExistsConverter", new FileNotExistsConverter());
-            Resources.Add("EnumToBooleanConverter", new EnumToBooleanConverter());
-            Resources.Add("EnumStringConverter", new EnumStringConverter());
-            Resources.Add("ModelPickerNsfwOverlayVisibilityConverter", new ModelPickerNsfwOverlayVisibilityConverter());
-            Resources.Add("ObjectEqualsConverter", new ObjectEqualsConverter());
-            Resources.Add("ModelCard", CreateModelCardTemplate());
-        }
+        private static FileUriConverter CreateFileUriConverter() => new();
+
+        private static CategoryChipsConverter CreateCategoryChipsConverter() => new();
+
+        private static FileExistsConverter CreateFileExistsConverter() => new();
+
+        private static FileNotExistsConverter CreateFileNotExistsConverter() => new();
+
+        private static EnumToBooleanConverter CreateEnumToBooleanConverter() => new();
+
+        private static EnumStringConverter CreateEnumStringConverter() => new();
+
+        private static ModelPickerNsfwOverlayVisibilityConverter CreateNsfwOverlayVisibilityConverter() => new();
+
+        private static ObjectEqualsConverter CreateObjectEqualsConverter() => new();
 
         /// <summary>
         /// Builds each model card as a wrap row: the base-model tag first, then the category chips.
         /// </summary>
-        private FuncDataTemplate<HybridModelFile> CreateModelCardTemplate()
+        private FuncDataTemplate<HybridModelFile> CreateModelChipsTemplate()
         {
             return new FuncDataTemplate<HybridModelFile>((_, _) =>
             {
