@@ -9,6 +9,7 @@ using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
+using StabilityMatrix.Avalonia.ViewModels.Controls;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
@@ -201,6 +202,11 @@ public partial class App : Application
         services.AddTransient<DownloadMissingModelsDialog>();
         services.AddTransient<DownloadResourceViewModel>();
         services.AddTransient<DownloadResourceDialog>();
+        services.AddTransient<PaintCanvasViewModel>();
+        services.AddTransient<MaskEditorViewModel>();
+        services.AddTransient<MaskEditorDialog>();
+        services.AddTransient<ImageAnnotationEditorViewModel>();
+        services.AddTransient<ImageAnnotationEditorDialog>();
         return services;
     }
 }

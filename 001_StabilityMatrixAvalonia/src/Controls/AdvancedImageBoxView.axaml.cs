@@ -32,14 +32,14 @@ public partial class AdvancedImageBoxView : UserControl
             return;
 
         // A local file is put on the clipboard as-is; otherwise the bitmap is written to a new
-        // temp .png so it can be copied as a file.
+        // temp .png (no other file made) so it can be copied as a file.
         if (imageSource.LocalFile is { } imageFile)
         {
             await App.Clipboard.SetFileDataObjectAsync(imageFile);
         }
         else if (await imageSource.GetBitmapAsync() is { } bitmap)
         {
-            var tempFile = new FilePath(Path.GetTempFileName() + ".png");
+            var tempFile = new FilePath(Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.png"));
             bitmap.Save(tempFile);
             await App.Clipboard.SetFileDataObjectAsync(tempFile);
         }

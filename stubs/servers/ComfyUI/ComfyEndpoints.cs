@@ -140,6 +140,7 @@ public static class ComfyEndpoints
     [
         "CheckpointLoaderSimple", "CLIPTextEncode", "EmptyLatentImage", "LoadImage", "VAEEncode", "KSampler", "VAEDecode",
         "UpscaleModelLoader", "ImageUpscaleWithModel", "ImageScaleBy", "SVD_img2vid_Conditioning", "SaveImage", "SaveAnimatedPNG",
+        "LoadImageMask", "SetLatentNoiseMask",
     ];
 
     private static async Task SendAsync(ComfyState state, string clientId, string type, JsonObject data)
@@ -240,6 +241,10 @@ public static class ComfyEndpoints
                 return PlainImage.Read(Path.Combine(state.InputDir, Path.GetFileName(Str("image"))));
             case "VAEEncode":
                 return Image("pixels");
+            case "LoadImageMask":
+                return PlainImage.Read(Path.Combine(state.InputDir, Path.GetFileName(Str("image"))));
+            case "SetLatentNoiseMask":
+                return Image("samples");
             case "VAEDecode":
                 return Image("samples");
             case "SVD_img2vid_Conditioning":

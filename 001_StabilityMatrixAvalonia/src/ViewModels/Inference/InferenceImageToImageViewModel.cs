@@ -52,6 +52,17 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
         var checkpoint = graph.Add("CheckpointLoaderSimple", new JsonObject { ["ckpt_name"] = model });
         var loaded = graph.Add("LoadImage", new JsonObject { ["image"] = image });
         var latent = graph.Add("VAEEncode", new JsonObject { ["pixels"] = ComfyGraph.Link(loaded), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
+        if (SelectImageCardViewModel.MaskEditorViewModel.IsMaskUsed)
+        {
+            var maskFile = Path.Combine(Path.GetTempPath(), $"mask-{Guid.NewGuid():N}.png");
+            SelectImageCardViewModel.MaskEditorViewModel.PaintCanvasViewModel.Save(maskFile, asMask: true);
+            string maskName;
+            await using (var stream = File.OpenRead(maskFile))
+                maskName = await client.UploadImageAsync(stream, Path.GetFileName(maskFile), cancellationToken);
+            File.Delete(maskFile);
+            var mask = graph.Add("LoadImageMask", new JsonObject { ["image"] = maskName, ["channel"] = "red" });
+            latent = graph.Add("SetLatentNoiseMask", new JsonObject { ["samples"] = ComfyGraph.Link(latent), ["mask"] = ComfyGraph.Link(mask) });
+        }
         var sampled = AddSampler(graph, checkpoint, latent, PromptCardViewModel, SamplerCardViewModel, SeedCardViewModel);
         var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
         graph.Add("SaveImage", new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Inference" });
