@@ -16,6 +16,8 @@ public class DataTemplateSelector<TKey> : IDataTemplate
 
     public Control? Build(object? param)
     {
+        if (param is null)
+            return null;
         var key = param is ImageSource source ? (object)source.GetTemplateKey() : null;
         return (key is TKey typed && Templates.TryGetValue(typed, out var template) ? template : Templates.Values.LastOrDefault())?.Build(param);
     }

@@ -38,8 +38,8 @@ public partial class ModelPickerDialog : UserControlBase
         var behaviors = Interaction.GetBehaviors(card);
         // A single tap selects the model; a double tap confirms it. A double tap also raises
         // Tapped first, so the model is selected before it is confirmed.
-        behaviors.Add(CreateCommandTrigger("Tapped", "DataContext.SelectModelCommand"));
-        behaviors.Add(CreateCommandTrigger("DoubleTapped", "DataContext.ConfirmModelCommand"));
+        behaviors.Add(CreateCommandTrigger("Tapped", "DataContext.SelectModelCommand", card));
+        behaviors.Add(CreateCommandTrigger("DoubleTapped", "DataContext.ConfirmModelCommand", card));
         root.Children.Add(card);
 
         var content = new Grid
@@ -263,9 +263,9 @@ public partial class ModelPickerDialog : UserControlBase
     /// Builds an Interaction behavior that runs a command when the named event fires on the card.
     /// The command is resolved from the nearest ItemsRepeater ancestor, because the card's own
     /// DataContext is the item and not the dialog view model. The item itself is passed as the
-    /// parameter.
+    /// parameter. The action is outside the visual tree, so its bindings go through the card.
     /// </summary>
-    private static EventTriggerBehavior CreateCommandTrigger(string eventName, string commandPath)
+    private static EventTriggerBehavior CreateCommandTrigger(string eventName, string commandPath, Control card)
     {
         var action = new InvokeCommandAction();
         action.Bind(
@@ -276,9 +276,10 @@ public partial class ModelPickerDialog : UserControlBase
                 {
                     AncestorType = typeof(FAControls.ItemsRepeater)
                 }
-            }
+            },
+            card
         );
-        action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding());
+        action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding(), card);
 
         var trigger = new EventTriggerBehavior { EventName = eventName };
         trigger.Actions.Add(action);

@@ -36,11 +36,9 @@ public partial class ModelPickerDialog
             Cursor = new Cursor(StandardCursorType.Hand),
             Classes = { "model-list-card" },
         };
-        var action = new InvokeCommandAction
-        {
-            [!InvokeCommandAction.CommandProperty] = new Binding("DataContext.ConfirmModelCommand") { Source = this },
-            [!InvokeCommandAction.CommandParameterProperty] = new Binding(),
-        };
+        var action = new InvokeCommandAction();
+        action.Bind(InvokeCommandAction.CommandProperty, new Binding("DataContext.ConfirmModelCommand") { Source = this }, card);
+        action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding(), card);
         var trigger = new EventTriggerBehavior { EventName = "DoubleTapped" };
         trigger.Actions.Add(action);
         Interaction.GetBehaviors(card).Add(trigger);
