@@ -13,13 +13,17 @@ using StabilityMatrix.Avalonia.ViewModels.Controls;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
+using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Avalonia.Views.Inference;
+using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Models.Packages;
+using StabilityMatrix.Core.Models.Packages.Extensions;
 using StabilityMatrix.Core.Services;
 using StabilityMatrix.Core.Updater;
 
@@ -56,6 +60,7 @@ public partial class App : Application
             {
                 if (!settingsManager.IsLibraryDirSet)
                     await SelectDataDirectory(desktop);
+                await OfferFirstPackage(Services);
                 if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
                     await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
             };
@@ -79,6 +84,34 @@ public partial class App : Application
 
         if (!viewModel.IsPortableMode)
             await File.WriteAllTextAsync(SettingsManager.LibraryDirChoiceFile, viewModel.SelectedDirectory);
+    }
+
+    /// <summary>
+    /// First start in a new data folder (no settings saved, no package): offers a package to
+    /// install, and once one is installed the recommended models; the settings then saved mark the
+    /// folder as set up, also when skipped.
+    /// </summary>
+    public static async Task OfferFirstPackage(IServiceProvider services, TopLevel? owner = null)
+    {
+        var settingsManager = services.GetRequiredService<ISettingsManager>();
+        if (!settingsManager.IsLibraryDirSet || settingsManager.Settings.InstalledPackages.Count > 0 || settingsManager.LibraryDir.JoinFile("settings.json").Exists)
+            return;
+        owner ??= MainWindow!;
+        var chooser = services.GetRequiredService<NewOneClickInstallViewModel>();
+        if (await chooser.GetDialog().ShowAsync(owner) == FAContentDialogResult.Primary && chooser.ChosenPackage is { } package)
+        {
+            var installer = services.GetRequiredService<OneClickInstallViewModel>();
+            installer.SelectedPackage = package;
+            var dialog = installer.GetDialog();
+            dialog.Opened += (_, _) => installer.InstallCommand.Execute(null);
+            if (await dialog.ShowAsync(owner) == FAContentDialogResult.Primary)
+            {
+                var models = services.GetRequiredService<RecommendedModelsViewModel>();
+                if (await models.GetDialog().ShowAsync(owner) == FAContentDialogResult.Primary)
+                    _ = models.DownloadSelectedAsync();
+            }
+        }
+        settingsManager.Transaction(_ => { });
     }
 
     /// <summary>
@@ -195,6 +228,41 @@ public partial class App : Application
         services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
         services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
         services.AddTransient<ConfirmBulkDownloadDialog>();
+        // Package manager: packages, GitHub, install steps
+        services.AddSingleton(_ => new GithubApiClient());
+        services.AddSingleton<IPackageFactory, PackageFactory>();
+        services.AddSingleton<PackageInstaller>();
+        services.AddSingleton<PackageManagerViewModel>();
+        services.AddSingleton<PackageManagerPage>();
+        services.AddSingleton<MainPackageManagerViewModel>();
+        services.AddSingleton<MainPackageManagerView>();
+        services.AddTransient<PackageCardViewModel>();
+        services.AddTransient<PackageInstallBrowserViewModel>();
+        services.AddSingleton<PackageInstallBrowserView>();
+        services.AddTransient<PackageInstallDetailView>();
+        services.AddTransient<PackageImportViewModel>();
+        services.AddTransient<PackageImportDialog>();
+        services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
+        services.AddTransient<ConfirmPackageDeleteDialog>();
+        // Python environment dialogs of an installed package
+        services.AddSingleton(_ => new PyPiApiClient());
+        services.AddTransient<PythonPackagesViewModel>();
+        services.AddTransient<PythonPackagesDialog>();
+        services.AddTransient<PythonPackageSpecifiersViewModel>();
+        services.AddTransient<PythonPackageSpecifiersDialog>();
+        // First start: one-click install of a package and the recommended models
+        services.AddTransient<NewOneClickInstallViewModel>();
+        services.AddTransient<NewOneClickInstallDialog>();
+        services.AddTransient<OneClickInstallViewModel>();
+        services.AddTransient<OneClickInstallDialog>();
+        services.AddTransient<RecommendedModelsViewModel>();
+        services.AddTransient<RecommendedModelsDialog>();
+        // Package extensions: the extension browser and the workflow's required-nodes dialog
+        services.AddSingleton<PackageExtensionManager>(provider => new(provider.GetRequiredService<GithubApiClient>(), provider.GetRequiredService<ISettingsManager>()));
+        services.AddTransient<PackageExtensionBrowserViewModel>();
+        services.AddTransient<PackageExtensionBrowserView>();
+        services.AddTransient<WorkflowNodesDialogViewModel>();
+        services.AddTransient<WorkflowNodesDialog>();
         // Inference dialogs: model picker, mask and annotation editors, missing model downloads
         services.AddTransient<ModelPickerDialogViewModel>();
         services.AddTransient<ModelPickerDialog>();

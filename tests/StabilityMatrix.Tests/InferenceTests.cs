@@ -79,7 +79,7 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         var page = await ConnectedPage();
         var tab = page.AddTab(type);
         foreach (var card in tab.StackCardViewModel.Cards.OfType<SamplerCardViewModel>())
-            (card.Width, card.Height, card.Steps) = (64, 48, 3);
+            (card.SelectedDimension, card.Steps) = ("64 x 48", 3); // a favourite size sets both boxes
         if (tab.GetType().GetProperty(nameof(InferenceImageToImageViewModel.SelectImageCardViewModel))?.GetValue(tab) is SelectImageCardViewModel select)
             select.ImagePath = SourceImage;
 
@@ -101,6 +101,8 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     public async Task ImageFolderCard_ListsOutputsWithTheirSettings_DeleteRemovesTheFile()
     {
         var page = await ConnectedPage();
+        // Deleted for good: the tests leave the home folder's trash alone.
+        App.Services.GetRequiredService<ISettingsManager>().Transaction(s => s.IsInferenceImageBrowserUseRecycleBinForDelete = false);
         var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
         tab.SelectImageCardViewModel.ImagePath = SourceImage;
         tab.PromptCardViewModel.Prompt = "a red barn";

@@ -4,13 +4,13 @@ using Avalonia.Data.Converters;
 namespace StabilityMatrix.Avalonia.Converters;
 
 /// <summary>
-/// A file path as a file:// URI (null for no path), for image sources that take a URI.
+/// A file path as a file:// URI (other values pass through).
 /// </summary>
 public class FileUriConverter : IValueConverter
 {
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        value is string { Length: > 0 } path ? new Uri(Path.GetFullPath(path)) : null;
+        value is string { Length: > 0 } path ? new Uri(Path.GetFullPath(path)) : value;
 
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        (value as Uri)?.LocalPath;
+        value is Uri { IsFile: true } uri ? uri.LocalPath : value;
 }
