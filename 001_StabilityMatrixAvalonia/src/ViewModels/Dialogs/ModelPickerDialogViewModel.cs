@@ -128,13 +128,12 @@ public partial class ModelPickerDialogViewModel(IModelIndexService modelIndex) :
         new() { RelativePath = local.RelativePath[(local.RelativePath.IndexOf('/') + 1)..], Local = local };
 
     /// <summary>
-    /// Reads the local models of <see cref="FolderTypes"/> with their categories, and the filter
+    /// Reads the local models of <see cref="FolderTypes"/> again, with their categories, and the filter
     /// options they give.
     /// </summary>
     public override void OnLoaded()
     {
-        if (modelIndex.Models.Count == 0)
-            modelIndex.Refresh();
+        modelIndex.Refresh();
         var locals = FolderTypes.SelectMany(modelIndex.FindByFolderType).ToList();
         foreach (var local in locals)
             local.Categories = modelIndex.Categories.Where(c => c.Models.Contains(local.RelativePath)).ToList();
