@@ -78,6 +78,12 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.Equal(["flux1-dev"], picker.FilteredModels.Select(m => m.Local!.DisplayName));
         Assert.True(picker.HasActiveFilters);
 
+        // The grid view shows the filtered models as cards.
+        picker.IsGridView = true;
+        Dispatcher.UIThread.RunJobs();
+        window.UpdateLayout();
+        Assert.Single(window.GetVisualDescendants().OfType<Border>(), b => b.Classes.Contains("model-grid-card") && b.IsEffectivelyVisible);
+
         var closed = false;
         picker.CloseDialogRequested += (_, _) => closed = true;
         picker.ConfirmModelCommand.Execute(picker.FilteredModels[0]);
