@@ -99,4 +99,9 @@ public static class ProcessRunner
         lock (output)
             return new ProcessResult(process.ExitCode, output.ToString());
     }
+
+    /// <summary>
+    /// Opens a web address in the browser, or a file in the program the system opens it with.
+    /// </summary>
+    public static void OpenUrl(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })?.Dispose();
 }

@@ -24,8 +24,7 @@ public partial class ModelPickerDialog : UserControlBase
     private Control BuildModelGridCard()
     {
         // The fixed 188x272 size keeps cards uniform in the grid. The card has 8px padding on each
-        // side, leaving 172px of width for the square 188px image row, which is cropped by
-        // UniformToFill and clipping.
+        // side, leaving 172px of width for the square 172px image row.
         var root = new Grid { Width = 188, Height = 272 };
 
         var card = new Border
@@ -39,15 +38,15 @@ public partial class ModelPickerDialog : UserControlBase
         var behaviors = Interaction.GetBehaviors(card);
         // A single tap selects the model; a double tap confirms it. A double tap also raises
         // Tapped first, so the model is selected before it is confirmed.
-        behaviors.Add(CreateCommandTrigger("Tapped", "DataContext.SelectModelCommand"));
-        behaviors.Add(CreateCommandTrigger("DoubleTapped", "DataContext.ConfirmModelCommand"));
+        behaviors.Add(CreateCommandTrigger("Tapped", "DataContext.SelectModelCommand", card));
+        behaviors.Add(CreateCommandTrigger("DoubleTapped", "DataContext.ConfirmModelCommand", card));
         root.Children.Add(card);
 
         var content = new Grid
         {
             RowDefinitions = new RowDefinitions
             {
-                new RowDefinition(188, GridUnitType.Pixel),
+                new RowDefinition(172, GridUnitType.Pixel),
                 new RowDefinition(1, GridUnitType.Star)
             },
             RowSpacing = 8
@@ -67,7 +66,7 @@ public partial class ModelPickerDialog : UserControlBase
         // share row 0.
         previewImage.Bind(
             Visual.IsVisibleProperty,
-            new Binding("Model.PreviewImagePath")
+            new Binding("Local.PreviewImagePath")
             {
                 Converter = this.FindResource("FileExistsConverter") as IValueConverter,
                 FallbackValue = "False"
@@ -78,7 +77,7 @@ public partial class ModelPickerDialog : UserControlBase
         // to an empty source.
         previewImage.Bind(
             BetterAsyncImage.SourceProperty,
-            new Binding("Model.PreviewImagePath")
+            new Binding("Local.PreviewImagePath")
             {
                 Converter = this.FindResource("FileUriConverter") as IValueConverter,
                 FallbackValue = ""
@@ -100,7 +99,7 @@ public partial class ModelPickerDialog : UserControlBase
                 Converter = BoolConverters.Or,
                 Bindings =
                 {
-                    new Binding("Model.PreviewImagePath")
+                    new Binding("Local.PreviewImagePath")
                     {
                         Converter = this.FindResource("FileNotExistsConverter") as IValueConverter
                     },
@@ -137,9 +136,9 @@ public partial class ModelPickerDialog : UserControlBase
                 Converter = this.FindResource("ModelPickerNsfwOverlayVisibilityConverter") as IMultiValueConverter,
                 Bindings =
                 {
-                    new Binding("DataContext.ShowNsfwImages") { Source = this },
-                    new Binding("Model.ConnectedModelInfo.Nsfw"),
-                    new Binding("Model.PreviewImagePath"),
+                    new Binding("DataContext.ShowNsfw") { Source = this },
+                    new Binding("Local.ConnectedModelInfo.Nsfw"),
+                    new Binding("Local.PreviewImagePath"),
                     new Binding("State") { Source = previewImage }
                 }
             }
@@ -186,7 +185,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         nsfwName.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorTertiaryBrush"));
-        nsfwName.Bind(TextBlock.TextProperty, new Binding("Model.DisplayName") { FallbackValue = "" });
+        nsfwName.Bind(TextBlock.TextProperty, new Binding("Local.DisplayName") { FallbackValue = "" });
         nsfwPanel.Children.Add(nsfwName);
 
         content.Children.Add(nsfwOverlay);
@@ -216,7 +215,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis,
             TextWrapping = TextWrapping.Wrap
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("Model.DisplayName") { FallbackValue = "" });
+        nameText.Bind(TextBlock.TextProperty, new Binding("Local.DisplayName") { FallbackValue = "" });
         infoPanel.Children.Add(nameText);
 
         var fileText = new TextBlock
@@ -226,7 +225,7 @@ public partial class ModelPickerDialog : UserControlBase
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         fileText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextFillColorSecondaryBrush"));
-        fileText.Bind(TextBlock.TextProperty, new Binding("Model.FileName") { FallbackValue = "" });
+        fileText.Bind(TextBlock.TextProperty, new Binding("FileName") { FallbackValue = "" });
         infoPanel.Children.Add(fileText);
 
         content.Children.Add(infoPanel);
@@ -264,9 +263,9 @@ public partial class ModelPickerDialog : UserControlBase
     /// Builds an Interaction behavior that runs a command when the named event fires on the card.
     /// The command is resolved from the nearest ItemsRepeater ancestor, because the card's own
     /// DataContext is the item and not the dialog view model. The item itself is passed as the
-    /// parameter.
+    /// parameter. The action is outside the visual tree, so its bindings go through the card.
     /// </summary>
-    private static EventTriggerBehavior CreateCommandTrigger(string eventName, string commandPath)
+    private static EventTriggerBehavior CreateCommandTrigger(string eventName, string commandPath, Control card)
     {
         var action = new InvokeCommandAction();
         action.Bind(
@@ -275,11 +274,12 @@ public partial class ModelPickerDialog : UserControlBase
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
-                    AncestorType = typeof(ItemsRepeater)
+                    AncestorType = typeof(FAControls.ItemsRepeater)
                 }
-            }
+            },
+            card
         );
-        action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding());
+        action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding(), card);
 
         var trigger = new EventTriggerBehavior { EventName = eventName };
         trigger.Actions.Add(action);
