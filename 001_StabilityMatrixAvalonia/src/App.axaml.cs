@@ -111,6 +111,12 @@ public partial class App : Application
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
         services.AddSingleton<PackageInstaller>();
+        // Launch page and launch options
+        services.AddSingleton<RunningPackageService>();
+        services.AddSingleton<LaunchPageViewModel>();
+        services.AddSingleton<LaunchPageView>();
+        services.AddTransient<LaunchOptionsViewModel>();
+        services.AddTransient<LaunchOptionsDialog>();
         return services;
     }
 }

@@ -14,7 +14,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// <summary>
     /// The pages of the shell, in the order of its items.
     /// </summary>
-    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel), typeof(InstalledWorkflowsViewModel), typeof(SettingsViewModel)];
+    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel), typeof(InstalledWorkflowsViewModel), typeof(SettingsViewModel), typeof(LaunchPageViewModel)];
 
     private readonly INavigationService<MainWindowViewModel> navigationService;
 
