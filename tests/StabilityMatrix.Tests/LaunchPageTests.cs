@@ -11,6 +11,7 @@ using StabilityMatrix.Avalonia;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
@@ -65,14 +66,20 @@ public class LaunchPageTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
     }
 
     [AvaloniaFact]
-    public async Task Launch_OutputReachesTheConsole_TheAddressShowsOpenWebUi_TypedInputReachesThePackage_StopEndsIt()
+    public async Task CardLaunch_OpensThePage_OutputReachesTheConsole_TheAddressShowsOpenWebUi_TypedInputReachesThePackage_StopEndsIt()
     {
         var package = await Install();
         package.LaunchArgs = [new LaunchOption { Name = "--port", Type = LaunchOptionType.Int, OptionValue = 0 }];
-        var (viewModel, window) = ShowPage();
-        Assert.Equal(package.Id, viewModel.SelectedPackage?.Id);
+        var window = App.Services.GetRequiredService<MainWindow>();
+        window.Show();
+        var viewModel = App.Services.GetRequiredService<LaunchPageViewModel>();
 
-        viewModel.LaunchCommand.Execute(null);
+        // The package manager's card launches it on the launch page.
+        var card = App.Services.GetRequiredService<PackageCardViewModel>();
+        card.Package = package;
+        card.LaunchCommand.Execute(null);
+        Assert.Same(viewModel, App.Services.GetRequiredService<MainWindowViewModel>().CurrentPage);
+        Assert.Equal(package.Id, viewModel.SelectedPackage?.Id);
         var running = viewModel.RunningPackage!;
         await Until(window, () => viewModel.ShowWebUiButton);
         Assert.StartsWith("http://127.0.0.1:", running.WebUrl);
@@ -82,14 +89,14 @@ public class LaunchPageTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
         viewModel.ShowManualInputPrompt = true; // the keyboard toggle
         window.UpdateLayout();
         window.GetVisualDescendants().OfType<TextBox>().Single(b => b.Name == "ManualInputBox").Text = "hello there";
-        window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Send").Command!.Execute("hello there");
+        var send = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Send");
+        send.Command!.Execute(send.CommandParameter);
         await Until(window, () => viewModel.Console.Document.Text.Contains("Received: hello there"));
 
         viewModel.Stop();
         await Until(window, () => viewModel.RunningPackage is null);
         Assert.True(running.Process.HasExited);
         Assert.False(viewModel.ShowWebUiButton);
-        window.Close();
     }
 
     [AvaloniaFact]
@@ -127,6 +134,28 @@ public class LaunchPageTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
         Assert.Contains("background:#222", await new HttpClient().GetStringAsync(running.WebUrl));
         viewModel.Stop();
         await Until(window, () => viewModel.RunningPackage is null);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task AnExtraLaunchCommandRuns_ItsYesNoQuestionShowsThePrompt_YesReachesIt_ProgressRewritesItsLine()
+    {
+        var package = await Install();
+        File.WriteAllText(
+            Path.Combine(package.FullPath, "ask.py"),
+            "import sys\nfor i in (1, 50, 100): sys.stdout.write(f'\\rprogress {i}%')\nprint()\nprint('got', input('Continue? [y/n] '))\n"
+        );
+        var (viewModel, window) = ShowPage();
+
+        viewModel.LaunchCommand.Execute("ask.py");
+        await Until(window, () => viewModel.ShowConfirmInputPrompt);
+        var yes = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Yes");
+        yes.Command!.Execute(yes.CommandParameter);
+        await Until(window, () => viewModel.RunningPackage is null);
+
+        Assert.False(viewModel.ShowConfirmInputPrompt);
+        var lines = viewModel.Console.Document.Text.Split('\n');
+        Assert.Equal(["progress 100%", "Continue? [y/n] got y"], lines[1..3]);
         window.Close();
     }
 }

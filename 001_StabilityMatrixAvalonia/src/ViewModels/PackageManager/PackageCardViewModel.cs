@@ -34,6 +34,17 @@ public partial class PackageCardViewModel(IPackageFactory packageFactory, IServi
         await confirm.GetDialog().ShowAsync();
     }
 
+    /// <summary>
+    /// Opens the launch page with this package selected and launches it.
+    /// </summary>
+    [RelayCommand]
+    private void Launch()
+    {
+        var launchPage = serviceProvider.GetRequiredService<LaunchPageViewModel>();
+        serviceProvider.GetRequiredService<MainWindowViewModel>().CurrentPage = launchPage;
+        launchPage.LaunchPackage(Package!);
+    }
+
     [RelayCommand]
     private Task OpenFolder() =>
         App.MainWindow?.Launcher.LaunchDirectoryInfoAsync(new DirectoryInfo(Package!.FullPath)) ?? Task.CompletedTask;
