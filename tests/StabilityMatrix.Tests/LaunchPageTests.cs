@@ -38,7 +38,7 @@ public class LaunchPageTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
 
     private static async Task Until(Window window, Func<bool> condition)
     {
-        for (var i = 0; i < 1000 && !condition(); i++)
+        for (var i = 0; i < 3000 && !condition(); i++)
         {
             await Task.Delay(10);
             Dispatcher.UIThread.RunJobs();

@@ -11,9 +11,22 @@ namespace StabilityMatrix.Avalonia.Services;
 /// Starts installed packages: the package's launch command run by the Python of its environment
 /// (the venv in its folder), with its saved launch options as arguments.
 /// </summary>
-public class RunningPackageService(IPackageFactory packageFactory)
+public class RunningPackageService
 {
+    private readonly IPackageFactory packageFactory;
+
     private readonly ConcurrentDictionary<Guid, RunningPackage> runningPackages = new();
+
+    public RunningPackageService(IPackageFactory packageFactory)
+    {
+        this.packageFactory = packageFactory;
+        // The packages' servers end with the program.
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            foreach (var package in runningPackages.Values)
+                package.Stop();
+        };
+    }
 
     public RunningPackage? GetRunningPackage(Guid installedPackageId) => runningPackages.GetValueOrDefault(installedPackageId);
 

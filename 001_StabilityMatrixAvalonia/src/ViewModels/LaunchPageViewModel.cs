@@ -61,15 +61,20 @@ public partial class LaunchPageViewModel(
 
     public override void OnLoaded()
     {
-        InstalledPackages = settingsManager.Settings.InstalledPackages.ToList();
-        SelectedPackage =
-            InstalledPackages.FirstOrDefault(p => p.Id == (SelectedPackage?.Id ?? settingsManager.Settings.ActiveInstalledPackageId))
-            ?? InstalledPackages.FirstOrDefault();
+        RefreshPackages(SelectedPackage?.Id ?? settingsManager.Settings.ActiveInstalledPackageId);
         IsLaunchTeachingTipsOpen = SelectedPackage is not null && RunningPackage is null && Console.Document.TextLength == 0;
         Console.Written += OnConsoleWritten;
     }
 
     public override void OnUnloaded() => Console.Written -= OnConsoleWritten;
+
+    // The installed packages (a new list only when they changed, so the selection box keeps its item), one selected.
+    private void RefreshPackages(Guid? selectedId)
+    {
+        if (!InstalledPackages.SequenceEqual(settingsManager.Settings.InstalledPackages))
+            InstalledPackages = settingsManager.Settings.InstalledPackages.ToList();
+        SelectedPackage = InstalledPackages.FirstOrDefault(p => p.Id == selectedId) ?? InstalledPackages.FirstOrDefault();
+    }
 
     partial void OnSelectedPackageChanged(InstalledPackage? value)
     {
@@ -122,7 +127,7 @@ public partial class LaunchPageViewModel(
     /// </summary>
     public void LaunchPackage(InstalledPackage package)
     {
-        SelectedPackage = InstalledPackages.FirstOrDefault(p => p.Id == package.Id) ?? package;
+        RefreshPackages(package.Id);
         LaunchCommand.Execute(null);
     }
 
