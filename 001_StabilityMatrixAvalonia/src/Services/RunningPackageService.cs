@@ -28,16 +28,14 @@ public class RunningPackageService
         };
     }
 
-    public RunningPackage? GetRunningPackage(Guid installedPackageId) => runningPackages.GetValueOrDefault(installedPackageId);
-
     /// <summary>
     /// Starts the package, with the extra launch command instead of its launch command when one is given;
     /// the caller subscribes to its events, then calls StartReading.
     /// </summary>
     public RunningPackage StartPackage(InstalledPackage installedPackage, string? command = null)
     {
-        if (GetRunningPackage(installedPackage.Id) is { } running)
-            return running;
+        if (runningPackages.ContainsKey(installedPackage.Id))
+            throw new InvalidOperationException($"{installedPackage.DisplayName} is running already");
         var basePackage =
             packageFactory.FindPackageByName(installedPackage.PackageName)
             ?? throw new InvalidOperationException($"Unknown package {installedPackage.PackageName}");
