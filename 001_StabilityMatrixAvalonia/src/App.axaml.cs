@@ -5,20 +5,25 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
+using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointBrowser;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.ViewModels.Inference.Video;
 using StabilityMatrix.Avalonia.ViewModels.PackageManager;
 using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Avalonia.Views;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Avalonia.Views.Inference;
 using StabilityMatrix.Avalonia.Views.PackageManager;
 using StabilityMatrix.Avalonia.Views.Settings;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Models.Packages;
 using StabilityMatrix.Core.Services;
+using StabilityMatrix.Core.Updater;
 
 namespace StabilityMatrix.Avalonia;
 
@@ -41,15 +46,21 @@ public partial class App : Application
         var settingsManager = Services.GetRequiredService<ISettingsManager>();
         if (SettingsManager.FindLibraryDir() is { } libraryDir)
             settingsManager.SetLibraryDir(libraryDir);
+        settingsManager.RegisterOnLibraryDirSet(_ => MainSettingsViewModel.ApplyCulture(settingsManager.Settings));
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var mainWindow = Services.GetRequiredService<MainWindow>();
             desktop.MainWindow = mainWindow;
 
-            // No data folder chosen yet: ask for one over the main window.
-            if (!settingsManager.IsLibraryDirSet)
-                mainWindow.Opened += async (_, _) => await SelectDataDirectory(desktop);
+            // No data folder chosen yet: ask for one over the main window; then look for an update.
+            mainWindow.Opened += async (_, _) =>
+            {
+                if (!settingsManager.IsLibraryDirSet)
+                    await SelectDataDirectory(desktop);
+                if (settingsManager.IsLibraryDirSet && settingsManager.Settings.CheckForUpdatesOnStart)
+                    await Services.GetRequiredService<UpdateViewModel>().ShowIfUpdateAvailableAsync();
+            };
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -109,6 +120,83 @@ public partial class App : Application
         services.AddSingleton<NotificationSettingsPage>();
         services.AddTransient<SelectDataDirectoryViewModel>();
         services.AddTransient<SelectDataDirectoryDialog>();
+        // Main settings, account, and the dialogs opened from settings (property grid, changelog, update, sign-in)
+        services.AddSingleton(_ => new UpdateHelper());
+        services.AddSingleton<IAccountsService>(provider => new AccountsService(provider.GetRequiredService<ISettingsManager>()));
+        services.AddSingleton<MainSettingsViewModel>();
+        services.AddSingleton<MainSettingsPage>();
+        services.AddSingleton<AccountSettingsViewModel>();
+        services.AddSingleton<AccountSettingsPage>();
+        services.AddTransient<PropertyGridViewModel>();
+        services.AddTransient<PropertyGridDialog>();
+        services.AddTransient<ChangelogViewModel>();
+        services.AddTransient<ChangelogDialog>();
+        services.AddSingleton<UpdateViewModel>();
+        services.AddTransient<UpdateDialog>();
+        services.AddTransient<OAuthConnectViewModel>();
+        services.AddTransient<OAuthConnectDialog>();
+        // CivArchive browser and details pages
+        services.AddSingleton(_ => new CivArchiveApiClient());
+        services.AddSingleton<CivArchiveBrowserViewModel>();
+        services.AddSingleton<CivArchiveBrowserPage>();
+        services.AddTransient<CivArchiveDetailsPageViewModel>();
+        services.AddTransient<CivArchiveDetailsPage>();
+        // Local models: checkpoints page, model index, organize, categories, delete, safetensor metadata
+        services.AddSingleton<IModelIndexService, ModelIndexService>();
+        services.AddSingleton<ModelOrganizationService>();
+        services.AddSingleton<CheckpointsPageViewModel>();
+        services.AddSingleton<CheckpointsPage>();
+        services.AddTransient<OrganizeModelsDialogViewModel>();
+        services.AddTransient<OrganizeModelsDialog>();
+        services.AddTransient<ModelCategoriesDialogViewModel>();
+        services.AddTransient<ModelCategoriesDialog>();
+        services.AddTransient<ConfirmDeleteDialogViewModel>();
+        services.AddTransient<ConfirmDeleteDialog>();
+        services.AddSingleton<SafetensorMetadataViewModel>();
+        services.AddTransient<SafetensorMetadataDialog>();
+        // Inference: the ComfyUI connection, the prompt queue, the inference page and its tabs
+        services.AddSingleton<IInferenceClientManager, InferenceClientManager>();
+        services.AddSingleton(typeof(IServiceManager<>), typeof(ServiceManager<>));
+        services.AddSingleton<IPromptQueueService, PromptQueueService>();
+        services.AddSingleton<InferenceViewModel>();
+        services.AddSingleton<InferencePage>();
+        services.AddTransient<InferenceProjectTypePickerViewModel>();
+        services.AddTransient<InferenceProjectTypePickerDialog>();
+        services.AddTransient<InferenceConnectionHelpViewModel>();
+        services.AddTransient<InferenceConnectionHelpDialog>();
+        services.AddScoped<InferenceImageToImageViewModel>();
+        services.AddScoped<InferenceImageUpscaleViewModel>();
+        services.AddScoped<InferenceTextToVideoViewModel>();
+        services.AddScoped<InferenceImageToVideoViewModel>();
+        services.AddTransient<InferenceImageToImageView>();
+        services.AddTransient<InferenceImageUpscaleView>();
+        services.AddTransient<InferenceTextToVideoView>();
+        services.AddTransient<InferenceImageToVideoView>();
+        services.AddTransient<ImageGalleryCardViewModel>();
+        services.AddTransient<ImageFolderCardViewModel>();
+        services.AddTransient<SelectImageCardViewModel>();
+        services.AddTransient<PromptCardViewModel>();
+        services.AddTransient<ModelCardViewModel>();
+        services.AddTransient<SamplerCardViewModel>();
+        services.AddTransient<SeedCardViewModel>();
+        services.AddTransient<UpscalerCardViewModel>();
+        services.AddTransient<VideoOutputSettingsCardViewModel>();
+        services.AddTransient<StackCard>();
+        services.AddTransient<SelectImageCard>();
+        services.AddTransient<PromptCard>();
+        services.AddTransient<ImageGalleryCard>();
+        services.AddTransient<ImageFolderCard>();
+        services.AddTransient<IPAdapterCardViewModel>();
+        services.AddTransient<LayerDiffuseCardViewModel>();
+        services.AddTransient<IPAdapterCard>();
+        services.AddTransient<LayerDiffuseCard>();
+        // CivitAI model details page and bulk download dialog
+        services.AddSingleton(_ => new CivitApiClient());
+        services.AddTransient<CivitDetailsPageViewModel>();
+        services.AddTransient<CivitDetailsPage>();
+        services.AddSingleton<IConnectedModelActions, CivitConnectedModelActions>();
+        services.AddTransient<ConfirmBulkDownloadDialogViewModel>();
+        services.AddTransient<ConfirmBulkDownloadDialog>();
         // Package manager: packages, GitHub, install steps
         services.AddSingleton(_ => new GithubApiClient());
         services.AddSingleton<IPackageFactory, PackageFactory>();
@@ -125,6 +213,12 @@ public partial class App : Application
         services.AddTransient<PackageImportDialog>();
         services.AddTransient<ConfirmPackageDeleteDialogViewModel>();
         services.AddTransient<ConfirmPackageDeleteDialog>();
+        // Python environment dialogs of an installed package
+        services.AddSingleton(_ => new PyPiApiClient());
+        services.AddTransient<PythonPackagesViewModel>();
+        services.AddTransient<PythonPackagesDialog>();
+        services.AddTransient<PythonPackageSpecifiersViewModel>();
+        services.AddTransient<PythonPackageSpecifiersDialog>();
         // Launch page and launch options
         services.AddSingleton<RunningPackageService>();
         services.AddSingleton<LaunchPageViewModel>();

@@ -14,7 +14,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// <summary>
     /// The pages of the shell, in the order of its items.
     /// </summary>
-    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel), typeof(InstalledWorkflowsViewModel), typeof(SettingsViewModel), typeof(PackageManager.PackageManagerViewModel), typeof(LaunchPageViewModel)];
+    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel), typeof(InstalledWorkflowsViewModel), typeof(SettingsViewModel), typeof(CheckpointsPageViewModel), typeof(InferenceViewModel), typeof(PackageManager.PackageManagerViewModel), typeof(LaunchPageViewModel)];
 
     private readonly INavigationService<MainWindowViewModel> navigationService;
 
@@ -32,9 +32,21 @@ public partial class MainWindowViewModel : ViewModelBase
         Pages = PageTypes.Select(t => (PageViewModelBase)serviceProvider.GetRequiredService(t)).ToList();
     }
 
+    private bool isGoingBack;
+
+    /// <summary>
+    /// Selects the page that the frame went back to, without opening it again.
+    /// </summary>
+    public void SelectPageGoneBackTo(PageViewModelBase page)
+    {
+        isGoingBack = true;
+        CurrentPage = page;
+        isGoingBack = false;
+    }
+
     partial void OnCurrentPageChanged(PageViewModelBase? value)
     {
-        if (value is not null)
+        if (value is not null && !isGoingBack)
             navigationService.NavigateTo(value);
     }
 }
