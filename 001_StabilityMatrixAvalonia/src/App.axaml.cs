@@ -275,6 +275,12 @@ public partial class App : Application
         services.AddTransient<MaskEditorDialog>();
         services.AddTransient<ImageAnnotationEditorViewModel>();
         services.AddTransient<ImageAnnotationEditorDialog>();
+        // Launch page and launch options
+        services.AddSingleton<RunningPackageService>();
+        services.AddSingleton<LaunchPageViewModel>();
+        services.AddSingleton<LaunchPageView>();
+        services.AddTransient<LaunchOptionsViewModel>();
+        services.AddTransient<LaunchOptionsDialog>();
         return services;
     }
 }
