@@ -14,7 +14,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// <summary>
     /// The pages of the shell, in the order of its items.
     /// </summary>
-    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(ProgressManagerViewModel), typeof(InstalledWorkflowsViewModel), typeof(SettingsViewModel), typeof(CheckpointsPageViewModel), typeof(InferenceViewModel), typeof(PackageManager.PackageManagerViewModel), typeof(LaunchPageViewModel)];
+    public static readonly Type[] PageTypes = [typeof(CheckpointBrowserViewModel), typeof(CheckpointsPageViewModel), typeof(PackageManager.PackageManagerViewModel), typeof(LaunchPageViewModel), typeof(InferenceViewModel), typeof(InstalledWorkflowsViewModel), typeof(ProgressManagerViewModel), typeof(SettingsViewModel)];
 
     private readonly INavigationService<MainWindowViewModel> navigationService;
 

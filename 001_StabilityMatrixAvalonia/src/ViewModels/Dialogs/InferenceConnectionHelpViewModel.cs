@@ -1,9 +1,12 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
 using FluentAvalonia.UI.Controls;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Attributes;
 using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Dialogs;
 
@@ -12,13 +15,13 @@ namespace StabilityMatrix.Avalonia.ViewModels.Dialogs;
 /// button), or, with installed packages, to launch one.
 /// </summary>
 [View(typeof(InferenceConnectionHelpDialog))]
-public partial class InferenceConnectionHelpViewModel : ContentDialogViewModelBase
+public partial class InferenceConnectionHelpViewModel(ISettingsManager settingsManager, IServiceProvider services)
+    : ContentDialogViewModelBase
 {
     /// <summary>
-    /// The installed packages that could serve inference; none are listed until packages can be
-    /// launched from here.
+    /// The installed packages that could serve inference: the chosen one is launched on the launch page.
     /// </summary>
-    public IReadOnlyList<InstalledPackage> InstalledPackages { get; init; } = [];
+    public IReadOnlyList<InstalledPackage> InstalledPackages { get; init; } = settingsManager.Settings.InstalledPackages;
 
     [ObservableProperty]
     private InstalledPackage? selectedPackage;
@@ -33,6 +36,17 @@ public partial class InferenceConnectionHelpViewModel : ContentDialogViewModelBa
         dialog.PrimaryButtonText = "Connect";
         dialog.CloseButtonText = "Cancel";
         dialog.DefaultButton = FAContentDialogButton.Primary;
+        if (IsLaunchMode)
+        {
+            SelectedPackage ??= InstalledPackages[0];
+            dialog.SecondaryButtonText = "Launch";
+            dialog.SecondaryButtonCommand = new RelayCommand(() =>
+            {
+                var launchPage = services.GetRequiredService<LaunchPageViewModel>();
+                services.GetRequiredService<MainWindowViewModel>().CurrentPage = launchPage;
+                launchPage.LaunchPackage(SelectedPackage!);
+            });
+        }
         return dialog;
     }
 }
