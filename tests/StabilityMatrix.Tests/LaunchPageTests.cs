@@ -28,13 +28,20 @@ public class LaunchPageTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
 {
     private static Task<InstalledPackage>? installed;
 
-    // The sample package, installed once into the app's data folder.
-    private Task<InstalledPackage> Install() =>
-        installed ??= new PackageInstaller(App.Services.GetRequiredService<ISettingsManager>()).Install(
+    // The sample package, installed once into the app's data folder; other tests point the app at
+    // other data folders, so the one it is in is set again.
+    private async Task<InstalledPackage> Install()
+    {
+        var settings = App.Services.GetRequiredService<ISettingsManager>();
+        var package = await (installed ??= new PackageInstaller(settings).Install(
             new PackageFactory(new GithubApiClient(new HttpClient(), fixture.Client.BaseUrl)).FindPackageByName("hello-webui")!,
             "Sample",
             new InstalledPackageVersion { InstalledReleaseVersion = "v1.1.0" }
-        );
+        ));
+        if (settings.Settings.InstalledPackages.All(p => p.Id != package.Id))
+            settings.SetLibraryDir(Path.GetDirectoryName(Path.GetDirectoryName(package.FullPath))!);
+        return settings.Settings.InstalledPackages.Single(p => p.Id == package.Id);
+    }
 
     private static async Task Until(Window window, Func<bool> condition)
     {

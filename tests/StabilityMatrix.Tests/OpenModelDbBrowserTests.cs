@@ -61,7 +61,7 @@ public class OpenModelDbBrowserTests(ModelSitesFixture fixture) : IClassFixture<
         Assert.Equal(new Uri(fixture.Client.BaseUrl, "models/2x-SampleAnime").AbsoluteUri, card.Url);
         Assert.Equal(new Uri(fixture.Client.BaseUrl, "images/anime.png"), card.ThumbnailUri);
         // The card shows the thumbnail that the stand-in serves.
-        await Until(() => window.GetVisualDescendants().OfType<AsyncImage>().Any(i => i.State == AsyncImageState.Loaded), window);
+        await Until(() => window.GetVisualDescendants().OfType<AsyncImage>().Any(i => i.State == AsyncImageState.Loaded));
         window.Close();
     }
 

@@ -4,6 +4,8 @@ using StabilityMatrix.Avalonia;
 using StabilityMatrix.Core.Services;
 
 [assembly: AvaloniaTestApplication(typeof(StabilityMatrix.Tests.TestApp))]
+// One test class at a time: the tests share the program's services and its data folder, which some set.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace StabilityMatrix.Tests;
 
