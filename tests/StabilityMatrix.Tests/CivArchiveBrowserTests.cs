@@ -64,8 +64,9 @@ public class CivArchiveBrowserTests(ModelSitesFixture fixture) : IClassFixture<M
     {
         var viewModel = NewViewModel(StandIn);
         var (window, page) = Show(viewModel);
-        await Until(() => viewModel.Results.Count == 4, window);
-        var card = Visible<Button>(window).Single(b => b.DataContext is CivArchiveSearchResult { Name: "Sample Ink Style" } && b.Classes.Contains("transparent-full"));
+        bool IsCard(Button b) => b.DataContext is CivArchiveSearchResult { Name: "Sample Ink Style" } && b.Classes.Contains("transparent-full");
+        await Until(() => viewModel.Results.Count == 4 && Visible<Button>(window).Any(IsCard), window);
+        var card = Visible<Button>(window).Single(IsCard);
         card.Command!.Execute(card.CommandParameter);
 
         var details = viewModel.Details!;
