@@ -123,10 +123,12 @@ public partial class LaunchPageViewModel(
     }
 
     /// <summary>
-    /// Selects an installed package and launches it (a package card's Launch).
+    /// Shows this page in the shell, selects an installed package and launches it (a package card's
+    /// Launch, the inference connection help's Launch).
     /// </summary>
     public void LaunchPackage(InstalledPackage package)
     {
+        services.GetRequiredService<MainWindowViewModel>().CurrentPage = this;
         RefreshPackages(package.Id);
         LaunchCommand.Execute(null);
     }

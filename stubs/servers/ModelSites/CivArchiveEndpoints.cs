@@ -66,18 +66,7 @@ public static class CivArchiveEndpoints
                     : Results.NotFound()
         );
 
-        app.MapMethods(
-            "/civarchive/{folder:regex(^(images|files)$)}/{name}",
-            ["GET", "HEAD"],
-            (string folder, string name) =>
-            {
-                var file = Path.GetFullPath(Path.Combine(root, folder, name));
-                if (!file.StartsWith(root) || !File.Exists(file))
-                    return Results.NotFound();
-                var type = file.EndsWith(".png") ? "image/png" : "application/octet-stream";
-                return Results.File(file, type, enableRangeProcessing: true);
-            }
-        );
+        app.MapSampleFiles("/civarchive", root);
 
         app.MapGet(
             "/civarchive/models/{id:int}",

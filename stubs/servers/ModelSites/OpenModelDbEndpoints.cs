@@ -38,18 +38,7 @@ public static class OpenModelDbEndpoints
         app.MapGet("/api/v1/tags.json", () => Results.Json(ReadJson(root, "tags.json")));
         app.MapGet("/api/v1/architectures.json", () => Results.Json(ReadJson(root, "architectures.json")));
 
-        app.MapMethods(
-            "/{folder:regex(^(images|files)$)}/{name}",
-            ["GET", "HEAD"],
-            (string folder, string name) =>
-            {
-                var file = Path.GetFullPath(Path.Combine(root, folder, name));
-                if (!file.StartsWith(root) || !File.Exists(file))
-                    return Results.NotFound();
-                var type = file.EndsWith(".png") ? "image/png" : "application/octet-stream";
-                return Results.File(file, type, enableRangeProcessing: true);
-            }
-        );
+        app.MapSampleFiles("", root);
 
         app.MapGet(
             "/models/{id}",
@@ -63,6 +52,23 @@ public static class OpenModelDbEndpoints
                     : Results.NotFound()
         );
     }
+
+    /// <summary>
+    /// The images and files under the root's images/ and files/ folders, below the prefix (with Range).
+    /// </summary>
+    public static void MapSampleFiles(this WebApplication app, string prefix, string root) =>
+        app.MapMethods(
+            prefix + "/{folder:regex(^(images|files)$)}/{name}",
+            ["GET", "HEAD"],
+            (string folder, string name) =>
+            {
+                var file = Path.GetFullPath(Path.Combine(root, folder, name));
+                if (!file.StartsWith(root) || !File.Exists(file))
+                    return Results.NotFound();
+                var type = file.EndsWith(".png") ? "image/png" : "application/octet-stream";
+                return Results.File(file, type, enableRangeProcessing: true);
+            }
+        );
 
     private static JsonObject ReadJson(string root, string name) =>
         JsonNode.Parse(File.ReadAllText(Path.Combine(root, name)))!.AsObject();

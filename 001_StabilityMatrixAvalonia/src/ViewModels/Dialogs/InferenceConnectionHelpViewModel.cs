@@ -40,12 +40,9 @@ public partial class InferenceConnectionHelpViewModel(ISettingsManager settingsM
         {
             SelectedPackage ??= InstalledPackages[0];
             dialog.SecondaryButtonText = "Launch";
-            dialog.SecondaryButtonCommand = new RelayCommand(() =>
-            {
-                var launchPage = services.GetRequiredService<LaunchPageViewModel>();
-                services.GetRequiredService<MainWindowViewModel>().CurrentPage = launchPage;
-                launchPage.LaunchPackage(SelectedPackage!);
-            });
+            dialog.SecondaryButtonCommand = new RelayCommand(
+                () => services.GetRequiredService<LaunchPageViewModel>().LaunchPackage(SelectedPackage!)
+            );
         }
         return dialog;
     }

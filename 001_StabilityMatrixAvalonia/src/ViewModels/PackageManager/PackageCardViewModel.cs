@@ -53,12 +53,7 @@ public partial class PackageCardViewModel(IPackageFactory packageFactory, IServi
     /// Opens the launch page with this package selected and launches it.
     /// </summary>
     [RelayCommand]
-    private void Launch()
-    {
-        var launchPage = serviceProvider.GetRequiredService<LaunchPageViewModel>();
-        serviceProvider.GetRequiredService<MainWindowViewModel>().CurrentPage = launchPage;
-        launchPage.LaunchPackage(Package!);
-    }
+    private void Launch() => serviceProvider.GetRequiredService<LaunchPageViewModel>().LaunchPackage(Package!);
 
     [RelayCommand]
     private Task OpenFolder() =>
