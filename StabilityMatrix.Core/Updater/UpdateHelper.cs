@@ -52,8 +52,8 @@ public partial class UpdateHelper
             : libraryDir.JoinDir("Update");
 
     /// <summary>
-    /// The server's version if it is newer than the current one; null if not, or when the server
-    /// does not answer.
+    /// The server's version if it is newer than the current one; null if not. When the server does
+    /// not answer (or not with a manifest), an HttpRequestException.
     /// </summary>
     public async Task<UpdateInfo?> CheckForUpdateAsync(Version currentVersion, CancellationToken cancellationToken = default)
     {
@@ -76,7 +76,9 @@ public partial class UpdateHelper
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or FormatException or System.Text.Json.JsonException)
         {
             Logger.Warn(ex, "Update check failed");
-            return null;
+            if (ex is HttpRequestException)
+                throw;
+            throw new HttpRequestException(ex.Message, ex);
         }
     }
 

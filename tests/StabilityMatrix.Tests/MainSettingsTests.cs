@@ -1,8 +1,10 @@
+using System.Globalization;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
@@ -10,6 +12,7 @@ using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Settings;
 using StabilityMatrix.Core.Models.Settings;
 using StabilityMatrix.Core.Services;
+using StabilityMatrix.Core.Updater;
 
 namespace StabilityMatrix.Tests;
 
@@ -55,6 +58,59 @@ public class MainSettingsTests
         viewModel.ToggleItems[0].IsChecked = true;
         window.Close();
         window.Content = null;
+    }
+
+    [AvaloniaFact]
+    public void Language_UnknownOneIsNotApplied_SystemSampleStaysTheSystems_OpenListFollowsTheLanguage()
+    {
+        var before = CultureInfo.CurrentUICulture;
+        Assert.False(MainSettingsViewModel.ApplyCulture(new Settings { Language = "no such language!" }));
+        Assert.Equal(before, CultureInfo.CurrentUICulture);
+
+        var window = Show();
+        var numberFormat = window.GetVisualDescendants().OfType<ComboBox>().Single(c => c.ItemsSource is IEnumerable<NumberFormatMode>);
+        string Sample(string name) // as the opened list shows it
+        {
+            numberFormat.IsDropDownOpen = true;
+            window.UpdateLayout();
+            var text = numberFormat.GetRealizedContainers().OfType<ComboBoxItem>().SelectMany(i => i.GetVisualDescendants().OfType<TextBlock>())
+                .Select(t => string.Concat(t.Inlines?.OfType<Run>().Select(r => r.Text) ?? [])).Single(t => t.StartsWith(name + " - "));
+            numberFormat.IsDropDownOpen = false;
+            window.UpdateLayout();
+            return text;
+        }
+        var system = Sample("System default");
+
+        ViewModel.SelectedNumberFormatMode = NumberFormatMode.CurrentCulture;
+        ViewModel.SelectedLanguage = CultureInfo.GetCultureInfo("de-DE");
+        Assert.Equal("1.234,5", 1234.5.ToString("N1"));
+        Assert.Equal("Language - 1.234.567,89  20.05.2024", Sample("Language"));
+        Assert.Equal(system, Sample("System default"));
+        Assert.Equal(NumberFormatMode.CurrentCulture, numberFormat.SelectedItem);
+
+        ViewModel.SelectedLanguage = CultureInfo.GetCultureInfo("en-US");
+        ViewModel.SelectedNumberFormatMode = NumberFormatMode.Default;
+        window.Close();
+        window.Content = null;
+    }
+
+    [AvaloniaFact]
+    public async Task CheckForUpdates_AServerThatDoesNotAnswer_IsReportedAsAFailedCheck()
+    {
+        var settingsManager = App.Services.GetRequiredService<ISettingsManager>();
+        var services = new ServiceCollection()
+            .AddSingleton(new UpdateViewModel(new UpdateHelper(new HttpClient(), new Uri("http://127.0.0.1:1")), settingsManager))
+            .BuildServiceProvider();
+        var window = new Window { Width = 1000, Height = 800 };
+        window.Show();
+
+        var checking = new MainSettingsViewModel(settingsManager, services).CheckForUpdatesCommand.ExecuteAsync(window);
+        await Wait.Until(() => window.GetVisualDescendants().OfType<FAContentDialog>().Any(), window);
+        var dialog = window.GetVisualDescendants().OfType<FAContentDialog>().Single();
+        Assert.Equal("Update check failed", dialog.Title);
+        dialog.Hide();
+        await checking;
+        window.Close();
     }
 
     [AvaloniaFact]

@@ -1,7 +1,12 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.VisualTree;
 using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia;
+using StabilityMatrix.Avalonia.Languages;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.Views.Dialogs;
@@ -72,11 +77,19 @@ public class PythonPackagesTests(ModelSitesFixture fixture) : IClassFixture<Mode
         Assert.Equal(new Uri("https://example.org/sm-sample-greeting"), item.Details.ProjectUrl);
         Assert.Equal(["1.1.0", "1.0.0", "0.9.0"], item.AvailableVersions);
 
-        item.SelectedVersion = "1.1.0";
-        Assert.True(item.CanUpgrade);
-        Assert.False(item.CanDowngrade);
-        await viewModel.ModifySelectedPackageCommand.ExecuteAsync(item);
-        Assert.Equal("1.1.0", viewModel.SelectedItem!.Package.Version);
+        // Upgrade, then downgrade the package listed anew, each through its button in the same dialog.
+        foreach (var (version, tip) in new[] { ("1.1.0", Resources.Action_Upgrade), ("0.9.0", Resources.Action_Downgrade) })
+        {
+            await Until(() => viewModel.SelectedItem is { Details: not null, IsLoading: false }, window);
+            viewModel.SelectedItem!.SelectedVersion = version;
+            window.UpdateLayout();
+            var button = window.GetVisualDescendants().OfType<Button>().Single(b => b.IsEffectivelyVisible && ToolTip.GetTip(b) as string == tip);
+            Assert.True(button.IsEffectivelyEnabled, tip);
+            var center = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window)!.Value;
+            window.MouseDown(center, MouseButton.Left);
+            window.MouseUp(center, MouseButton.Left);
+            await Until(() => !viewModel.IsLoading && viewModel.SelectedItem?.Package.Version == version, window);
+        }
 
         viewModel.SearchQuery = "GREET";
         Assert.Single(viewModel.FilteredAvailablePackages);

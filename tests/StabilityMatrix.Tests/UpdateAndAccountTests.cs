@@ -11,7 +11,7 @@ public class UpdateAndAccountTests(ModelSitesFixture fixture) : IClassFixture<Mo
     private UpdateHelper NewHelper() => new(new HttpClient(), fixture.Client.BaseUrl);
 
     [Fact]
-    public async Task UpdateCheck_OffersANewerVersionWithItsNotes_NotTheSameOne_NothingWhenTheServerIsDown()
+    public async Task UpdateCheck_OffersANewerVersionWithItsNotes_NotTheSameOne_FailsWhenTheServerIsDown()
     {
         var update = await NewHelper().CheckForUpdateAsync(new Version(2, 0, 0), Ct);
 
@@ -20,7 +20,7 @@ public class UpdateAndAccountTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.Contains("Downloads resume after a lost connection", update.ReleaseNotes);
         Assert.DoesNotContain("Rebuilt on Avalonia 12", update.ReleaseNotes);
         Assert.Null(await NewHelper().CheckForUpdateAsync(new Version(2, 1, 0), Ct));
-        Assert.Null(await new UpdateHelper(new HttpClient(), new Uri("http://127.0.0.1:1")).CheckForUpdateAsync(new Version(1, 0), Ct));
+        await Assert.ThrowsAsync<HttpRequestException>(() => new UpdateHelper(new HttpClient(), new Uri("http://127.0.0.1:1")).CheckForUpdateAsync(new Version(1, 0), Ct));
     }
 
     [Fact]

@@ -48,7 +48,8 @@ public partial class UpdateViewModel(UpdateHelper updateHelper, ISettingsManager
     public string? ReleaseNotes => UpdateInfo?.ReleaseNotes;
 
     /// <summary>
-    /// Asks the update server for a newer version; true if there is one.
+    /// Asks the update server for a newer version; true if there is one. A failed check throws
+    /// HttpRequestException.
     /// </summary>
     public async Task<bool> CheckForUpdateAsync()
     {
@@ -57,10 +58,17 @@ public partial class UpdateViewModel(UpdateHelper updateHelper, ISettingsManager
         return UpdateInfo is not null;
     }
 
+    /// <summary>
+    /// The check at start: a failed check is only logged.
+    /// </summary>
     public async Task ShowIfUpdateAvailableAsync()
     {
-        if (await CheckForUpdateAsync())
-            await GetDialog().ShowAsync();
+        try
+        {
+            if (await CheckForUpdateAsync())
+                await GetDialog().ShowAsync();
+        }
+        catch (HttpRequestException) { }
     }
 
     public override FAContentDialog GetDialog()

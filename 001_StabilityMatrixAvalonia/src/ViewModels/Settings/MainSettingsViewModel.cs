@@ -1,10 +1,13 @@
 using System.Globalization;
 using System.Text.Json;
 using Avalonia.Controls;
+using Avalonia.Controls.Notifications;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
+using NLog;
 using StabilityMatrix.Avalonia.Languages;
+using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.Views.Settings;
@@ -21,7 +24,12 @@ namespace StabilityMatrix.Avalonia.ViewModels.Settings;
 [View(typeof(MainSettingsPage))]
 public partial class MainSettingsViewModel : PageViewModelBase
 {
-    private static readonly CultureInfo SystemCulture = CultureInfo.CurrentCulture;
+    private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+    /// <summary>
+    /// The system's culture, kept before the first ApplyCulture changes it.
+    /// </summary>
+    private static CultureInfo? systemCulture;
 
     /// <summary>
     /// English (the texts the program is written with), then each language whose resources lie
@@ -44,6 +52,11 @@ public partial class MainSettingsViewModel : PageViewModelBase
     public override FAIconSource IconSource => new FASymbolIconSource { Symbol = FASymbol.Settings };
 
     public IReadOnlyList<NumberFormatMode> NumberFormatModes { get; } = Enum.GetValues<NumberFormatMode>();
+
+    /// <summary>
+    /// The language applied, which the number formats' samples follow.
+    /// </summary>
+    public CultureInfo AppliedLanguage => CultureInfo.CurrentUICulture;
 
     public IReadOnlyList<SettingsToggleItem> ToggleItems =>
         [
@@ -78,6 +91,7 @@ public partial class MainSettingsViewModel : PageViewModelBase
             settingsManager.Transaction(s => s.Language = value.Name);
             ApplyCulture(settingsManager.Settings);
             OnPropertyChanged();
+            OnPropertyChanged(nameof(AppliedLanguage));
         }
     }
 
@@ -100,18 +114,30 @@ public partial class MainSettingsViewModel : PageViewModelBase
         {
             NumberFormatMode.CurrentCulture => CultureInfo.CurrentUICulture,
             NumberFormatMode.InvariantCulture => CultureInfo.InvariantCulture,
-            _ => SystemCulture,
+            _ => systemCulture ?? CultureInfo.CurrentCulture,
         };
 
     /// <summary>
     /// Sets the program's language (the texts shown from now on) and the culture of its numbers.
+    /// A language that is no culture is logged and not applied: false.
     /// </summary>
-    public static void ApplyCulture(Core.Models.Settings.Settings settings)
+    public static bool ApplyCulture(Core.Models.Settings.Settings settings)
     {
-        if (settings.Language is { } language)
-            CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = Resources.Culture =
-                CultureInfo.GetCultureInfo(language);
+        systemCulture ??= CultureInfo.CurrentCulture;
+        var applied = true;
+        try
+        {
+            if (settings.Language is { } language)
+                CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = Resources.Culture =
+                    CultureInfo.GetCultureInfo(language);
+        }
+        catch (CultureNotFoundException e)
+        {
+            Logger.Warn(e, "Unknown language {Language} not applied", settings.Language);
+            applied = false;
+        }
         CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = GetNumberCulture(settings.NumberFormatMode);
+        return applied;
     }
 
     /// <summary>
@@ -138,7 +164,10 @@ public partial class MainSettingsViewModel : PageViewModelBase
             foreach (var property in s.GetType().GetProperties().Where(p => p.CanWrite))
                 property.SetValue(s, property.GetValue(copy));
         });
-        ApplyCulture(settingsManager.Settings);
+        if (!ApplyCulture(settingsManager.Settings))
+            services
+                .GetRequiredService<INotificationService>()
+                .Show("Settings", $"\"{copy.Language}\" is no known language; it was not applied.", NotificationType.Warning);
         OnPropertyChanged(string.Empty);
     }
 
@@ -151,20 +180,25 @@ public partial class MainSettingsViewModel : PageViewModelBase
     }
 
     [RelayCommand]
-    private async Task CheckForUpdates()
+    private async Task CheckForUpdates(TopLevel? topLevel)
     {
         var update = services.GetRequiredService<UpdateViewModel>();
-        if (await update.CheckForUpdateAsync())
+        var dialog = new FAContentDialog { CloseButtonText = Resources.Action_Close };
+        try
         {
-            await update.GetDialog().ShowAsync(App.MainWindow);
-            return;
+            if (await update.CheckForUpdateAsync())
+            {
+                await update.GetDialog().ShowAsync(topLevel ?? App.MainWindow);
+                return;
+            }
+            dialog.Title = "No update found";
+            dialog.Content = $"No newer version than {update.CurrentVersionText} was found.";
         }
-        var dialog = new FAContentDialog
+        catch (HttpRequestException e)
         {
-            Title = "No update found",
-            Content = $"No newer version than {update.CurrentVersionText} was found.",
-            CloseButtonText = Resources.Action_Close,
-        };
-        await dialog.ShowAsync(App.MainWindow);
+            dialog.Title = "Update check failed";
+            dialog.Content = e.Message;
+        }
+        await dialog.ShowAsync(topLevel ?? App.MainWindow);
     }
 }

@@ -182,13 +182,13 @@ public partial class MainSettingsPage : UserControlBase
             new DynamicResourceExtension("TextFillColorSecondaryBrush")
         );
         // Looked up on this control at call time, so it must run after the page's resources are
-        // loaded; if the key is missing, the cast gives null and the sample shows the unconverted
-        // item.
+        // loaded. The page's applied language is bound beside the item so the sample follows it.
         sampleRun.Bind(
             Run.TextProperty,
-            new Binding
+            new MultiBinding
             {
-                Converter = this.FindResource("NumberFormatModeSampleConverter") as IValueConverter
+                Converter = this.FindResource("NumberFormatModeSampleConverter") as IMultiValueConverter,
+                Bindings = { new Binding(), new Binding("DataContext.AppliedLanguage") { Source = this } },
             }
         );
         inlines.Add(sampleRun);
