@@ -54,6 +54,20 @@ public class CivitApiClient
     }
 
     /// <summary>
+    /// The model version that has a file of this hash (SHA256, BLAKE3 or AutoV2), or null when the site knows none.
+    /// </summary>
+    public async Task<CivitModelVersion?> GetModelVersionByHashAsync(string hash, CancellationToken cancellationToken = default)
+    {
+        using var response = await httpClient
+            .GetAsync(new Uri(BaseUrl, $"api/v1/model-versions/by-hash/{hash}"), cancellationToken)
+            .ConfigureAwait(false);
+        if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            return null;
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<CivitModelVersion>(cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
     /// The model's page on the site.
     /// </summary>
     public Uri GetModelPageUrl(int modelId) => new(BaseUrl, $"models/{modelId}");

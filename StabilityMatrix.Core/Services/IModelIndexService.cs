@@ -16,6 +16,11 @@ public interface IModelIndexService
     IReadOnlyList<ModelCategory> Categories { get; }
 
     /// <summary>
+    /// The models the user archived (paths below the Models folder), kept in the data folder.
+    /// </summary>
+    IReadOnlySet<string> ArchivedModels { get; }
+
+    /// <summary>
     /// Raised after the index is read again.
     /// </summary>
     event EventHandler? ModelIndexChanged;
@@ -43,6 +48,8 @@ public interface IModelIndexService
     /// Keeps these categories (in this order) in the data folder.
     /// </summary>
     void SaveCategories(IEnumerable<ModelCategory> categories);
+
+    void SetArchived(LocalModelFile model, bool archived);
 }
 
 public record ModelHashes(string Sha256, string Blake3);

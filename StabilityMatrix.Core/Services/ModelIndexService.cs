@@ -14,6 +14,10 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
 
     private string CategoriesFile => Path.Combine(settingsManager.LibraryDir, "model-categories.json");
 
+    private string ArchivedFile => Path.Combine(settingsManager.LibraryDir, "archived-models.json");
+
+    public IReadOnlySet<string> ArchivedModels { get; private set; } = new HashSet<string>();
+
     public IReadOnlyList<LocalModelFile> Models { get; private set; } = [];
 
     public IReadOnlyList<ModelCategory> Categories { get; private set; } = [];
@@ -44,6 +48,9 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
         Categories = File.Exists(CategoriesFile)
             ? JsonSerializer.Deserialize<List<ModelCategory>>(File.ReadAllText(CategoriesFile)) ?? []
             : [];
+        ArchivedModels = File.Exists(ArchivedFile)
+            ? JsonSerializer.Deserialize<HashSet<string>>(File.ReadAllText(ArchivedFile)) ?? []
+            : new HashSet<string>();
         ModelIndexChanged?.Invoke(this, EventArgs.Empty);
     }
 
@@ -107,6 +114,20 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
         foreach (var category in Categories)
             category.Models = category.Models.Select(m => m == model.RelativePath ? newRelative : m).ToList();
         SaveCategories(Categories);
+        if (ArchivedModels.Contains(model.RelativePath))
+        {
+            SetArchived(model, false);
+            SaveArchived(ArchivedModels.Append(newRelative));
+        }
+    }
+
+    public void SetArchived(LocalModelFile model, bool archived) =>
+        SaveArchived(archived ? ArchivedModels.Append(model.RelativePath) : ArchivedModels.Where(m => m != model.RelativePath));
+
+    private void SaveArchived(IEnumerable<string> models)
+    {
+        ArchivedModels = models.ToHashSet();
+        File.WriteAllText(ArchivedFile, JsonSerializer.Serialize(ArchivedModels));
     }
 
     public void SaveCategories(IEnumerable<ModelCategory> categories)

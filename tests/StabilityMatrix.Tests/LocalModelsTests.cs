@@ -6,7 +6,15 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia;
+using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Processes;
 using StabilityMatrix.Avalonia.Models.CheckpointOrganizer;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
@@ -21,15 +29,17 @@ namespace StabilityMatrix.Tests;
 /// <summary>
 /// The local models page and its dialogs, each over a data folder of its own.
 /// </summary>
-public class LocalModelsTests
+public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSitesFixture>
 {
-    private readonly ModelIndexService index;
+    private readonly ModelIndexService index = NewIndex(Path.Combine(Path.GetTempPath(), "sm-models-" + Guid.NewGuid().ToString("N")));
 
-    public LocalModelsTests()
+    private CivitApiClient Civit => new(new HttpClient(), fixture.Client.BaseUrl);
+
+    private static ModelIndexService NewIndex(string libraryDir)
     {
         var settings = new SettingsManager();
-        settings.SetLibraryDir(Path.Combine(Path.GetTempPath(), "sm-models-" + Guid.NewGuid().ToString("N")));
-        index = new ModelIndexService(settings);
+        settings.SetLibraryDir(libraryDir);
+        return new ModelIndexService(settings);
     }
 
     private string Write(string relativePath, string content = "abc", string? baseModel = null)
@@ -111,7 +121,7 @@ public class LocalModelsTests
         index.Refresh();
         index.SaveCategories([new ModelCategory { Name = "Pixel", Models = ["Lora/a/pixel.safetensors"] }]);
 
-        var organizer = new OrganizeModelsDialogViewModel(new ModelOrganizationService(index), index);
+        var organizer = new OrganizeModelsDialogViewModel(new ModelOrganizationService(index), index, Civit);
         organizer.OrganizePattern = "{basemodel}/{file_name}";
         Assert.Equal("Unknown variable {basemodel}", organizer.PatternError);
         organizer.OrganizePattern = "../{file_name}";
@@ -212,5 +222,126 @@ public class LocalModelsTests
         Assert.Null(await SafetensorMetadata.ParseAsync(path));
         File.WriteAllBytes(path, Encoding.UTF8.GetBytes("not a safetensors file"));
         await Assert.ThrowsAsync<InvalidDataException>(() => SafetensorMetadata.ParseAsync(path));
+    }
+
+    [AvaloniaFact]
+    public void CardClickSelects_RightClickOpensItsMenu_EditSavesTheInfoTheCardShows()
+    {
+        var file = Write("Lora/plain.safetensors");
+        var page = new CheckpointsPageViewModel(index, App.Services);
+        var window = new Window { Width = 600, Height = 400, Content = new CheckpointsPage { DataContext = page } };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        window.UpdateLayout();
+
+        // On the image area of a card without preview.
+        var at = window.GetVisualDescendants().OfType<StabilityMatrix.Avalonia.Controls.ModelCard>().Single().TranslatePoint(new Point(70, 70), window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
+        Assert.True(page.Cards[0].IsSelected);
+        window.MouseDown(at, MouseButton.Right);
+        window.MouseUp(at, MouseButton.Right);
+        Assert.Contains(window.GetVisualDescendants().OfType<Control>(), c => c.ContextFlyout is { IsOpen: true });
+        window.Close();
+
+        var editor = new ModelInfoEditor(page.Cards[0].Model.ConnectedModelInfo)
+        {
+            ModelName = "Pixel Style", BaseModel = "SDXL 1.0", TrainedWords = "pixel, sprite ", Nsfw = true,
+        };
+        page.Cards[0].SaveEdit(editor);
+        var card = page.Cards.Single();
+        Assert.Equal(("Pixel Style", "SDXL 1.0", true), (card.DisplayName, card.BaseModel, card.Nsfw));
+        Assert.Equal(["pixel", "sprite"], ConnectedModelInfo.ReadBeside(file)!.TrainedWords);
+        Assert.Equal("Local", card.Model.ConnectedModelInfo!.Source);
+    }
+
+    [AvaloniaFact]
+    public async Task PreviewFromTheGallery_ArchivedMarkKeptInTheDataFolder()
+    {
+        var file = Write("StableDiffusion/base.safetensors");
+        var page = new CheckpointsPageViewModel(index, App.Services);
+        page.Refresh();
+        var gallery = App.Services.GetRequiredService<ImageFolderCardViewModel>();
+        gallery.OutputDir.Create();
+        var image = Path.Combine(gallery.OutputDir, "generated.png");
+        File.Copy(Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "data", "civitai", "images"), "*.png").First(), image, true);
+        gallery.Refresh();
+        Assert.Contains(gallery.LocalImages, i => i.AbsolutePath == image);
+
+        await page.Cards[0].SetPreviewFrom(image);
+        Assert.True(File.Exists(Path.ChangeExtension(file, ".preview.png")));
+        Assert.NotNull(page.Cards[0].LocalPreviewImage);
+
+        page.Cards[0].ArchiveModelCommand.Execute(null);
+        Assert.True(page.Cards[0].IsArchived);
+        var reread = NewIndex(Path.GetDirectoryName(index.ModelsDir.FullPath)!);
+        reread.Refresh();
+        var again = new CheckpointsPageViewModel(reread, App.Services);
+        again.Refresh();
+        Assert.True(again.Cards[0].IsArchived);
+    }
+
+    [AvaloniaFact]
+    public async Task CkptCompressedToSafetensorsAndBack_TensorsEqual()
+    {
+        var python = await ModelFormatConverter.FindPythonWithTorchAsync();
+        Assert.NotNull(python); // Debian: python3-torch
+        var checkpoint = Write("StableDiffusion/tiny.ckpt");
+        var tensors = "{'w': torch.arange(6, dtype=torch.float32).reshape(2, 3), 'n': torch.tensor([1, 2])}";
+        (await ProcessRunner.RunAsync(python, ["-c", $"import sys, torch; torch.save({{'state_dict': {tensors}}}, sys.argv[1])", checkpoint])).EnsureSuccess("torch.save");
+        var page = new CheckpointsPageViewModel(index, App.Services);
+        page.Refresh();
+        var card = page.Cards.Single();
+        Assert.True(card.CanCompressSafeTensors);
+        Assert.False(card.CanUncompressSafeTensors);
+
+        await card.CompressSafetensorsCommand.ExecuteAsync(null);
+        var safetensors = Path.ChangeExtension(checkpoint, ".safetensors");
+        Assert.Equal(["tiny.ckpt", "tiny.safetensors"], page.Cards.Select(c => c.Model.FileName));
+        var bytes = File.ReadAllBytes(safetensors);
+        var length = (int)BinaryPrimitives.ReadUInt64LittleEndian(bytes);
+        var header = JsonDocument.Parse(bytes.AsMemory(8, length)).RootElement;
+        Assert.Equal("F32", header.GetProperty("w").GetProperty("dtype").GetString());
+        var offset = 8 + length + header.GetProperty("w").GetProperty("data_offsets")[0].GetInt32();
+        Assert.Equal([0f, 1, 2, 3, 4, 5], Enumerable.Range(0, 6).Select(i => BitConverter.ToSingle(bytes, offset + 4 * i)));
+
+        File.Delete(checkpoint);
+        page.Refresh();
+        card = page.Cards.Single();
+        Assert.True(card.CanUncompressSafeTensors);
+        await card.UncompressSafetensorsCommand.ExecuteAsync(null);
+        (await ProcessRunner.RunAsync(python, ["-c", $"import sys, torch; t = torch.load(sys.argv[1]); e = {tensors}; assert t.keys() == e.keys() and all(torch.equal(t[k], e[k]) for k in e)", checkpoint])).EnsureSuccess("comparing");
+
+        // Convert Model… to another precision.
+        await page.Cards[1].ConvertAsync(".safetensors", "fp16");
+        var halves = Path.ChangeExtension(checkpoint, ".fp16.safetensors");
+        bytes = File.ReadAllBytes(halves);
+        Assert.Contains("\"w\":{\"dtype\":\"F16\"", Encoding.UTF8.GetString(bytes, 8, (int)BinaryPrimitives.ReadUInt64LittleEndian(bytes)));
+    }
+
+    [AvaloniaFact]
+    public async Task OrganizeFindsInfoByHashOnCivitAi_OutdatedInfoRefreshed()
+    {
+        var lora = Path.Combine(index.ModelsDir, "Lora", "found.safetensors");
+        Directory.CreateDirectory(Path.GetDirectoryName(lora)!);
+        File.WriteAllBytes(lora, await new HttpClient().GetByteArrayAsync(new Uri(fixture.Client.BaseUrl, "api/download/models/5401")));
+        var old = Write("StableDiffusion/old.safetensors");
+        new ConnectedModelInfo { ModelId = 4201, VersionId = 5302, ModelName = "renamed since", ImportedAt = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero) }.SaveBeside(old);
+        index.Refresh();
+
+        var organizer = new OrganizeModelsDialogViewModel(new ModelOrganizationService(index), index, Civit);
+        organizer.OrganizePattern = "{base_model}/{file_name}";
+        Assert.True(organizer.HasMissingMetadata);
+        await organizer.CheckOutdatedMetadataAsync();
+        Assert.True(organizer.HasOutdatedMetadata);
+
+        await organizer.FindMetadataCommand.ExecuteAsync(null);
+        var found = ConnectedModelInfo.ReadBeside(lora)!;
+        Assert.Equal((4202, 5401, "Sample Style LoRA", "SD 1.5"), (found.ModelId, found.VersionId, found.ModelName, found.BaseModel));
+        Assert.Equal("Lora/SD 1.5/found.safetensors", organizer.PreviewItems.Single(i => i.CurrentPath == "Lora/found.safetensors").TargetPath);
+
+        await organizer.UpdateMetadataCommand.ExecuteAsync(null);
+        Assert.Equal(("Sample Checkpoint", "SDXL 1.0"), (ConnectedModelInfo.ReadBeside(old)!.ModelName, ConnectedModelInfo.ReadBeside(old)!.BaseModel));
+        Assert.False(organizer.HasOutdatedMetadata);
     }
 }

@@ -1,5 +1,9 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
 
 namespace StabilityMatrix.Avalonia.Controls;
 
@@ -18,4 +22,13 @@ public partial class ModelCard : UserControl
     /// Button from running its command).
     /// </summary>
     private void ConnectedModelInfoButton_OnClick(object? sender, RoutedEventArgs e) { }
+
+    /// <summary>
+    /// A click on the card selects it; a click on its preview image's button expands the image.
+    /// </summary>
+    private void Card_OnTapped(object? sender, TappedEventArgs e)
+    {
+        if ((e.Source as Visual)?.FindAncestorOfType<Button>(true) is null && DataContext is ModelCardViewModel card)
+            card.SelectModelCommand.Execute(null);
+    }
 }

@@ -1,4 +1,5 @@
 using Avalonia.Controls.Notifications;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
@@ -42,7 +43,14 @@ public partial class CheckpointsPageViewModel(IModelIndexService modelIndex, ISe
 
     public IEnumerable<ModelCardViewModel> SelectedCards => allCards.Where(card => card.IsSelected);
 
-    public override void OnLoaded() => Refresh();
+    public override void OnLoaded()
+    {
+        Refresh();
+        // The conversion items show once a Python with PyTorch is found.
+        if (ModelFormatConverter.PythonWithTorch is null)
+            ModelFormatConverter.FindPythonWithTorchAsync()
+                .ContinueWith(found => { if (found.Result is not null) Dispatcher.UIThread.Post(Refresh); }, TaskScheduler.Default);
+    }
 
     partial void OnSearchQueryChanged(string? value) => ShowCards();
 

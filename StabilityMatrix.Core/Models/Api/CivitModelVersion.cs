@@ -10,6 +10,9 @@ public record CivitModelVersion
     [JsonPropertyName("id")]
     public int Id { get; init; }
 
+    [JsonPropertyName("modelId")]
+    public int ModelId { get; init; }
+
     [JsonPropertyName("name")]
     public required string Name { get; init; }
 

@@ -1,6 +1,7 @@
 // Stand-in for CivitAI's models API over data/civitai/models.json: a model by id, a models query
 // (query, types, baseModels, ids, nsfw, sort, limit and page), the images the data names, and file
-// downloads by version (with type/format/size/fp to choose among its files; Range served). Each file
+// downloads by version (with type/format/size/fp to choose among its files; Range served), and the
+// version of a file found by its hash (SHA256, BLAKE3 or AutoV2). Each file
 // entry names a sample file under that folder; the API gives its size, hashes and download URL.
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -86,6 +87,18 @@ public static class CivitAiEndpoints
                     ? Results.NotFound()
                     : Results.File(Path.Combine(root, Text(chosen, "path")), "application/octet-stream", Text(chosen, "name"), enableRangeProcessing: true);
             }
+        );
+
+        app.MapGet(
+            "/api/v1/model-versions/by-hash/{hash}",
+            (HttpContext context, string hash) =>
+                ReadModels(root)
+                    .Select(m => ToApi(m, root, BaseUrl(context)))
+                    .SelectMany(Versions)
+                    .FirstOrDefault(v => v["files"]!.AsArray().Any(f => f!["hashes"]!.AsObject().Any(h => string.Equals(h.Value!.GetValue<string>(), hash, StringComparison.OrdinalIgnoreCase))))
+                    is { } version
+                    ? Results.Json(version)
+                    : Results.NotFound(new { error = "Model not found" })
         );
 
         app.MapGet(

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input.Platform;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
@@ -11,7 +12,10 @@ using SkiaSharp;
 using StabilityMatrix.Avalonia.Controls.VendorLabs.Cache;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
+using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Core.Models;
+using StabilityMatrix.Core.Models.Database;
+using StabilityMatrix.Core.Processes;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
@@ -34,19 +38,20 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
 
     public bool IsSafetensors => model.FullPath.EndsWith(".safetensors", StringComparison.OrdinalIgnoreCase);
 
-    /// <summary>
-    /// Archiving is not part of this program: no model is archived.
-    /// </summary>
-    public bool IsArchived => false;
+    public bool IsArchived => ModelIndex.ArchivedModels.Contains(model.RelativePath);
 
     public bool CanRenameModelFile => true;
 
     /// <summary>
-    /// Converting between safetensors and PyTorch's pickle format needs PyTorch, which this program does not run.
+    /// Converting between safetensors and PyTorch's pickle format needs a Python with PyTorch.
     /// </summary>
-    public bool CanCompressSafeTensors => false;
+    public bool CanCompressSafeTensors =>
+        ModelFormatConverter.PythonWithTorch is not null
+        && ModelFormatConverter.PickleExtensions.Contains(Path.GetExtension(model.FullPath).ToLowerInvariant());
 
-    public bool CanUncompressSafeTensors => false;
+    public bool CanUncompressSafeTensors => ModelFormatConverter.PythonWithTorch is not null && IsSafetensors;
+
+    public bool CanConvertModel => CanCompressSafeTensors || CanUncompressSafeTensors;
 
     public SharedFolderType ModelType => model.FolderType;
 
@@ -132,8 +137,15 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
                 FileTypeFilter = [new("Images") { Patterns = LocalModelFile.PreviewExtensions.Select(e => "*" + e).ToList() }],
             }
         );
-        if (files.FirstOrDefault()?.TryGetLocalPath() is not { } image)
-            return;
+        if (files.FirstOrDefault()?.TryGetLocalPath() is { } image)
+            await SetPreviewFrom(image);
+    }
+
+    /// <summary>
+    /// Makes a copy of the image the model's preview, in place of the one it had.
+    /// </summary>
+    public async Task SetPreviewFrom(string image)
+    {
         foreach (var old in model.SidecarPaths.Where(p => !p.EndsWith(ConnectedModelInfo.FileSuffix)))
             File.Delete(old);
         File.Copy(image, Path.ChangeExtension(model.FullPath, ".preview" + Path.GetExtension(image).ToLowerInvariant()));
@@ -141,30 +153,108 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
     }
 
     /// <summary>
-    /// The program keeps no gallery of generated images yet.
+    /// Chooses the preview among the program's own images (the inference output folder).
     /// </summary>
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void SetPreviewImageFromGallery() { }
+    [RelayCommand]
+    private async Task SetPreviewImageFromGallery()
+    {
+        var gallery = page.Services.GetRequiredService<ImageFolderCardViewModel>();
+        gallery.Refresh();
+        if (gallery.LocalImages.Count == 0)
+        {
+            page.Notify("No images", $"The gallery ({gallery.OutputDir}) has no images yet");
+            return;
+        }
+        var list = new ListBox
+        {
+            ItemsSource = gallery.LocalImages,
+            MaxHeight = 480,
+            ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
+            ItemTemplate = new FuncDataTemplate<LocalImageFile>(
+                (image, _) => new Image { Width = 120, Height = 120, Source = ToBitmap(LocalThumbnailCache.Default.Decode(image.AbsolutePath, 120)) }
+            ),
+        };
+        var dialog = new FAContentDialog
+        {
+            Title = "Preview image from the gallery",
+            Content = new ScrollViewer { Content = list },
+            PrimaryButtonText = "Set Preview",
+            CloseButtonText = "Cancel",
+            DefaultButton = FAContentDialogButton.Primary,
+        };
+        if (await dialog.ShowAsync() == FAContentDialogResult.Primary && list.SelectedItem is LocalImageFile chosen)
+            await SetPreviewFrom(chosen.AbsolutePath);
+    }
 
     /// <summary>
-    /// The model metadata editor has no view in this program.
+    /// Edits the model's connected info (a file without any gets one of its own).
     /// </summary>
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void Edit() { }
+    [RelayCommand]
+    private async Task Edit()
+    {
+        var editor = new ModelInfoEditor(model.ConnectedModelInfo);
+        if (await editor.GetDialog(DisplayName).ShowAsync() == FAContentDialogResult.Primary)
+            SaveEdit(editor);
+    }
 
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void ConvertModel() { }
+    public void SaveEdit(ModelInfoEditor editor)
+    {
+        editor.ToInfo(model.ConnectedModelInfo).SaveBeside(model.FullPath);
+        page.Refresh();
+    }
 
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void ArchiveModel() { }
+    [RelayCommand]
+    private async Task ConvertModel()
+    {
+        var format = new ComboBox { ItemsSource = new[] { ".safetensors", ".ckpt" }, SelectedIndex = IsSafetensors ? 1 : 0, MinWidth = 240 };
+        var precision = new ComboBox { ItemsSource = ModelFormatConverter.Precisions, SelectedIndex = 0, MinWidth = 240 };
+        var dialog = new FAContentDialog
+        {
+            Title = $"Convert {DisplayName}",
+            Content = new StackPanel { Spacing = 6, Children = { new TextBlock { Text = "Format" }, format, new TextBlock { Text = "Precision" }, precision } },
+            PrimaryButtonText = "Convert",
+            CloseButtonText = "Cancel",
+            DefaultButton = FAContentDialogButton.Primary,
+        };
+        if (await dialog.ShowAsync() == FAContentDialogResult.Primary)
+            await ConvertAsync((string)format.SelectedItem!, (string)precision.SelectedItem!);
+    }
 
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void CompressSafetensors() { }
+    [RelayCommand]
+    private void ArchiveModel()
+    {
+        ModelIndex.SetArchived(model, !IsArchived);
+        OnPropertyChanged(nameof(IsArchived));
+    }
 
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void UncompressSafetensors() { }
+    [RelayCommand]
+    private Task CompressSafetensors() => ConvertAsync(".safetensors", "as is");
 
-    private static bool CanNotRun() => false;
+    [RelayCommand]
+    private Task UncompressSafetensors() => ConvertAsync(".ckpt", "as is");
+
+    /// <summary>
+    /// Writes the model beside it in the format of the extension ("name.fp16.safetensors" for another precision).
+    /// </summary>
+    public async Task ConvertAsync(string extension, string precision)
+    {
+        var target = Path.ChangeExtension(model.FullPath, (precision == "as is" ? "" : "." + precision) + extension);
+        if (File.Exists(target))
+        {
+            page.Notify("Not converted", $"{target} exists already");
+            return;
+        }
+        try
+        {
+            await ModelFormatConverter.ConvertAsync(model.FullPath, target, precision);
+        }
+        catch (ProcessException e)
+        {
+            page.Notify("Not converted", e.Message);
+            return;
+        }
+        page.Refresh();
+    }
 
     [RelayCommand]
     private void MoveModel(SharedFolderType type)

@@ -5,7 +5,9 @@ using StabilityMatrix.Avalonia.Models.CheckpointOrganizer;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Attributes;
+using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
 using Status = StabilityMatrix.Avalonia.Models.CheckpointOrganizer.ModelOrganizationPreviewStatus;
 
@@ -16,12 +18,17 @@ namespace StabilityMatrix.Avalonia.ViewModels.Dialogs;
 /// the ready files.
 /// </summary>
 [View(typeof(OrganizeModelsDialog))]
-public partial class OrganizeModelsDialogViewModel(ModelOrganizationService organizer, IModelIndexService modelIndex)
-    : ContentDialogViewModelBase
+public partial class OrganizeModelsDialogViewModel(
+    ModelOrganizationService organizer,
+    IModelIndexService modelIndex,
+    CivitApiClient civitApi
+) : ContentDialogViewModelBase
 {
     private const int ShownItemCount = 50;
 
     private IReadOnlyList<ModelOrganizationPreviewItem> allItems = [];
+
+    private IReadOnlyList<LocalModelFile> outdatedFiles = [];
 
     [ObservableProperty]
     private string? organizePattern;
@@ -65,11 +72,11 @@ public partial class OrganizeModelsDialogViewModel(ModelOrganizationService orga
     public string MissingMetadataText => $"{Summary.SkippedCount} files have no connected model info for this pattern.";
 
     /// <summary>
-    /// No file's info is known to be older than its site's.
+    /// Files whose CivitAI info was saved before the site published their version (see CheckOutdatedMetadataAsync).
     /// </summary>
-    public bool HasOutdatedMetadata => false;
+    public bool HasOutdatedMetadata => outdatedFiles.Count > 0;
 
-    public string OutdatedMetadataText => "";
+    public string OutdatedMetadataText => $"{outdatedFiles.Count} files have info older than their site's.";
 
     public bool IsMetadataBannerVisible => HasMissingMetadata || HasOutdatedMetadata;
 
@@ -140,16 +147,79 @@ public partial class OrganizeModelsDialogViewModel(ModelOrganizationService orga
     [RelayCommand]
     private void PatternFocused() => IsFormatVariablesTipOpen |= string.IsNullOrEmpty(OrganizePattern);
 
+    public override void OnLoaded() => _ = CheckOutdatedMetadataAsync();
+
     /// <summary>
-    /// Finding a file's site model by its hash needs the site's client, which is not joined here.
+    /// Asks CivitAI for the models of the connected files; a model the site no longer has is left out.
     /// </summary>
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void FindMetadata() { }
+    public async Task CheckOutdatedMetadataAsync()
+    {
+        var outdated = new List<LocalModelFile>();
+        foreach (var files in modelIndex.Models.Where(m => m.ConnectedModelInfo?.Source == "CivitAI").GroupBy(m => m.ConnectedModelInfo!.ModelId))
+        {
+            try
+            {
+                var site = await civitApi.GetModelAsync(files.Key);
+                outdated.AddRange(files.Where(file =>
+                    site.ModelVersions.FirstOrDefault(v => v.Id == file.ConnectedModelInfo!.VersionId)?.PublishedAt > file.ConnectedModelInfo!.ImportedAt));
+            }
+            catch (HttpRequestException) { }
+        }
+        outdatedFiles = outdated;
+        foreach (var name in new[] { nameof(HasOutdatedMetadata), nameof(OutdatedMetadataText), nameof(IsMetadataBannerVisible) })
+            OnPropertyChanged(name);
+    }
 
-    [RelayCommand(CanExecute = nameof(CanNotRun))]
-    private void UpdateMetadata() { }
+    /// <summary>
+    /// Looks up each file without info on CivitAI by its SHA256 and saves the info of the version found.
+    /// </summary>
+    [RelayCommand]
+    private async Task FindMetadata()
+    {
+        foreach (var file in modelIndex.Models.Where(m => m.ConnectedModelInfo is null).ToList())
+        {
+            var sha256 = (await modelIndex.GetHashesAsync(file)).Sha256;
+            try
+            {
+                if (await civitApi.GetModelVersionByHashAsync(sha256) is { } version)
+                    await SaveSiteInfoAsync(file, version.ModelId, version.Id, sha256);
+            }
+            catch (HttpRequestException) { }
+        }
+        modelIndex.Refresh();
+        UpdatePreview();
+    }
 
-    private static bool CanNotRun() => false;
+    [RelayCommand]
+    private async Task UpdateMetadata()
+    {
+        foreach (var file in outdatedFiles)
+        {
+            var info = file.ConnectedModelInfo!;
+            try
+            {
+                await SaveSiteInfoAsync(file, info.ModelId, info.VersionId, info.Hashes.GetValueOrDefault("SHA256"));
+            }
+            catch (HttpRequestException) { }
+        }
+        modelIndex.Refresh();
+        UpdatePreview();
+        await CheckOutdatedMetadataAsync();
+    }
+
+    /// <summary>
+    /// Saves beside the file the site's info of the version's file of that hash (else its primary file).
+    /// </summary>
+    private async Task SaveSiteInfoAsync(LocalModelFile file, int modelId, int versionId, string? sha256)
+    {
+        var model = await civitApi.GetModelAsync(modelId);
+        if (model.ModelVersions.FirstOrDefault(v => v.Id == versionId) is not { Files.Count: > 0 } version)
+            return;
+        var siteFile = version.Files.FirstOrDefault(f => string.Equals(f.Hashes.GetValueOrDefault("SHA256"), sha256, StringComparison.OrdinalIgnoreCase))
+            ?? version.Files.FirstOrDefault(f => f.Primary)
+            ?? version.Files[0];
+        CivitDownloads.ToConnectedModelInfo(model, version, siteFile).SaveBeside(file.FullPath);
+    }
 
     [RelayCommand]
     private void NothingToMoveAction()
