@@ -23,14 +23,17 @@ public static class ModelFormatConverter
     private static readonly Lazy<Task<string?>> Python = new(FindPythonAsync);
 
     private const string Script = """
-        import json, struct, sys, torch
+        import json, os, struct, sys, torch
         types = {"F64": torch.float64, "F32": torch.float32, "F16": torch.float16, "BF16": torch.bfloat16,
                  "I64": torch.int64, "I32": torch.int32, "I16": torch.int16, "I8": torch.int8,
                  "U8": torch.uint8, "BOOL": torch.bool}
         source, target, precision = sys.argv[1:4]
         if source.endswith(".safetensors"):
             with open(source, "rb") as f:
-                header = json.loads(f.read(struct.unpack("<Q", f.read(8))[0]))
+                length = struct.unpack("<Q", f.read(8))[0]
+                if length > os.path.getsize(source):
+                    sys.exit(source + " is not a safetensors file")
+                header = json.loads(f.read(length))
                 data = f.read()
             header.pop("__metadata__", None)
             tensors = {}

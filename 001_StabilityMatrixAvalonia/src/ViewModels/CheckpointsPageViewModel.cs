@@ -95,8 +95,8 @@ public partial class CheckpointsPageViewModel(IModelIndexService modelIndex, ISe
     private async Task Organize()
     {
         var organizer = services.GetRequiredService<OrganizeModelsDialogViewModel>();
-        if (await organizer.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
-            Refresh();
+        await organizer.GetDialog().ShowAsync(); // cancelled too, the info it found or updated shows
+        Refresh();
     }
 
     /// <summary>
