@@ -115,10 +115,7 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
             category.Models = category.Models.Select(m => m == model.RelativePath ? newRelative : m).ToList();
         SaveCategories(Categories);
         if (ArchivedModels.Contains(model.RelativePath))
-        {
-            SetArchived(model, false);
-            SaveArchived(ArchivedModels.Append(newRelative));
-        }
+            SaveArchived(ArchivedModels.Select(m => m == model.RelativePath ? newRelative : m));
     }
 
     public void SetArchived(LocalModelFile model, bool archived) =>
