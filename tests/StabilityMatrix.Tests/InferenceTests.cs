@@ -157,6 +157,35 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     }
 
     /// <summary>
+    /// The queue panel's Up moves a pending item before the one above it, and so it runs first.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Queue_AnItemMovedUpRunsFirst()
+    {
+        var page = await ConnectedPage();
+        var queue = page.PromptQueue;
+        page.ClearPendingQueueItemsCommand.Execute(null);
+        page.ClearFinishedQueueItemsCommand.Execute(null);
+        var tab = (InferenceTextToVideoViewModel)page.AddTab(InferenceProjectType.TextToVideo);
+        (tab.SamplerCardViewModel.Width, tab.SamplerCardViewModel.Height, tab.SamplerCardViewModel.Steps) = (32, 32, 2);
+        tab.AddToQueueCommand.Execute(null);
+        tab.AddToQueueCommand.Execute(null);
+        var items = queue.Items.ToList();
+        var started = new List<PromptQueueItem>();
+        queue.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(IPromptQueueService.CurrentItem) && queue.CurrentItem is { } item)
+                started.Add(item);
+        };
+
+        page.MoveQueueItemUpCommand.Execute(items[1]);
+        queue.StartProcessing();
+        await Until(() => !queue.IsProcessing && items.All(i => i.Status != PromptQueueItemStatus.Pending));
+
+        Assert.Equal([items[1], items[0]], started);
+    }
+
+    /// <summary>
     /// The new tab picker lists the four project types; a card's button picks its type and closes it.
     /// </summary>
     [AvaloniaFact]

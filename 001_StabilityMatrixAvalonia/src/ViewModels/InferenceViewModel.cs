@@ -171,4 +171,16 @@ public partial class InferenceViewModel(
 
     [RelayCommand]
     private void ClearFinishedQueueItems() => PromptQueue.ClearFinished();
+
+    [RelayCommand]
+    private void ClearPendingQueueItems() => PromptQueue.ClearPending();
+
+    [RelayCommand]
+    private void RequeueAllFinishedQueueItems() => PromptQueue.RequeueAllFinished();
+
+    [RelayCommand]
+    private void MoveQueueItemUp(PromptQueueItem item) => PromptQueue.MoveUp(item);
+
+    [RelayCommand]
+    private void MoveQueueItemDown(PromptQueueItem item) => PromptQueue.MoveDown(item);
 }
