@@ -1,5 +1,6 @@
 using System.Buffers.Binary;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
@@ -22,7 +23,8 @@ using static StabilityMatrix.Tests.Wait;
 namespace StabilityMatrix.Tests;
 
 /// <summary>
-/// The ComfyUI stand-in over a data folder with one checkpoint and one upscaler model.
+/// The ComfyUI stand-in over a data folder with one checkpoint, one upscaler, a Flux diffusion model
+/// with its text encoders and VAE, an IP-Adapter and a CLIP vision model.
 /// </summary>
 public sealed class ComfyFixture : IAsyncLifetime
 {
@@ -33,10 +35,15 @@ public sealed class ComfyFixture : IAsyncLifetime
     public async ValueTask InitializeAsync()
     {
         var dataDir = Directory.CreateTempSubdirectory("sm-tests-comfy").FullName;
-        Directory.CreateDirectory(Path.Combine(dataDir, "Models", "StableDiffusion"));
-        Directory.CreateDirectory(Path.Combine(dataDir, "Models", "ESRGAN"));
-        File.WriteAllText(Path.Combine(dataDir, "Models", "StableDiffusion", "sample.safetensors"), "weights");
-        File.WriteAllText(Path.Combine(dataDir, "Models", "ESRGAN", "4x-Sample.pth"), "weights");
+        foreach (var file in new[]
+                 {
+                     "StableDiffusion/sample.safetensors", "ESRGAN/4x-Sample.pth", "DiffusionModels/flux1-dev.safetensors", "TextEncoders/clip_l.safetensors",
+                     "TextEncoders/t5xxl_fp8_e4m3fn_scaled.safetensors", "VAE/ae.safetensors", "IpAdapter/ip-adapter_sd15.safetensors", "ClipVision/clip_vision_h.safetensors",
+                 })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dataDir, "Models", file))!);
+            File.WriteAllText(Path.Combine(dataDir, "Models", file), "weights");
+        }
         app = ComfyServer.Create(["--urls", "http://127.0.0.1:0", "--data", dataDir]);
         await app.StartAsync();
         Address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
@@ -246,6 +253,107 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         Assert.Equal(1, tab.HelpShown);
         Assert.False(page.ClientManager.IsConnected);
         Assert.Empty(tab.ImageGalleryCardViewModel.ImageSources);
+    }
+
+    /// <summary>
+    /// A diffusion model loads with the loaders its workflow profile names (not as a checkpoint), and
+    /// the stand-in's image comes back.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task DiffusionModel_LoadsWithItsProfilesLoaders_AndItsImageComesBack()
+    {
+        var page = await ConnectedPage();
+        var tab = SmallRecordingTab();
+        tab.ModelCardViewModel.SelectedModelName = "flux1-dev.safetensors";
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+
+        Assert.Single(tab.ImageGalleryCardViewModel.ImageSources);
+        Assert.Contains("flux1-dev.safetensors", tab.ModelCardViewModel.Models);
+        Assert.DoesNotContain(tab.Nodes, n => n.Type == "CheckpointLoaderSimple");
+        Assert.Equal("flux1-dev.safetensors", tab.Input("UNETLoader", "unet_name"));
+        Assert.Equal<string?>(["clip_l.safetensors", "t5xxl_fp8_e4m3fn_scaled.safetensors", "flux"],
+            new[] { "clip_name1", "clip_name2", "type" }.Select(name => tab.Input("DualCLIPLoader", name)));
+        Assert.Equal("ae.safetensors", tab.Input("VAELoader", "vae_name"));
+    }
+
+    /// <summary>
+    /// The generate bar draws the seed button (a click keeps the seed it shows) and the hires fix
+    /// button, which adds a second pass over the upscaled latent: a larger image.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task GenerateBar_SeedButtonKeepsTheSeed_HiresFixGivesTheLargerImage()
+    {
+        await ConnectedPage();
+        var tab = SmallRecordingTab();
+        tab.SeedCardViewModel.Seed = 4321;
+        var window = new Window { Content = new StabilityMatrix.Avalonia.Controls.GenerateButtonBar { ShowCurrentSeedButton = true, ShowHiresFixButton = true, DataContext = tab } };
+        window.Show();
+        var seedButton = window.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "CurrentSeedButton");
+        seedButton.Command!.Execute(null);
+        window.UpdateLayout();
+        Assert.Contains(seedButton.GetVisualDescendants().OfType<TextBlock>(), t => t.IsEffectivelyVisible && t.Text == "Seed: 4321");
+        window.GetVisualDescendants().OfType<ToggleButton>().Single(b => b.Name == "HiresFixButton").IsChecked = true;
+        tab.HiresFixScale = 2;
+
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+
+        Assert.Equal(4321, tab.SeedCardViewModel.Seed);
+        Assert.Equal(2, tab.Nodes.Count(n => n.Type == "KSampler"));
+        var png = File.ReadAllBytes(Assert.Single(tab.ImageGalleryCardViewModel.ImageSources).LocalFile!.FullPath);
+        Assert.Equal((64, 64), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
+        window.Close();
+    }
+
+    /// <summary>
+    /// The IP-Adapter card's settings reach its node, and at full weight its reference image's colour
+    /// is the output's; LayerDiffuse's mode reaches its nodes and the output's background is clear.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task IPAdapterAndLayerDiffuseCards_ReachTheGraphAndTheOutput()
+    {
+        await ConnectedPage();
+        var tab = SmallRecordingTab();
+        tab.IPAdapterCardViewModel.SelectImageCardViewModel.ImagePath = SourceImage;
+        tab.IPAdapterCardViewModel.StartAt = 0.25;
+        tab.LayerDiffuseCardViewModel.SelectedMode = StabilityMatrix.Core.Models.Inference.LayerDiffuseMode.GenerateForegroundWithTransparencySDXL;
+
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+
+        Assert.Equal<string?>(["1", "0.25", "ip-adapter_sd15.safetensors", "clip_vision_h.safetensors"],
+            [tab.Input("IPAdapterAdvanced", "weight"), tab.Input("IPAdapterAdvanced", "start_at"),
+             tab.Input("IPAdapterModelLoader", "ipadapter_file"), tab.Input("CLIPVisionLoader", "clip_name")]);
+        Assert.Equal("SDXL, Conv Injection", tab.Input("LayeredDiffusionApply", "config"));
+        Assert.Equal("SDXL", tab.Input("LayeredDiffusionDecodeRGBA", "sd_version"));
+        using var output = SkiaSharp.SKBitmap.Decode(Assert.Single(tab.ImageGalleryCardViewModel.ImageSources).LocalFile!.FullPath);
+        var reference = System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(SourceImage));
+        Assert.Equal(new SkiaSharp.SKColor(reference[0], reference[1], reference[2]), output.GetPixel(16, 16));
+        Assert.Equal(0, output.GetPixel(0, 0).Alpha);
+    }
+
+    private static GraphRecordingTab SmallRecordingTab()
+    {
+        var tab = new GraphRecordingTab(App.Services);
+        (tab.SamplerCardViewModel.Width, tab.SamplerCardViewModel.Height, tab.SamplerCardViewModel.Steps) = (32, 32, 2);
+        tab.VideoOutputSettingsCardViewModel.Frames = 1;
+        return tab;
+    }
+
+    /// <summary>
+    /// A text to video tab that keeps the graph it queued.
+    /// </summary>
+    private class GraphRecordingTab(IServiceProvider services) : InferenceTextToVideoViewModel(services)
+    {
+        public List<(string Type, System.Text.Json.Nodes.JsonObject Inputs)> Nodes { get; } = [];
+
+        public string? Input(string type, string name) => Nodes.Single(n => n.Type == type).Inputs[name]?.ToString();
+
+        protected override async Task<StabilityMatrix.Core.Models.GenerationParameters> BuildPromptAsync(
+            StabilityMatrix.Core.Inference.ComfyGraph graph, StabilityMatrix.Core.Inference.ComfyClient client, CancellationToken cancellationToken)
+        {
+            var parameters = await base.BuildPromptAsync(graph, client, cancellationToken);
+            Nodes.AddRange(graph.Nodes.Select(n => (n.Value!["class_type"]!.GetValue<string>(), n.Value["inputs"]!.AsObject())));
+            return parameters;
+        }
     }
 
     /// <summary>

@@ -3,8 +3,8 @@ using Avalonia;
 namespace StabilityMatrix.Avalonia.Controls;
 
 /// <summary>
-/// The generate bar of an inference tab. The seed and hires fix buttons that the layouts ask for are
-/// not drawn: the tabs have their seed card and no hires fix.
+/// The generate bar of an inference tab; the layouts choose whether it shows the current seed and the
+/// hires fix buttons.
 /// </summary>
 public partial class GenerateButtonBar : UserControlBase
 {

@@ -16,7 +16,7 @@ public interface IInferenceClientManager : INotifyPropertyChanged
     bool IsConnecting { get; }
 
     /// <summary>
-    /// The checkpoint files the server finds.
+    /// The checkpoint files the server finds, then its diffusion models.
     /// </summary>
     IReadOnlyList<string> Models { get; }
 

@@ -49,7 +49,11 @@ public partial class InferenceClientManager(ISettingsManager settingsManager) : 
         try
         {
             await newClient.ConnectAsync(cancellationToken);
-            Models = await newClient.GetNodeOptionNamesAsync("CheckpointLoaderSimple", "ckpt_name", cancellationToken);
+            Models =
+            [
+                .. await newClient.GetNodeOptionNamesAsync("CheckpointLoaderSimple", "ckpt_name", cancellationToken),
+                .. await newClient.GetNodeOptionNamesAsync("UNETLoader", "unet_name", cancellationToken),
+            ];
             Samplers = await newClient.GetNodeOptionNamesAsync("KSampler", "sampler_name", cancellationToken);
             Schedulers = await newClient.GetNodeOptionNamesAsync("KSampler", "scheduler", cancellationToken);
             var scaleMethods = await newClient.GetNodeOptionNamesAsync("ImageScaleBy", "upscale_method", cancellationToken);

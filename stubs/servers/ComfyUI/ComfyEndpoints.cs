@@ -48,6 +48,14 @@ public static class ComfyEndpoints
     {
         ["CheckpointLoaderSimple"] = "StableDiffusion",
         ["UpscaleModelLoader"] = "ESRGAN",
+        ["UNETLoader"] = "DiffusionModels",
+        ["VAELoader"] = "VAE",
+        ["CLIPLoader"] = "TextEncoders",
+        ["DualCLIPLoader"] = "TextEncoders",
+        ["TripleCLIPLoader"] = "TextEncoders",
+        ["QuadrupleCLIPLoader"] = "TextEncoders",
+        ["IPAdapterModelLoader"] = "IpAdapter",
+        ["CLIPVisionLoader"] = "ClipVision",
     };
 
     public static void MapComfy(this WebApplication app, ComfyState state)
@@ -62,6 +70,10 @@ public static class ComfyEndpoints
                 case "UpscaleModelLoader": required["model_name"] = Choices(state.ModelFiles("ESRGAN")); break;
                 case "IPAdapterModelLoader": required["ipadapter_file"] = Choices(state.ModelFiles("IpAdapter")); break;
                 case "CLIPVisionLoader": required["clip_name"] = Choices(state.ModelFiles("ClipVision")); break;
+                case "UNETLoader": required["unet_name"] = Choices(state.ModelFiles("DiffusionModels")); break;
+                case "VAELoader": required["vae_name"] = Choices(state.ModelFiles("VAE")); break;
+                case "CLIPLoader": required["clip_name"] = Choices(state.ModelFiles("TextEncoders")); break;
+                case "LatentUpscaleBy": required["upscale_method"] = Choices(ComfyState.ScaleMethods); break;
                 case "KSampler":
                     required["sampler_name"] = Choices(ComfyState.Samplers);
                     required["scheduler"] = Choices(ComfyState.Schedulers);
@@ -140,8 +152,18 @@ public static class ComfyEndpoints
     [
         "CheckpointLoaderSimple", "CLIPTextEncode", "EmptyLatentImage", "LoadImage", "VAEEncode", "KSampler", "VAEDecode",
         "UpscaleModelLoader", "ImageUpscaleWithModel", "ImageScaleBy", "SVD_img2vid_Conditioning", "SaveImage", "SaveAnimatedPNG",
-        "LoadImageMask", "SetLatentNoiseMask",
+        "LoadImageMask", "SetLatentNoiseMask", "UNETLoader", "VAELoader", "CLIPLoader", "DualCLIPLoader", "TripleCLIPLoader",
+        "QuadrupleCLIPLoader", "LatentUpscaleBy", "IPAdapterModelLoader", "CLIPVisionLoader", "IPAdapterAdvanced",
+        "LayeredDiffusionApply", "LayeredDiffusionDecodeRGBA",
     ];
+
+    /// <summary>
+    /// A model that IPAdapterAdvanced gave a reference image: the sampler mixes its colour in by the weight.
+    /// </summary>
+    private record AdaptedModel(object Model, (byte R, byte G, byte B) Colour, double Weight);
+
+    private static (byte, byte, byte) Adapt((byte R, byte G, byte B) c, (byte R, byte G, byte B) to, double weight) =>
+        ((byte)(c.R + (to.R - c.R) * weight), (byte)(c.G + (to.G - c.G) * weight), (byte)(c.B + (to.B - c.B) * weight));
 
     private static async Task SendAsync(ComfyState state, string clientId, string type, JsonObject data)
     {
@@ -225,10 +247,11 @@ public static class ComfyEndpoints
 
         if (ModelFolders.TryGetValue(type, out var folder))
         {
-            var name = Str(type == "CheckpointLoaderSimple" ? "ckpt_name" : "model_name");
-            if (!state.ModelFiles(folder).Contains(name))
+            // Each file input of the loader (ckpt_name, unet_name, clip_name1 ...) names a file of its folder.
+            var names = args.Where(a => a.Key.Contains("_name") || a.Key == "ipadapter_file").Select(a => ((JsonNode)a.Value).GetValue<string>()).ToList();
+            foreach (var name in names.Where(n => !state.ModelFiles(folder).Contains(n)))
                 throw new FileNotFoundException($"Value not in list: {name} is not among the {folder} models");
-            return name;
+            return names.FirstOrDefault() ?? throw new InvalidOperationException($"{type} names no file");
         }
 
         switch (type)
@@ -247,6 +270,18 @@ public static class ComfyEndpoints
                 return Image("samples");
             case "VAEDecode":
                 return Image("samples");
+            case "LatentUpscaleBy":
+            {
+                var latent = Image("samples");
+                var scale = Num("scale_by");
+                return latent with { Width = (int)Math.Round(latent.Width * scale), Height = (int)Math.Round(latent.Height * scale) };
+            }
+            case "IPAdapterAdvanced":
+                return new AdaptedModel(args["model"], Image("image").Frames[0], Num("weight"));
+            case "LayeredDiffusionApply":
+                return args["model"];
+            case "LayeredDiffusionDecodeRGBA":
+                return Image("images") with { Transparent = true };
             case "SVD_img2vid_Conditioning":
                 return new Img(Int("width"), Int("height"), Enumerable.Repeat(Image("init_image").Frames[0], Int("video_frames")).ToArray());
             case "KSampler":
@@ -260,12 +295,14 @@ public static class ComfyEndpoints
                 }
                 // Seed colour, mixed into the source's by the denoise strength; each frame a bit lighter.
                 var seed = ((JsonNode)args["seed"]).GetValue<long>();
+                var adapted = args["model"] as AdaptedModel;
                 var denoise = args.TryGetValue("denoise", out var d) ? ((JsonNode)d).GetValue<double>() : 1;
                 var bytes = BitConverter.GetBytes(seed * 2654435761L);
                 byte Mix(byte from, byte to, int frame) => (byte)Math.Min(255, from + (to - from) * denoise + frame * 8);
                 return latent with
                 {
-                    Frames = latent.Frames.Select((c, i) => (Mix(c.R, bytes[0], i), Mix(c.G, bytes[1], i), Mix(c.B, bytes[2], i))).ToArray(),
+                    Frames = latent.Frames.Select((c, i) => (Mix(c.R, bytes[0], i), Mix(c.G, bytes[1], i), Mix(c.B, bytes[2], i)))
+                        .Select(c => adapted is null ? c : Adapt(c, adapted.Colour, Math.Clamp(adapted.Weight, 0, 1))).ToArray(),
                 };
             }
             case "ImageUpscaleWithModel":
@@ -287,9 +324,9 @@ public static class ComfyEndpoints
                 var prefix = args.TryGetValue("filename_prefix", out var p) ? ((JsonNode)p).GetValue<string>() : "ComfyUI";
                 var files = new List<byte[]>();
                 if (type == "SaveAnimatedPNG")
-                    files.Add(PlainImage.Png(image.Width, image.Height, image.Frames, (int)Num("fps")));
+                    files.Add(PlainImage.Png(image.Width, image.Height, image.Frames, (int)Num("fps"), image.Transparent));
                 else
-                    files.AddRange(image.Frames.Select(f => PlainImage.Png(image.Width, image.Height, [f], 0)));
+                    files.AddRange(image.Frames.Select(f => PlainImage.Png(image.Width, image.Height, [f], 0, image.Transparent)));
 
                 var list = new JsonArray();
                 foreach (var png in files)

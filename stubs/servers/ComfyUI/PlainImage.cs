@@ -1,4 +1,5 @@
-// Part of the ComfyUI stand-in: plain single-colour images, written as PNG (several frames: APNG).
+// Part of the ComfyUI stand-in: plain single-colour images, written as PNG (several frames: APNG;
+// transparent: the colour in the middle half, the background clear).
 using System.IO.Compression;
 using System.Security.Cryptography;
 
@@ -7,7 +8,7 @@ namespace ComfyUI;
 /// <summary>
 /// An image of the stand-in: its size and one colour a frame.
 /// </summary>
-public record Img(int Width, int Height, (byte R, byte G, byte B)[] Frames);
+public record Img(int Width, int Height, (byte R, byte G, byte B)[] Frames, bool Transparent = false);
 
 public static class PlainImage
 {
@@ -30,11 +31,11 @@ public static class PlainImage
     /// <summary>
     /// A PNG of the given size, one colour a frame; more than one frame makes an animated PNG.
     /// </summary>
-    public static byte[] Png(int width, int height, IReadOnlyList<(byte R, byte G, byte B)> frames, int fps)
+    public static byte[] Png(int width, int height, IReadOnlyList<(byte R, byte G, byte B)> frames, int fps, bool transparent = false)
     {
         using var output = new MemoryStream();
         output.Write([0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10]);
-        Chunk(output, "IHDR", [.. BigEndian(width), .. BigEndian(height), 8, 2, 0, 0, 0]);
+        Chunk(output, "IHDR", [.. BigEndian(width), .. BigEndian(height), 8, (byte)(transparent ? 6 : 2), 0, 0, 0]);
         var sequence = 0;
         if (frames.Count > 1)
             Chunk(output, "acTL", [.. BigEndian(frames.Count), .. BigEndian(0)]);
@@ -43,22 +44,28 @@ public static class PlainImage
             if (frames.Count > 1)
                 Chunk(output, "fcTL", [.. BigEndian(sequence++), .. BigEndian(width), .. BigEndian(height), .. BigEndian(0), .. BigEndian(0),
                     0, 1, 0, (byte)Math.Max(1, fps), 0, 0]);
-            var data = Pixels(width, height, frames[i]);
+            var data = Pixels(width, height, frames[i], transparent);
             Chunk(output, i == 0 ? "IDAT" : "fdAT", i == 0 ? data : [.. BigEndian(sequence++), .. data]);
         }
         Chunk(output, "IEND", []);
         return output.ToArray();
     }
 
-    private static byte[] Pixels(int width, int height, (byte R, byte G, byte B) colour)
+    private static byte[] Pixels(int width, int height, (byte R, byte G, byte B) colour, bool transparent)
     {
-        var row = new byte[1 + width * 3];
+        var size = transparent ? 4 : 3;
+        var row = new byte[1 + width * size];
+        var clear = (byte[])row.Clone();
         for (var x = 0; x < width; x++)
-            (row[1 + x * 3], row[2 + x * 3], row[3 + x * 3]) = colour;
+        {
+            (row[1 + x * size], row[2 + x * size], row[3 + x * size]) = colour;
+            if (transparent)
+                row[4 + x * size] = (byte)(Math.Abs(2 * x + 1 - width) < width / 2 ? 255 : 0);
+        }
         using var compressed = new MemoryStream();
         using (var zlib = new ZLibStream(compressed, CompressionLevel.Fastest))
             for (var y = 0; y < height; y++)
-                zlib.Write(row);
+                zlib.Write(transparent && Math.Abs(2 * y + 1 - height) >= height / 2 ? clear : row);
         return compressed.ToArray();
     }
 

@@ -23,6 +23,18 @@ namespace StabilityMatrix.Avalonia.ViewModels.Base;
 /// </summary>
 public abstract partial class InferenceGenerationViewModelBase : LoadableViewModelBase
 {
+    /// <summary>
+    /// The hires fix pass: the sampled latent upscaled by the scale and sampled again at the denoise.
+    /// </summary>
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private bool isHiresFixEnabled;
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private double hiresFixScale = 1.5;
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private double hiresFixDenoise = 0.5;
+
     private const string DefaultFileNameFormat = "{date}_{time}-{model_name}-{seed}";
 
     protected InferenceGenerationViewModelBase(IServiceProvider services)
@@ -53,6 +65,22 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     public ImageGalleryCardViewModel ImageGalleryCardViewModel { get; }
 
     public ImageFolderCardViewModel ImageFolderCardViewModel { get; }
+
+    /// <summary>
+    /// The tab's seed card, which the generate bar's seed button shows and keeps.
+    /// </summary>
+    [JsonIgnore]
+    public SeedCardViewModel? SeedCard => StackCardViewModel.Cards.OfType<SeedCardViewModel>().FirstOrDefault();
+
+    /// <summary>
+    /// Keeps the seed for the next generations, or goes back to a new seed each time.
+    /// </summary>
+    [RelayCommand]
+    private void ToggleSeedKept()
+    {
+        if (SeedCard is { } card)
+            card.IsRandomizeEnabled = !card.IsRandomizeEnabled;
+    }
 
     /// <summary>
     /// The settings a generation is made with, kept in its output images and told by their names.
@@ -134,29 +162,104 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     }
 
     /// <summary>
-    /// Adds the prompt's two encodings and a KSampler over the latent; returns the sampler's id.
+    /// Adds the model's loaders, then the tab's IP-Adapter (with a reference image) and LayerDiffuse
+    /// (with a mode) over the model.
     /// </summary>
-    protected static string AddSampler(
-        ComfyGraph graph, string checkpoint, string latent, PromptCardViewModel prompt, SamplerCardViewModel sampler, SeedCardViewModel seed, int latentOutput = 0)
+    protected async Task<ModelNodes> AddModelAsync(ComfyGraph graph, ComfyClient client, ModelCardViewModel card, CancellationToken cancellationToken)
     {
-        var positive = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.Prompt, ["clip"] = ComfyGraph.Link(checkpoint, 1) });
-        var negative = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.NegativePrompt, ["clip"] = ComfyGraph.Link(checkpoint, 1) });
-        return graph.Add(
-            "KSampler",
-            new JsonObject
-            {
-                ["model"] = ComfyGraph.Link(checkpoint),
-                ["positive"] = ComfyGraph.Link(positive),
-                ["negative"] = ComfyGraph.Link(negative),
-                ["latent_image"] = ComfyGraph.Link(latent, latentOutput),
-                ["seed"] = seed.Seed,
-                ["steps"] = sampler.Steps,
-                ["cfg"] = sampler.CfgScale,
-                ["sampler_name"] = sampler.SamplerName,
-                ["scheduler"] = sampler.SchedulerName,
-                ["denoise"] = sampler.IsDenoiseStrengthEnabled ? sampler.DenoiseStrength : 1,
-            }
+        var model = await card.AddLoadersAsync(graph, client, cancellationToken);
+        if (StackCardViewModel.Cards.OfType<IPAdapterCardViewModel>().FirstOrDefault() is { SelectImageCardViewModel.ImagePath.Length: > 0 } adapter)
+        {
+            var file = (adapter.SelectedModel ?? ClientManager.IpAdapterModels.FirstOrDefault())?.RelativePath
+                ?? throw new InvalidOperationException("The server has no IP-Adapter models");
+            var vision = (adapter.SelectedClipVisionModel ?? ClientManager.ClipVisionModels.FirstOrDefault())?.RelativePath
+                ?? throw new InvalidOperationException("The server has no CLIP vision models");
+            var image = await UploadImageAsync(client, adapter.SelectImageCardViewModel, cancellationToken);
+            var applied = graph.Add(
+                "IPAdapterAdvanced",
+                new JsonObject
+                {
+                    ["model"] = model.Model,
+                    ["ipadapter"] = ComfyGraph.Link(graph.Add("IPAdapterModelLoader", new JsonObject { ["ipadapter_file"] = file })),
+                    ["clip_vision"] = ComfyGraph.Link(graph.Add("CLIPVisionLoader", new JsonObject { ["clip_name"] = vision })),
+                    ["image"] = ComfyGraph.Link(graph.Add("LoadImage", new JsonObject { ["image"] = image })),
+                    ["weight"] = adapter.Weight,
+                    ["weight_type"] = adapter.SelectedWeightType ?? adapter.WeightTypes[0],
+                    ["combine_embeds"] = "concat",
+                    ["start_at"] = adapter.StartAt,
+                    ["end_at"] = adapter.EndAt,
+                    ["embeds_scaling"] = "V only",
+                }
+            );
+            model = model with { ModelNode = applied };
+        }
+        if (LayerDiffuseVersion is { } version)
+        {
+            var config = version == "SDXL" ? "SDXL, Conv Injection" : "SD15, Attention Injection, attn_sharing";
+            model = model with { ModelNode = graph.Add("LayeredDiffusionApply", new JsonObject { ["model"] = model.Model, ["config"] = config, ["weight"] = 1.0 }) };
+        }
+        return model;
+    }
+
+    /// <summary>
+    /// The model version of the tab's LayerDiffuse mode; null with none.
+    /// </summary>
+    private string? LayerDiffuseVersion =>
+        StackCardViewModel.Cards.OfType<LayerDiffuseCardViewModel>().FirstOrDefault()?.SelectedMode switch
+        {
+            Core.Models.Inference.LayerDiffuseMode.GenerateForegroundWithTransparencySD15 => "SD15",
+            Core.Models.Inference.LayerDiffuseMode.GenerateForegroundWithTransparencySDXL => "SDXL",
+            _ => null,
+        };
+
+    /// <summary>
+    /// Decodes the sampled latent; with LayerDiffuse, into an image with its transparency.
+    /// </summary>
+    protected string AddDecode(ComfyGraph graph, string sampled, ModelNodes model)
+    {
+        var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = model.Vae });
+        return LayerDiffuseVersion is not { } version
+            ? decoded
+            : graph.Add(
+                "LayeredDiffusionDecodeRGBA",
+                new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["images"] = ComfyGraph.Link(decoded), ["sd_version"] = version, ["sub_batch_size"] = 16 }
+            );
+    }
+
+    /// <summary>
+    /// Adds the prompt's two encodings and a KSampler over the latent, and the hires fix pass when
+    /// it is on; returns the last sampler's id.
+    /// </summary>
+    protected string AddSampler(
+        ComfyGraph graph, ModelNodes model, string latent, PromptCardViewModel prompt, SamplerCardViewModel sampler, SeedCardViewModel seed, int latentOutput = 0)
+    {
+        var positive = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.Prompt, ["clip"] = model.Clip });
+        var negative = graph.Add("CLIPTextEncode", new JsonObject { ["text"] = prompt.NegativePrompt, ["clip"] = model.Clip });
+        string Sample(JsonArray latentImage, double denoise) =>
+            graph.Add(
+                "KSampler",
+                new JsonObject
+                {
+                    ["model"] = model.Model,
+                    ["positive"] = ComfyGraph.Link(positive),
+                    ["negative"] = ComfyGraph.Link(negative),
+                    ["latent_image"] = latentImage,
+                    ["seed"] = seed.Seed,
+                    ["steps"] = sampler.Steps,
+                    ["cfg"] = sampler.CfgScale,
+                    ["sampler_name"] = sampler.SamplerName,
+                    ["scheduler"] = sampler.SchedulerName,
+                    ["denoise"] = denoise,
+                }
+            );
+        var sampled = Sample(ComfyGraph.Link(latent, latentOutput), sampler.IsDenoiseStrengthEnabled ? sampler.DenoiseStrength : 1);
+        if (!IsHiresFixEnabled)
+            return sampled;
+        var upscaled = graph.Add(
+            "LatentUpscaleBy",
+            new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["upscale_method"] = "nearest-exact", ["scale_by"] = HiresFixScale }
         );
+        return Sample(ComfyGraph.Link(upscaled), HiresFixDenoise);
     }
 
     public Task RunGenerationForQueueAsync(CancellationToken cancellationToken) => RunGenerationAsync(cancellationToken);

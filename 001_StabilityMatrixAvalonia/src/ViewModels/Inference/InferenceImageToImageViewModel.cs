@@ -29,6 +29,10 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
         StackCardViewModel.Cards.Add(ModelCardViewModel);
         StackCardViewModel.Cards.Add(SamplerCardViewModel);
         StackCardViewModel.Cards.Add(SeedCardViewModel);
+        IPAdapterCardViewModel = services.GetRequiredService<IPAdapterCardViewModel>();
+        LayerDiffuseCardViewModel = services.GetRequiredService<LayerDiffuseCardViewModel>();
+        StackCardViewModel.Cards.Add(IPAdapterCardViewModel);
+        StackCardViewModel.Cards.Add(LayerDiffuseCardViewModel);
     }
 
     public override InferenceProjectType ProjectType => InferenceProjectType.ImageToImage;
@@ -38,6 +42,10 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
     public SamplerCardViewModel SamplerCardViewModel { get; }
 
     public SeedCardViewModel SeedCardViewModel { get; }
+
+    public IPAdapterCardViewModel IPAdapterCardViewModel { get; }
+
+    public LayerDiffuseCardViewModel LayerDiffuseCardViewModel { get; }
 
     public SelectImageCardViewModel SelectImageCardViewModel { get; }
 
@@ -49,9 +57,9 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
     {
         var image = await UploadImageAsync(client, SelectImageCardViewModel, cancellationToken);
         var model = ModelCardViewModel.RequireModelName();
-        var checkpoint = graph.Add("CheckpointLoaderSimple", new JsonObject { ["ckpt_name"] = model });
+        var checkpoint = await AddModelAsync(graph, client, ModelCardViewModel, cancellationToken);
         var loaded = graph.Add("LoadImage", new JsonObject { ["image"] = image });
-        var latent = graph.Add("VAEEncode", new JsonObject { ["pixels"] = ComfyGraph.Link(loaded), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
+        var latent = graph.Add("VAEEncode", new JsonObject { ["pixels"] = ComfyGraph.Link(loaded), ["vae"] = checkpoint.Vae });
         if (SelectImageCardViewModel.MaskEditorViewModel.IsMaskUsed)
         {
             var maskFile = Path.Combine(Path.GetTempPath(), $"mask-{Guid.NewGuid():N}.png");
@@ -64,7 +72,7 @@ public class InferenceImageToImageViewModel : InferenceGenerationViewModelBase
             latent = graph.Add("SetLatentNoiseMask", new JsonObject { ["samples"] = ComfyGraph.Link(latent), ["mask"] = ComfyGraph.Link(mask) });
         }
         var sampled = AddSampler(graph, checkpoint, latent, PromptCardViewModel, SamplerCardViewModel, SeedCardViewModel);
-        var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
+        var decoded = AddDecode(graph, sampled, checkpoint);
         graph.Add("SaveImage", new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Inference" });
         return Parameters(model, PromptCardViewModel, SamplerCardViewModel, SeedCardViewModel);
     }

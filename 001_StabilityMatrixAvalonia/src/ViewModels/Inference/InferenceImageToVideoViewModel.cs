@@ -53,21 +53,21 @@ public class InferenceImageToVideoViewModel : InferenceGenerationViewModelBase
         var image = await UploadImageAsync(client, SelectImageCardViewModel, cancellationToken);
         var model = ModelCardViewModel.RequireModelName();
         var sampler = SamplerCardViewModel;
-        var checkpoint = graph.Add("CheckpointLoaderSimple", new JsonObject { ["ckpt_name"] = model });
+        var checkpoint = await AddModelAsync(graph, client, ModelCardViewModel, cancellationToken);
         var loaded = graph.Add("LoadImage", new JsonObject { ["image"] = image });
         var conditioning = graph.Add(
             "SVD_img2vid_Conditioning",
             new JsonObject
             {
                 ["init_image"] = ComfyGraph.Link(loaded),
-                ["vae"] = ComfyGraph.Link(checkpoint, 2),
+                ["vae"] = checkpoint.Vae,
                 ["width"] = sampler.Width,
                 ["height"] = sampler.Height,
                 ["video_frames"] = VideoOutputSettingsCardViewModel.Frames,
             }
         );
         var sampled = AddSampler(graph, checkpoint, conditioning, PromptCardViewModel, sampler, SeedCardViewModel, latentOutput: 2);
-        var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
+        var decoded = AddDecode(graph, sampled, checkpoint);
         graph.Add(
             "SaveAnimatedPNG",
             new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Video", ["fps"] = VideoOutputSettingsCardViewModel.Fps }

@@ -27,6 +27,10 @@ public class InferenceTextToVideoViewModel : InferenceGenerationViewModelBase
         StackCardViewModel.Cards.Add(ModelCardViewModel);
         StackCardViewModel.Cards.Add(SamplerCardViewModel);
         StackCardViewModel.Cards.Add(SeedCardViewModel);
+        IPAdapterCardViewModel = services.GetRequiredService<IPAdapterCardViewModel>();
+        LayerDiffuseCardViewModel = services.GetRequiredService<LayerDiffuseCardViewModel>();
+        StackCardViewModel.Cards.Add(IPAdapterCardViewModel);
+        StackCardViewModel.Cards.Add(LayerDiffuseCardViewModel);
         StackCardViewModel.Cards.Add(VideoOutputSettingsCardViewModel);
     }
 
@@ -38,27 +42,31 @@ public class InferenceTextToVideoViewModel : InferenceGenerationViewModelBase
 
     public SeedCardViewModel SeedCardViewModel { get; }
 
+    public IPAdapterCardViewModel IPAdapterCardViewModel { get; }
+
+    public LayerDiffuseCardViewModel LayerDiffuseCardViewModel { get; }
+
     public VideoOutputSettingsCardViewModel VideoOutputSettingsCardViewModel { get; }
 
     public PromptCardViewModel PromptCardViewModel { get; }
 
     protected override void OnBeforeGeneration() => SeedCardViewModel.GenerateNewSeed();
 
-    protected override Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
+    protected override async Task<GenerationParameters> BuildPromptAsync(ComfyGraph graph, ComfyClient client, CancellationToken cancellationToken)
     {
         var model = ModelCardViewModel.RequireModelName();
         var sampler = SamplerCardViewModel;
-        var checkpoint = graph.Add("CheckpointLoaderSimple", new JsonObject { ["ckpt_name"] = model });
+        var checkpoint = await AddModelAsync(graph, client, ModelCardViewModel, cancellationToken);
         var latent = graph.Add(
             "EmptyLatentImage",
             new JsonObject { ["width"] = sampler.Width, ["height"] = sampler.Height, ["batch_size"] = VideoOutputSettingsCardViewModel.Frames }
         );
         var sampled = AddSampler(graph, checkpoint, latent, PromptCardViewModel, sampler, SeedCardViewModel);
-        var decoded = graph.Add("VAEDecode", new JsonObject { ["samples"] = ComfyGraph.Link(sampled), ["vae"] = ComfyGraph.Link(checkpoint, 2) });
+        var decoded = AddDecode(graph, sampled, checkpoint);
         graph.Add(
             "SaveAnimatedPNG",
             new JsonObject { ["images"] = ComfyGraph.Link(decoded), ["filename_prefix"] = "Video", ["fps"] = VideoOutputSettingsCardViewModel.Fps }
         );
-        return Task.FromResult(Parameters(model, PromptCardViewModel, sampler, SeedCardViewModel));
+        return Parameters(model, PromptCardViewModel, sampler, SeedCardViewModel);
     }
 }
