@@ -167,4 +167,21 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.Equal(prompt, ((PromptCardViewModel)card.DataContext).Prompt);
         Assert.Equal("Missing weight", Assert.Single(PromptErrors.Find("(cat:)", [])).Message);
     }
+
+    /// <summary>
+    /// The package list makes ComfyUI as its own type; with no package installed the connection help
+    /// offers to install it, with one it offers to launch.
+    /// </summary>
+    [AvaloniaFact]
+    public void ComfyUIIsMadeAsItsType_TheConnectionHelpOffersItsInstallWithNoPackage()
+    {
+        Assert.IsType<StabilityMatrix.Core.Models.Packages.ComfyUI>(new StabilityMatrix.Core.Models.Packages.PackageFactory(new GithubApiClient(new HttpClient(), fixture.Client.BaseUrl)).FindPackageByName("ComfyUI"));
+        var settings = App.Services.GetRequiredService<ISettingsManager>();
+
+        var none = new InferenceConnectionHelpViewModel(settings, App.Services) { InstalledPackages = [] };
+        var one = new InferenceConnectionHelpViewModel(settings, App.Services) { InstalledPackages = [new InstalledPackage { DisplayName = "Sample", PackageName = "hello-webui" }] };
+
+        Assert.Equal((true, "Install"), (none.IsInstallMode, none.GetDialog().SecondaryButtonText));
+        Assert.Equal((false, "Launch"), (one.IsInstallMode, one.GetDialog().SecondaryButtonText));
+    }
 }

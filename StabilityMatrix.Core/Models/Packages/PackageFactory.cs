@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using StabilityMatrix.Core.Api;
 
@@ -17,7 +18,10 @@ public class PackageFactory : IPackageFactory
     public PackageFactory(GithubApiClient githubApi)
     {
         using var stream = typeof(PackageFactory).Assembly.GetManifestResourceStream("packages.json")!;
-        packages = JsonSerializer.Deserialize<List<BasePackage>>(stream, SerializerOptions)!;
+        // ComfyUI is made as its own type, which the one-click installers and inference look for.
+        packages = JsonSerializer.Deserialize<List<JsonObject>>(stream, SerializerOptions)!
+            .Select(p => (BasePackage)p.Deserialize(p["name"]?.GetValue<string>() == "ComfyUI" ? typeof(ComfyUI) : typeof(BasePackage), SerializerOptions)!)
+            .ToList();
         foreach (var package in packages)
             package.GithubUrl = githubApi.GetRepositoryUrl(package.Author, package.Repository);
     }
