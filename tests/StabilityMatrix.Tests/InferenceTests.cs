@@ -1,6 +1,5 @@
 using System.Buffers.Binary;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
@@ -292,7 +291,7 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         seedButton.Command!.Execute(null);
         window.UpdateLayout();
         Assert.Contains(seedButton.GetVisualDescendants().OfType<TextBlock>(), t => t.IsEffectivelyVisible && t.Text == "Seed: 4321");
-        window.GetVisualDescendants().OfType<ToggleButton>().Single(b => b.Name == "HiresFixButton").IsChecked = true;
+        window.GetVisualDescendants().OfType<ToggleSplitButton>().Single(b => b.Name == "HiresFixButton").IsChecked = true;
         tab.HiresFixScale = 2;
 
         await tab.GenerateImageCommand.ExecuteAsync(null);
