@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Avalonia.Collections;
 using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
@@ -13,6 +14,7 @@ using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Core.Inference;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Models.FileInterfaces;
+using StabilityMatrix.Core.Models.Inference;
 using StabilityMatrix.Core.Services;
 
 namespace StabilityMatrix.Avalonia.ViewModels.Base;
@@ -26,13 +28,13 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     /// <summary>
     /// The hires fix pass: the sampled latent upscaled by the scale and sampled again at the denoise.
     /// </summary>
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private bool isHiresFixEnabled;
 
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private double hiresFixScale = 1.5;
 
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private double hiresFixDenoise = 0.5;
 
     private const string DefaultFileNameFormat = "{date}_{time}-{model_name}-{seed}";
@@ -207,8 +209,8 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
     private string? LayerDiffuseVersion =>
         StackCardViewModel.Cards.OfType<LayerDiffuseCardViewModel>().FirstOrDefault()?.SelectedMode switch
         {
-            Core.Models.Inference.LayerDiffuseMode.GenerateForegroundWithTransparencySD15 => "SD15",
-            Core.Models.Inference.LayerDiffuseMode.GenerateForegroundWithTransparencySDXL => "SDXL",
+            LayerDiffuseMode.GenerateForegroundWithTransparencySD15 => "SD15",
+            LayerDiffuseMode.GenerateForegroundWithTransparencySDXL => "SDXL",
             _ => null,
         };
 
