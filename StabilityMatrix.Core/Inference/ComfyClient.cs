@@ -43,6 +43,11 @@ public class ComfyClient : IAsyncDisposable
     public bool IsConnected => webSocket.State == WebSocketState.Open;
 
     /// <summary>
+    /// Raised when the server closes the WebSocket or it breaks (not when this client closes it).
+    /// </summary>
+    public event EventHandler? Closed;
+
+    /// <summary>
     /// Opens the server's WebSocket, over which it reports the progress of this client's prompts.
     /// </summary>
     public async Task ConnectAsync(CancellationToken cancellationToken = default)
@@ -157,6 +162,8 @@ public class ComfyClient : IAsyncDisposable
 
         foreach (var task in tasks.Values)
             task.Fail(new WebSocketException("The connection to ComfyUI was closed"));
+        if (!closing.IsCancellationRequested)
+            Closed?.Invoke(this, EventArgs.Empty);
     }
 
     private void Dispatch(JsonObject message)

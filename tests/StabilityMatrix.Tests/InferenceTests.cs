@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia;
+using StabilityMatrix.Avalonia.Controls;
 using StabilityMatrix.Avalonia.Models.Inference;
 using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels;
@@ -16,6 +17,7 @@ using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.Views.Dialogs;
+using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
 using static StabilityMatrix.Tests.Wait;
 
@@ -217,6 +219,53 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         Assert.Equal(1, tab.HelpShown);
         Assert.False(page.ClientManager.IsConnected);
         Assert.Empty(tab.ImageGalleryCardViewModel.ImageSources);
+    }
+
+    /// <summary>
+    /// A server that goes away is noticed: the page shows not connected, and Generate then offers
+    /// the connection help.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task StoppedServer_IsNoticed_GenerateOffersTheConnectionHelp()
+    {
+        var server = ComfyServer.Create(["--urls", "http://127.0.0.1:0", "--data", Directory.CreateTempSubdirectory("sm-tests-comfy").FullName]);
+        await server.StartAsync();
+        var page = await ConnectedPage();
+        await page.ClientManager.CloseAsync();
+        App.Services.GetRequiredService<ISettingsManager>().Transaction(s => s.InferenceComfyUrl = server.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First());
+        await page.ClientManager.ConnectAsync();
+
+        await server.StopAsync(new CancellationToken(true));
+        await server.DisposeAsync();
+        await Until(() => !page.ClientManager.IsConnected);
+
+        var tab = new HelpRecordingTab(App.Services);
+        await tab.GenerateImageCommand.ExecuteAsync(null);
+        Assert.Equal(1, tab.HelpShown);
+    }
+
+    /// <summary>
+    /// Image to image twice in a row: the pane shows each new output, whose saved parameters have the
+    /// size it made (the source image's), not the hidden sampler size.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ImageToImage_PaneShowsEachNewOutput_SavedWithTheSizeItMade()
+    {
+        var page = await ConnectedPage();
+        var tab = (InferenceImageToImageViewModel)page.AddTab(InferenceProjectType.ImageToImage);
+        tab.SelectImageCardViewModel.ImagePath = SourceImage;
+        var window = new Window { Width = 600, Height = 600, Content = new ImageGalleryCard { DataContext = tab.ImageGalleryCardViewModel } };
+        window.Show();
+
+        for (var i = 0; i < 2; i++)
+        {
+            await tab.GenerateImageCommand.ExecuteAsync(null);
+            var output = tab.ImageGalleryCardViewModel.SelectedImage;
+            await Until(() => window.GetVisualDescendants().OfType<AdvancedImageBox>().Select(b => b.DataContext).ToList() is [var shown] && shown == output, window);
+        }
+        var saved = GenerationParameters.ReadFromPng(tab.ImageGalleryCardViewModel.SelectedImage!.LocalFile!.FullPath)!;
+        Assert.Equal((40, 30), (saved.Width, saved.Height));
+        window.Close();
     }
 
     /// <summary>

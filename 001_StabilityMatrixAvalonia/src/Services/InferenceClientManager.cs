@@ -1,3 +1,4 @@
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using StabilityMatrix.Core.Inference;
 using StabilityMatrix.Core.Models;
@@ -46,6 +47,12 @@ public partial class InferenceClientManager(ISettingsManager settingsManager) : 
         IsConnecting = true;
         var address = settingsManager.Settings.InferenceComfyUrl;
         var newClient = new ComfyClient(baseUrl: string.IsNullOrWhiteSpace(address) ? null : new Uri(address));
+        // A server that goes away leaves the page not connected.
+        newClient.Closed += (_, _) => Dispatcher.UIThread.Post(async () =>
+        {
+            if (Client == newClient)
+                await CloseAsync();
+        });
         try
         {
             await newClient.ConnectAsync(cancellationToken);

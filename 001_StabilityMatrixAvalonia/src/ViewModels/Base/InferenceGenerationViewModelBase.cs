@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Avalonia.Collections;
@@ -91,6 +92,12 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
             await RunGenerationAsync(cancellationToken);
         }
         catch (OperationCanceledException) { }
+        catch (HttpRequestException e) when (e.HttpRequestError == HttpRequestError.ConnectionError)
+        {
+            // The server went away: not connected now, so this offers the connection help.
+            await ClientManager.CloseAsync();
+            await GenerateImage(cancellationToken);
+        }
         catch (Exception e)
         {
             Services.GetRequiredService<INotificationService>().Show("Generation failed", GenerationError(e), global::Avalonia.Controls.Notifications.NotificationType.Error);
@@ -189,13 +196,16 @@ public abstract partial class InferenceGenerationViewModelBase : LoadableViewMod
             var outputs = new List<ImageSource>();
             foreach (var image in await client.GetOutputImagesAsync(task.Id, cancellationToken))
             {
-                var file = NewOutputFile(info, Path.GetExtension(image.FileName));
+                var bytes = new MemoryStream();
                 await using (var stream = await client.GetImageStreamAsync(image, cancellationToken))
-                using (var bytes = new MemoryStream())
-                {
                     await stream.CopyToAsync(bytes, cancellationToken);
-                    await File.WriteAllBytesAsync(file, info.WriteToPng(bytes.ToArray()), cancellationToken);
-                }
+                var png = bytes.ToArray();
+                // The size of the image made (image to image makes the source image's), from the PNG's header.
+                var made = png.Length >= 24 && png[1..4] is [(byte)'P', (byte)'N', (byte)'G']
+                    ? info with { Width = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), Height = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)) }
+                    : info;
+                var file = NewOutputFile(made, Path.GetExtension(image.FileName));
+                await File.WriteAllBytesAsync(file, made.WriteToPng(png), cancellationToken);
                 outputs.Add(new ImageSource(file));
             }
 
