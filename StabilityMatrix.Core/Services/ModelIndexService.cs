@@ -14,7 +14,21 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
 
     private string CategoriesFile => Path.Combine(settingsManager.LibraryDir, "model-categories.json");
 
-    public IReadOnlyList<LocalModelFile> Models { get; private set; } = [];
+    private IReadOnlyList<LocalModelFile>? models;
+
+    /// <summary>
+    /// Read from the folders on first use, so the index is right before anything refreshes it.
+    /// </summary>
+    public IReadOnlyList<LocalModelFile> Models
+    {
+        get
+        {
+            if (models is null)
+                Refresh();
+            return models!;
+        }
+        private set => models = value;
+    }
 
     public IReadOnlyList<ModelCategory> Categories { get; private set; } = [];
 

@@ -8,11 +8,13 @@ using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using StabilityMatrix.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
+using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
 
@@ -132,7 +134,8 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         var missing = DownloadMissingModelsViewModel.FindMissing(index, model);
         Assert.Equal(["T5-XXL text encoder", "Flux VAE (ae.safetensors)"], missing.Select(c => c.DisplayName));
 
-        var dialog = new DownloadMissingModelsViewModel(App.Services.GetRequiredService<ITrackedDownloadService>(), index);
+        var notifications = App.Services.GetRequiredService<INotificationService>();
+        var dialog = new DownloadMissingModelsViewModel(App.Services.GetRequiredService<ITrackedDownloadService>(), index, notifications);
         foreach (var companion in missing)
             dialog.AddItem(companion);
         dialog.OnLoaded();
@@ -148,13 +151,18 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.True(File.Exists(Path.Combine(index.ModelsDir, "VAE", "ae.safetensors")));
         Assert.Equal(["T5-XXL text encoder"], DownloadMissingModelsViewModel.FindMissing(index, model).Select(c => c.DisplayName));
         Assert.Empty(DownloadMissingModelsViewModel.FindMissing(index, ModelPickerDialogViewModel.ToHybrid(index.Models.First())));
+
+        // A file the site lacks: its failed download is shown as an error, and the program goes on.
+        dialog.Items.Clear();
+        dialog.AddItem(missing[0] with { Download = new RemoteResource(new Uri("https://huggingface.co/none/none/resolve/main/gone.safetensors"), SharedFolderType.VAE) });
+        await dialog.DownloadSelectedAsync();
+        Assert.Contains(notifications.Notifications, n => n.Title == "Download failed" && n.Message.StartsWith("gone.safetensors"));
     }
 
     [AvaloniaFact]
     public void PromptEditorUnderlinesAnUnknownEmbeddingAndABadWeight()
     {
-        Write("Embeddings/goodneg.safetensors");
-        index.Refresh();
+        Write("Embeddings/goodneg.safetensors"); // a fresh start: nothing has read the models yet
         var card = new PromptCard { DataContext = new PromptCardViewModel(index) };
         var window = new Window { Content = card };
         window.Show();
