@@ -12,11 +12,13 @@ using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
 using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -134,8 +136,7 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         var missing = DownloadMissingModelsViewModel.FindMissing(index, model);
         Assert.Equal(["T5-XXL text encoder", "Flux VAE (ae.safetensors)"], missing.Select(c => c.DisplayName));
 
-        var notifications = App.Services.GetRequiredService<INotificationService>();
-        var dialog = new DownloadMissingModelsViewModel(App.Services.GetRequiredService<ITrackedDownloadService>(), index, notifications);
+        var dialog = new DownloadMissingModelsViewModel(App.Services.GetRequiredService<ITrackedDownloadService>(), index);
         foreach (var companion in missing)
             dialog.AddItem(companion);
         dialog.OnLoaded();
@@ -152,11 +153,14 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.Equal(["T5-XXL text encoder"], DownloadMissingModelsViewModel.FindMissing(index, model).Select(c => c.DisplayName));
         Assert.Empty(DownloadMissingModelsViewModel.FindMissing(index, ModelPickerDialogViewModel.ToHybrid(index.Models.First())));
 
-        // A file the site lacks: its failed download is shown as an error, and the program goes on.
+        // A file the site lacks: its failed download is shown as an error (by the progress page, which
+        // the main window makes at start), and the program goes on.
+        App.Services.GetRequiredService<ProgressManagerViewModel>();
+        var notifications = App.Services.GetRequiredService<INotificationService>();
         dialog.Items.Clear();
         dialog.AddItem(missing[0] with { Download = new RemoteResource(new Uri("https://huggingface.co/none/none/resolve/main/gone.safetensors"), SharedFolderType.VAE) });
         await dialog.DownloadSelectedAsync();
-        Assert.Contains(notifications.Notifications, n => n.Title == "Download failed" && n.Message.StartsWith("gone.safetensors"));
+        await Until(() => notifications.Notifications.Any(n => n.Title == "Download failed" && n.Message.StartsWith("gone.safetensors")));
     }
 
     [AvaloniaFact]

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia.Models.Inference;
-using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Attributes;
@@ -46,8 +45,7 @@ public partial class DownloadableModelItemViewModel(string displayName, RemoteRe
 /// folders lack: the user picks which to download.
 /// </summary>
 [View(typeof(DownloadMissingModelsDialog))]
-public partial class DownloadMissingModelsViewModel(
-    ITrackedDownloadService downloadService, IModelIndexService modelIndex, INotificationService notificationService)
+public partial class DownloadMissingModelsViewModel(ITrackedDownloadService downloadService, IModelIndexService modelIndex)
     : ContentDialogViewModelBase
 {
     public string Description { get; set; } = "These models are needed but missing. Choose the ones to download.";
@@ -87,7 +85,7 @@ public partial class DownloadMissingModelsViewModel(
     public async Task DownloadSelectedAsync()
     {
         foreach (var item in Items.Where(i => i.IsSelected).ToList())
-            await DownloadResourceViewModel.DownloadAsync(downloadService, modelIndex, notificationService, item.Resource);
+            await DownloadResourceViewModel.DownloadAsync(downloadService, modelIndex, item.Resource);
     }
 
     /// <summary>

@@ -1,8 +1,6 @@
-using Avalonia.Controls.Notifications;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
-using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.Base;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Attributes;
@@ -17,7 +15,7 @@ namespace StabilityMatrix.Avalonia.ViewModels.Dialogs;
 /// folder.
 /// </summary>
 [View(typeof(DownloadResourceDialog))]
-public partial class DownloadResourceViewModel(ITrackedDownloadService downloadService, IModelIndexService modelIndex, INotificationService notificationService)
+public partial class DownloadResourceViewModel(ITrackedDownloadService downloadService, IModelIndexService modelIndex)
     : ContentDialogViewModelBase
 {
     private static readonly HttpClient Http = new();
@@ -40,7 +38,7 @@ public partial class DownloadResourceViewModel(ITrackedDownloadService downloadS
             ProcessRunner.OpenUrl(url.ToString());
     }
 
-    public Task DownloadAsync() => DownloadAsync(downloadService, modelIndex, notificationService, Resource);
+    public Task DownloadAsync() => DownloadAsync(downloadService, modelIndex, Resource);
 
     /// <summary>
     /// The file's size as the server tells it (a HEAD request); null when it does not answer.
@@ -63,11 +61,9 @@ public partial class DownloadResourceViewModel(ITrackedDownloadService downloadS
 
     /// <summary>
     /// Downloads the file into Models/&lt;its folder type&gt; through the download service (so the
-    /// progress page lists it), then reads the model index again. A failed download is shown as an
-    /// error; a cancelled one only on the progress page.
+    /// progress page lists it), then reads the model index again.
     /// </summary>
-    public static async Task DownloadAsync(
-        ITrackedDownloadService downloadService, IModelIndexService modelIndex, INotificationService notificationService, RemoteResource resource)
+    public static async Task DownloadAsync(ITrackedDownloadService downloadService, IModelIndexService modelIndex, RemoteResource resource)
     {
         var path = modelIndex.ModelsDir.JoinDir(resource.ContextType.ToString()).JoinFile(resource.FileName);
         var download = downloadService.NewDownload(resource.DownloadUrl, path);
@@ -76,13 +72,9 @@ public partial class DownloadResourceViewModel(ITrackedDownloadService downloadS
         {
             await download.WaitForCompletion();
         }
-        catch (OperationCanceledException)
+        catch (Exception)
         {
-            return;
-        }
-        catch (Exception e)
-        {
-            notificationService.Show("Download failed", $"{resource.FileName}: {e.Message}", NotificationType.Error);
+            // A failed or cancelled download shows on the progress page (a failed one also as an error).
             return;
         }
         modelIndex.Refresh();
