@@ -18,7 +18,21 @@ public class ModelIndexService(ISettingsManager settingsManager) : IModelIndexSe
 
     public IReadOnlySet<string> ArchivedModels { get; private set; } = new HashSet<string>();
 
-    public IReadOnlyList<LocalModelFile> Models { get; private set; } = [];
+    private IReadOnlyList<LocalModelFile>? models;
+
+    /// <summary>
+    /// Read from the folders on first use, so the index is right before anything refreshes it.
+    /// </summary>
+    public IReadOnlyList<LocalModelFile> Models
+    {
+        get
+        {
+            if (models is null)
+                Refresh();
+            return models!;
+        }
+        private set => models = value;
+    }
 
     public IReadOnlyList<ModelCategory> Categories { get; private set; } = [];
 

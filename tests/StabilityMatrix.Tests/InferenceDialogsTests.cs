@@ -8,13 +8,17 @@ using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using StabilityMatrix.Avalonia;
 using StabilityMatrix.Avalonia.Controls;
+using StabilityMatrix.Avalonia.Services;
 using StabilityMatrix.Avalonia.ViewModels.CheckpointManager;
 using StabilityMatrix.Avalonia.ViewModels.Dialogs;
 using StabilityMatrix.Avalonia.ViewModels.Inference;
+using StabilityMatrix.Avalonia.ViewModels.Progress;
 using StabilityMatrix.Avalonia.Views.Dialogs;
 using StabilityMatrix.Core.Api;
+using StabilityMatrix.Core.Helper;
 using StabilityMatrix.Core.Models;
 using StabilityMatrix.Core.Services;
+using static StabilityMatrix.Tests.Wait;
 
 namespace StabilityMatrix.Tests;
 
@@ -148,13 +152,21 @@ public class InferenceDialogsTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.True(File.Exists(Path.Combine(index.ModelsDir, "VAE", "ae.safetensors")));
         Assert.Equal(["T5-XXL text encoder"], DownloadMissingModelsViewModel.FindMissing(index, model).Select(c => c.DisplayName));
         Assert.Empty(DownloadMissingModelsViewModel.FindMissing(index, ModelPickerDialogViewModel.ToHybrid(index.Models.First())));
+
+        // A file the site lacks: its failed download is shown as an error (by the progress page, which
+        // the main window makes at start), and the program goes on.
+        App.Services.GetRequiredService<ProgressManagerViewModel>();
+        var notifications = App.Services.GetRequiredService<INotificationService>();
+        dialog.Items.Clear();
+        dialog.AddItem(missing[0] with { Download = new RemoteResource(new Uri("https://huggingface.co/none/none/resolve/main/gone.safetensors"), SharedFolderType.VAE) });
+        await dialog.DownloadSelectedAsync();
+        await Until(() => notifications.Notifications.Any(n => n.Title == "Download failed" && n.Message.StartsWith("gone.safetensors")));
     }
 
     [AvaloniaFact]
     public void PromptEditorUnderlinesAnUnknownEmbeddingAndABadWeight()
     {
-        Write("Embeddings/goodneg.safetensors");
-        index.Refresh();
+        Write("Embeddings/goodneg.safetensors"); // a fresh start: nothing has read the models yet
         var card = new PromptCard { DataContext = new PromptCardViewModel(index) };
         var window = new Window { Content = card };
         window.Show();

@@ -68,7 +68,15 @@ public partial class DownloadResourceViewModel(ITrackedDownloadService downloadS
         var path = modelIndex.ModelsDir.JoinDir(resource.ContextType.ToString()).JoinFile(resource.FileName);
         var download = downloadService.NewDownload(resource.DownloadUrl, path);
         download.Start();
-        await download.WaitForCompletion();
+        try
+        {
+            await download.WaitForCompletion();
+        }
+        catch (Exception)
+        {
+            // A failed or cancelled download shows on the progress page (a failed one also as an error).
+            return;
+        }
         modelIndex.Refresh();
     }
 
