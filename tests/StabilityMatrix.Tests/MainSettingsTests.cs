@@ -125,11 +125,18 @@ public class MainSettingsTests
         var grid = window.GetVisualDescendants().OfType<BetterPropertyGrid>().Single();
         var row = grid.GetVisualDescendants().OfType<Grid>().Single(r => r.Tag as string == "IsImageViewerPixelGridEnabled");
         row.GetVisualDescendants().OfType<ToggleSwitch>().Single().IsChecked = !before;
+        grid.GetVisualDescendants().OfType<Grid>().Single(r => r.Tag as string == "Language").GetVisualDescendants().OfType<TextBox>().Single().Text = "fr-FR";
         Assert.Equal(before, App.Services.GetRequiredService<ISettingsManager>().Settings.IsImageViewerPixelGridEnabled);
         ((PropertyGridViewModel)grid.FindAncestorOfType<ItemsControl>()!.DataContext!).OnPrimaryButtonClick();
         await editing;
 
         Assert.Equal(!before, Reread().IsImageViewerPixelGridEnabled);
+        string? language = null; // as the UI thread has it outside this test's flow
+        using (ExecutionContext.SuppressFlow())
+            Dispatcher.UIThread.Post(() => language = CultureInfo.CurrentUICulture.Name);
+        await Wait.Until(() => language is not null);
+        Assert.Equal("fr-FR", language);
+        ViewModel.SelectedLanguage = CultureInfo.GetCultureInfo("en-US");
         window.Close();
         window.Content = null;
     }

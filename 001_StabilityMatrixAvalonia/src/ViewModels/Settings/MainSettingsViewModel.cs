@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Controls.Notifications;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Microsoft.Extensions.DependencyInjection;
@@ -168,6 +169,9 @@ public partial class MainSettingsViewModel : PageViewModelBase
             services
                 .GetRequiredService<INotificationService>()
                 .Show("Settings", $"\"{copy.Language}\" is no known language; it was not applied.", NotificationType.Warning);
+        // A culture set in an async method lasts only in its flow: set it again where the UI thread runs.
+        using (ExecutionContext.SuppressFlow())
+            Dispatcher.UIThread.Post(() => ApplyCulture(settingsManager.Settings));
         OnPropertyChanged(string.Empty);
     }
 
