@@ -258,13 +258,19 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
 
     /// <summary>
     /// A diffusion model loads with the loaders its workflow profile names (not as a checkpoint), and
-    /// the stand-in's image comes back.
+    /// the stand-in's image comes back. The card keeps a picked model that the server has not listed yet.
     /// </summary>
     [AvaloniaFact]
     public async Task DiffusionModel_LoadsWithItsProfilesLoaders_AndItsImageComesBack()
     {
         var page = await ConnectedPage();
         var tab = SmallRecordingTab();
+        var window = new Window { Content = new StackCard { DataContext = tab.StackCardViewModel } };
+        window.Show();
+        tab.ModelCardViewModel.SelectedModelName = "unlisted.safetensors";
+        Assert.Equal("unlisted.safetensors", window.GetVisualDescendants().OfType<ComboBox>().First().SelectedItem);
+        Assert.Equal("unlisted.safetensors", tab.ModelCardViewModel.SelectedModelName);
+        window.Close();
         tab.ModelCardViewModel.SelectedModelName = "flux1-dev.safetensors";
         await tab.GenerateImageCommand.ExecuteAsync(null);
 

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Text.Json.Nodes;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -40,23 +41,37 @@ public partial class ModelCardViewModel : LoadableViewModelBase
         clientManager.PropertyChanged += (_, e) =>
         {
             if (e.PropertyName == nameof(IInferenceClientManager.Models))
-                OnPropertyChanged(nameof(Models));
+                ListModels();
         };
+        ListModels();
     }
 
     [System.Text.Json.Serialization.JsonIgnore]
     public IInferenceClientManager ClientManager { get; }
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Models))]
     private string? selectedModelName;
 
     /// <summary>
-    /// The server's models, and the picked one where the server has not listed it yet.
+    /// The server's models, and the picked one where the server has not listed it yet. One list that
+    /// changes in place: the box clears its choice when handed another list or a choice not in it.
     /// </summary>
     [System.Text.Json.Serialization.JsonIgnore]
-    public IReadOnlyList<string> Models =>
-        SelectedModelName is { } name && !ClientManager.Models.Contains(name) ? [.. ClientManager.Models, name] : ClientManager.Models;
+    public ObservableCollection<string> Models { get; } = [];
+
+    partial void OnSelectedModelNameChanging(string? value)
+    {
+        if (value is not null && !Models.Contains(value))
+            Models.Add(value);
+    }
+
+    private void ListModels()
+    {
+        foreach (var name in Models.Except(ClientManager.Models).Where(n => n != SelectedModelName).ToList())
+            Models.Remove(name);
+        foreach (var name in ClientManager.Models.Except(Models).ToList())
+            Models.Add(name);
+    }
 
     /// <summary>
     /// The chosen model, else the server's first.
