@@ -284,27 +284,38 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
     }
 
     /// <summary>
-    /// The generate bar draws the seed button (a click keeps the seed it shows) and the hires fix
-    /// button, which adds a second pass over the upscaled latent: a larger image.
+    /// The generate bar draws the seed button (a click keeps the seed it shows; the seed card's box
+    /// shows the same) and the hires fix button, which adds a second pass over the upscaled latent: a larger image.
     /// </summary>
     [AvaloniaFact]
     public async Task GenerateBar_SeedButtonKeepsTheSeed_HiresFixGivesTheLargerImage()
     {
         await ConnectedPage();
         var tab = SmallRecordingTab();
-        tab.SeedCardViewModel.Seed = 4321;
-        var window = new Window { Content = new StabilityMatrix.Avalonia.Controls.GenerateButtonBar { ShowCurrentSeedButton = true, ShowHiresFixButton = true, DataContext = tab } };
+        tab.SeedCardViewModel.Seed = 2436399285;
+        var window = new Window
+        {
+            Content = new StackPanel
+            {
+                Children =
+                {
+                    new GenerateButtonBar { ShowCurrentSeedButton = true, ShowHiresFixButton = true, DataContext = tab },
+                    new StackCard { DataContext = tab.StackCardViewModel },
+                },
+            },
+        };
         window.Show();
         var seedButton = window.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "CurrentSeedButton");
         seedButton.Command!.Execute(null);
         window.UpdateLayout();
-        Assert.Contains(seedButton.GetVisualDescendants().OfType<TextBlock>(), t => t.IsEffectivelyVisible && t.Text == "Seed: 4321");
+        Assert.Contains(seedButton.GetVisualDescendants().OfType<TextBlock>(), t => t.IsEffectivelyVisible && t.Text == "Seed: 2436399285");
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBox>(), t => t.Text == "2436399285");
         window.GetVisualDescendants().OfType<ToggleSplitButton>().Single(b => b.Name == "HiresFixButton").IsChecked = true;
         tab.HiresFixScale = 2;
 
         await tab.GenerateImageCommand.ExecuteAsync(null);
 
-        Assert.Equal(4321, tab.SeedCardViewModel.Seed);
+        Assert.Equal(2436399285, tab.SeedCardViewModel.Seed);
         Assert.Equal(2, tab.Nodes.Count(n => n.Type == "KSampler"));
         var png = File.ReadAllBytes(Assert.Single(tab.ImageGalleryCardViewModel.ImageSources).LocalFile!.FullPath);
         Assert.Equal((64, 64), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
