@@ -225,9 +225,11 @@ public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSi
     }
 
     [AvaloniaFact]
-    public void CardClickSelects_RightClickOpensItsMenu_EditSavesTheInfoTheCardShows()
+    public async Task CardClickSelects_RightClickOpensItsMenu_EditSavesTheInfoTheCardShows()
     {
         var file = Write("Lora/plain.safetensors");
+        // The page reads its cards again once the search for a Python with PyTorch ends: not between the clicks.
+        await ModelFormatConverter.FindPythonWithTorchAsync();
         var page = new CheckpointsPageViewModel(index, App.Services);
         var window = new Window { Width = 600, Height = 400, Content = new CheckpointsPage { DataContext = page } };
         window.Show();
