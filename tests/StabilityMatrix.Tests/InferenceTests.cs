@@ -1,4 +1,5 @@
 using System.Buffers.Binary;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
@@ -319,6 +320,29 @@ public class InferenceTests(ComfyFixture fixture) : IClassFixture<ComfyFixture>
         Assert.Equal(2, tab.Nodes.Count(n => n.Type == "KSampler"));
         var png = File.ReadAllBytes(Assert.Single(tab.ImageGalleryCardViewModel.ImageSources).LocalFile!.FullPath);
         Assert.Equal((64, 64), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
+        window.Close();
+    }
+
+    /// <summary>
+    /// Generate keeps its place whatever the seed button shows, so a click on it after typing a seed lands.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ImageToImage_GenerateKeepsItsPlaceWhenTheSeedButtonsTextChanges()
+    {
+        var tab = (InferenceImageToImageViewModel)(await ConnectedPage()).AddTab(InferenceProjectType.ImageToImage);
+        tab.SeedCardViewModel.IsRandomizeEnabled = false;
+        var window = new Window { Width = 1200, Height = 800, Content = new StabilityMatrix.Avalonia.Views.Inference.InferenceImageToImageView { DataContext = tab } };
+        window.Show();
+        await Until(() => window.GetVisualDescendants().OfType<Button>().Any(b => b.Content as string == "Generate"), window);
+        var generate = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Generate");
+        var bounds = new List<Rect?>();
+        foreach (var seed in new long[] { 0, 3161114398, 7 })
+        {
+            tab.SeedCardViewModel.Seed = seed;
+            window.UpdateLayout();
+            bounds.Add(generate.TranslatePoint(default, window) is { } at ? new Rect(at, generate.Bounds.Size) : null);
+        }
+        Assert.All(bounds, b => Assert.Equal(bounds[0], b));
         window.Close();
     }
 
