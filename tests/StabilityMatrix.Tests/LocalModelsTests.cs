@@ -64,7 +64,7 @@ public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSi
     }
 
     [AvaloniaFact]
-    public async Task PageListsModelFilesAsCardsWithHashes_DeleteRemovesOneWithItsPreviewAfterConfirming()
+    public async Task PageListsModelFilesAsCardsWithHashes_DeleteRemovesOneWithItsPreviewAndArchivedMarkAfterConfirming()
     {
         var checkpoint = Write("StableDiffusion/base.safetensors");
         Write("Lora/style.safetensors", "lora", "SDXL 1.0");
@@ -93,8 +93,9 @@ public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSi
         Assert.Equal(["style"], page.Cards.Select(c => c.DisplayName));
         page.SearchQuery = null;
 
-        // Delete, as the card's menu asks: the model and the files beside it, permanently.
+        // Delete, as the card's menu asks: the model and the files beside it, permanently, and its archived mark.
         File.WriteAllText(Path.ChangeExtension(checkpoint, ".preview.jpg"), "jpg");
+        card.ArchiveModelCommand.Execute(null);
         var confirm = new ConfirmDeleteDialogViewModel { PathsToDelete = card.Model.SidecarPaths.Prepend(checkpoint).ToList() };
         var shown = confirm.GetDialog().ShowAsync(window);
         await WaitFor<ConfirmDeleteDialog>(window);
@@ -102,7 +103,8 @@ public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSi
         Assert.True(confirm.ShowActionCannotBeUndoneNotice);
         confirm.ConfirmDeleteCommand.Execute(null);
         Assert.Equal(FAContentDialogResult.Primary, await shown);
-        page.Refresh();
+        card.Deleted();
+        Assert.Empty(index.ArchivedModels);
         Assert.False(File.Exists(Path.ChangeExtension(checkpoint, ".preview.jpg")));
         Assert.False(File.Exists(checkpoint));
         Assert.Equal(["style"], page.Cards.Select(c => c.DisplayName));
@@ -255,6 +257,7 @@ public class LocalModelsTests(ModelSitesFixture fixture) : IClassFixture<ModelSi
         Assert.Equal(("Pixel Style", "SDXL 1.0", true), (card.DisplayName, card.BaseModel, card.Nsfw));
         Assert.Equal(["pixel", "sprite"], ConnectedModelInfo.ReadBeside(file)!.TrainedWords);
         Assert.Equal("Local", card.Model.ConnectedModelInfo!.Source);
+        Assert.False(card.CheckForUpdateCommand.CanExecute(null)); // no site answers for its own info
     }
 
     [AvaloniaFact]

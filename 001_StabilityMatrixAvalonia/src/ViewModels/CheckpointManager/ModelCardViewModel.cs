@@ -310,7 +310,7 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
             page.Notify("No update", $"{DisplayName} is the newest version");
     }
 
-    private bool CanCheckForUpdate() => HasConnectedModelInfo && page.ConnectedModelActions is not null;
+    private bool CanCheckForUpdate() => model.ConnectedModelInfo?.Source == "CivitAI" && page.ConnectedModelActions is not null;
 
     /// <summary>
     /// Opens the connected model's page; where no site page is joined, the info saved beside the file.
@@ -390,7 +390,16 @@ public partial class ModelCardViewModel(CheckpointsPageViewModel page, LocalMode
         confirm.Title = $"Delete {DisplayName}?";
         confirm.PathsToDelete = model.SidecarPaths.Prepend(model.FullPath).ToList();
         if (await confirm.GetDialog().ShowAsync() == FAContentDialogResult.Primary)
-            page.Refresh();
+            Deleted();
+    }
+
+    /// <summary>
+    /// Once its files are deleted, the model drops its archived mark (a file put at its path later is not archived).
+    /// </summary>
+    public void Deleted()
+    {
+        ModelIndex.SetArchived(model, false);
+        page.Refresh();
     }
 
     [RelayCommand]
