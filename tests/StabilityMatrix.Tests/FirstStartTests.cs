@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using StabilityMatrix.Avalonia;
@@ -50,6 +51,7 @@ public class FirstStartTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
         var flow = App.OfferFirstPackage(services, window);
 
         await Until(() => Shown<NewOneClickInstallDialog>(window) is not null, window);
+        Dispatcher.UIThread.RunJobs(); // a user clicks once the dialog and its ComfyUI tip are placed, not before
         var chooser = Shown<NewOneClickInstallDialog>(window)!;
         var texts = chooser.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
         Assert.Contains("Hello WebUI", texts);
@@ -86,6 +88,7 @@ public class FirstStartTests(ModelSitesFixture fixture) : IClassFixture<ModelSit
         var flow = App.OfferFirstPackage(services, window);
 
         await Until(() => Shown<NewOneClickInstallDialog>(window) is not null, window);
+        Dispatcher.UIThread.RunJobs(); // a user clicks once the dialog and its ComfyUI tip are placed, not before
         var skip = window.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, Resources.Label_SkipSetup));
         skip.Command!.Execute(null);
         await flow.WaitAsync(TimeSpan.FromMinutes(1));
