@@ -18,8 +18,8 @@ public partial class ChangelogDialog : UserControlBase
         if (this.FindControl<BetterMarkdownScrollViewer>("MarkdownViewer") is not { } markdownViewer)
             return;
 
-        // Padding only reaches the viewer's own ScrollViewer if its template is already applied
-        // here; if not, both checks return and default padding stays.
+        // The viewer adds its own ScrollViewer as a visual child when it is built, not from a
+        // template, so it is already here; without it, both checks return and default padding stays.
         if (markdownViewer.GetVisualChildren().OfType<ScrollViewer>().FirstOrDefault() is not { } scrollViewer)
             return;
 
