@@ -23,8 +23,7 @@ public class LoadExtension
         // Returns null when no IUriContext service exists or Source is unset.
         if (serviceProvider.GetService(typeof(IUriContext)) is IUriContext uriContext && Source is not null)
         {
-            var uri = uriContext.BaseUri;
-            return AvaloniaXamlLoader.Load(Source, uri);
+            return AvaloniaXamlLoader.Load(Source, uriContext.BaseUri);
         }
 
         return null;

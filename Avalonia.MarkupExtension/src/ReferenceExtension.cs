@@ -23,8 +23,7 @@ public class ReferenceExtension
         if (serviceProvider.GetService(typeof(INameScope)) is INameScope { } scope && Name is not null)
         {
             // Yields whatever the scope holds under Name, possibly null.
-            var obj = scope.Find(Name);
-            return obj;
+            return scope.Find(Name);
         }
         return null;
     }
