@@ -10,7 +10,7 @@ namespace CompiledAvaloniaXaml
         {
             global::Avalonia.Controls.ResourceDictionary dictionary = new global::Avalonia.Controls.ResourceDictionary();
             // Fills the dictionary in place, so it must be constructed before this call.
-            ahf(serviceProvider, dictionary);
+            FillResourceDictionary(serviceProvider, dictionary);
             return dictionary;
         }
     }

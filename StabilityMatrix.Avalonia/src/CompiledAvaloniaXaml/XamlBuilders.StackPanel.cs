@@ -21,13 +21,13 @@ namespace CompiledAvaloniaXaml
             /// Factory the compiled template calls whenever a list-style control needs an items
             /// panel; each call returns a new panel, so controls never share one.
             /// </summary>
-            public static object BuildStackPanel(global::System.IServiceProvider prov)
+            public static object BuildStackPanel(global::System.IServiceProvider serviceProvider)
             {
                 global::Avalonia.Controls.VirtualizingStackPanel panel;
-                var ctx = CreateContext(prov);
+                var context = CreateContext(serviceProvider);
                 // The panel becomes the context's intermediate root before initialization, so
                 // anything resolving through this context sees it.
-                ctx.IntermediateRoot = panel = new global::Avalonia.Controls.VirtualizingStackPanel();
+                context.IntermediateRoot = panel = new global::Avalonia.Controls.VirtualizingStackPanel();
                 // BeginInit and EndInit bracket initialization; EndInit runs with no properties
                 // set in between.
                 panel.BeginInit();

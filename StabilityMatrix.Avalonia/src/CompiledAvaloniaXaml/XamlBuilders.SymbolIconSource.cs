@@ -16,7 +16,6 @@ public partial class XamlBuilders
         /// </summary>
         public static object CreateSymbolIconSource(IServiceProvider serviceProvider)
         {
-            var context = CreateContext(serviceProvider);
             // Only the checkmark symbol is set.
             return new FluentAvalonia.UI.Controls.SymbolIconSource { Symbol = FluentAvalonia.UI.Controls.Symbol.Checkmark };
         }

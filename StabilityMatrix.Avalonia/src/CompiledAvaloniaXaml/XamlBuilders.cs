@@ -15,7 +15,7 @@ public partial class XamlBuilders
     /// use, the panel for each items control. The builders resolve resources through the
     /// dictionary and the application it is merged into.
     /// </summary>
-    public static void ahf(IServiceProvider serviceProvider, ResourceDictionary dictionary)
+    public static void FillResourceDictionary(IServiceProvider serviceProvider, ResourceDictionary dictionary)
     {
         var context = CreateContext(serviceProvider);
         if (Application.Current is { } application)
@@ -33,7 +33,7 @@ public partial class XamlBuilders
     }
 
     private static XamlIlContext.Context<ResourceDictionary> CreateContext(IServiceProvider? serviceProvider) =>
-        new(serviceProvider, [bcn.bii.Singleton], "avares://StabilityMatrix.Avalonia/App.axaml");
+        new(serviceProvider, [XamlIlNamespaceInfo.Provider.Singleton], "avares://StabilityMatrix.Avalonia/App.axaml");
 
     private class DeferredContent(Func<object> build) : IDeferredContent
     {

@@ -24,7 +24,7 @@ public static class XamlIlHelpers
 
     // The progress card (ProgressManagerPage Build_2): the item's title and progress report, and
     // the report's indeterminate flag, message and percentage.
-    public static IPropertyInfo xrn() =>
+    public static IPropertyInfo ProgressItemTitleProperty() =>
         new ClrPropertyInfo(
             nameof(ProgressItemViewModel.Title),
             o => ((ProgressItemViewModel)o).Title,
@@ -32,7 +32,7 @@ public static class XamlIlHelpers
             typeof(string)
         );
 
-    public static IPropertyInfo xrq() =>
+    public static IPropertyInfo ProgressItemProgressProperty() =>
         new ClrPropertyInfo(
             nameof(ProgressItemViewModel.Progress),
             o => ((ProgressItemViewModel)o).Progress,
@@ -40,29 +40,29 @@ public static class XamlIlHelpers
             typeof(ProgressReport)
         );
 
-    public static IPropertyInfo tnp() =>
+    public static IPropertyInfo ProgressReportIsIndeterminateProperty() =>
         new ClrPropertyInfo(nameof(ProgressReport.IsIndeterminate), o => ((ProgressReport)o).IsIndeterminate, null, typeof(bool));
 
-    public static IPropertyInfo tnm() =>
+    public static IPropertyInfo ProgressReportMessageProperty() =>
         new ClrPropertyInfo(nameof(ProgressReport.Message), o => ((ProgressReport)o).Message, null, typeof(string));
 
-    public static IPropertyInfo tns() =>
+    public static IPropertyInfo ProgressReportPercentageProperty() =>
         new ClrPropertyInfo(nameof(ProgressReport.Percentage), o => ((ProgressReport)o).Percentage, null, typeof(double));
 
     // The organize preview row (OrganizeModelsDialog Build_2): status, name, current and target
     // path, note.
-    public static IPropertyInfo vsf() =>
+    public static IPropertyInfo PreviewItemStatusProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.Status), o => ((ModelOrganizationPreviewItem)o).Status, null, typeof(ModelOrganizationPreviewStatus));
 
-    public static IPropertyInfo vsh() =>
+    public static IPropertyInfo PreviewItemDisplayNameProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.DisplayName), o => ((ModelOrganizationPreviewItem)o).DisplayName, null, typeof(string));
 
-    public static IPropertyInfo vsk() =>
+    public static IPropertyInfo PreviewItemCurrentPathProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.CurrentPath), o => ((ModelOrganizationPreviewItem)o).CurrentPath, null, typeof(string));
 
-    public static IPropertyInfo vsn() =>
+    public static IPropertyInfo PreviewItemTargetPathProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.TargetPath), o => ((ModelOrganizationPreviewItem)o).TargetPath, null, typeof(string));
 
-    public static IPropertyInfo vsq() =>
+    public static IPropertyInfo PreviewItemNoteProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.Note), o => ((ModelOrganizationPreviewItem)o).Note, null, typeof(string));
 }

@@ -26,7 +26,7 @@ namespace StabilityMatrix.Avalonia.Views
             {
                 // The root object is taken from the service provider when one is given; with a
                 // null provider or no root service the context keeps no root object.
-                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(p, new object[] { global::CompiledAvaloniaXaml.bcn.bii.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
+                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(p, new object[] { global::CompiledAvaloniaXaml.XamlIlNamespaceInfo.Provider.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
                 if (p != null)
                 {
                     var service = p.GetService(typeof(IRootObjectProvider));
@@ -69,7 +69,7 @@ namespace StabilityMatrix.Avalonia.Views
                 // change.
                 CompiledBindingPath ProgressPath(IPropertyInfo property) =>
                     new CompiledBindingPathBuilder()
-                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrq(), inpc)
+                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressItemProgressProperty(), inpc)
                         .Property(property, inpc)
                         .Build();
 
@@ -114,7 +114,7 @@ namespace StabilityMatrix.Avalonia.Views
                 BindTo(
                     headerText,
                     TextBlock.TextProperty,
-                    new CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrn(), inpc).Build(),
+                    new CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressItemTitleProperty(), inpc).Build(),
                     BindingMode.OneWay);
                 context.PopParent();
                 headerText.EndInit();
@@ -133,15 +133,15 @@ namespace StabilityMatrix.Avalonia.Views
                     Visual.IsVisibleProperty,
                     new CompiledBindingPathBuilder()
                         .Not()
-                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.xrq(), inpc)
-                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.tnp(), inpc)
+                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressItemProgressProperty(), inpc)
+                        .Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportIsIndeterminateProperty(), inpc)
                         .Build(),
                     null);
 
                 var textRun = new Run();
                 textRun.BeginInit();
                 context.PushParent(textRun);
-                BindTo(textRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tnm()), BindingMode.OneWay);
+                BindTo(textRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
                 context.PopParent();
                 textRun.EndInit();
                 percentText.Inlines.Add(textRun);
@@ -152,7 +152,7 @@ namespace StabilityMatrix.Avalonia.Views
                 var valueRun = new Run();
                 valueRun.BeginInit();
                 context.PushParent(valueRun);
-                BindTo(valueRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tns()), BindingMode.OneWay);
+                BindTo(valueRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
                 context.PopParent();
                 valueRun.EndInit();
                 percentText.Inlines.Add(valueRun);
@@ -176,8 +176,8 @@ namespace StabilityMatrix.Avalonia.Views
                 indeterminateText.HorizontalAlignment = HorizontalAlignment.Left;
                 // Shows the bare status text while the length is unknown, with the same status
                 // value the percentage line uses, so switching modes does not change the wording.
-                BindTo(indeterminateText, Visual.IsVisibleProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tnp()), null);
-                BindTo(indeterminateText, TextBlock.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tnm()), BindingMode.OneWay);
+                BindTo(indeterminateText, Visual.IsVisibleProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportIsIndeterminateProperty()), null);
+                BindTo(indeterminateText, TextBlock.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
                 context.PopParent();
                 indeterminateText.EndInit();
 
@@ -196,8 +196,8 @@ namespace StabilityMatrix.Avalonia.Views
                 progressBar.Margin = new Thickness(0d, 8d, 0d, 4d);
                 // The indeterminate flag both switches the bar's animation and picks the visible
                 // status line above, so the bar and the text always agree.
-                BindTo(progressBar, ProgressBar.IsIndeterminateProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tnp()), null);
-                BindTo(progressBar, RangeBase.ValueProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.tns()), BindingMode.OneWay);
+                BindTo(progressBar, ProgressBar.IsIndeterminateProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportIsIndeterminateProperty()), null);
+                BindTo(progressBar, RangeBase.ValueProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
                 // Each new Value eases to its target instead of jumping; 1,500,000 ticks is 150
                 // ms.
                 progressBar.Transitions = new Transitions

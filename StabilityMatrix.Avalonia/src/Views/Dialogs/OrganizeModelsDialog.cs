@@ -100,7 +100,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
                 );
                 nameText.Bind(
                     TextBlock.TextProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsh())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemDisplayNameProperty())
                 );
 
                 var currentPathText = new TextBlock();
@@ -115,20 +115,20 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
                 // ellipsis can still be read in full on hover.
                 currentPathText.Bind(
                     TextBlock.TextProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsk())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemCurrentPathProperty())
                 );
                 currentPathText.TextTrimming = TextTrimming.CharacterEllipsis;
                 currentPathText.TextWrapping = TextWrapping.NoWrap;
                 currentPathText.Bind(
                     ToolTip.TipProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsk())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemCurrentPathProperty())
                 );
 
                 var targetRow = new StackPanel();
                 details.Children.Add(targetRow);
                 // The whole target row, arrow included, is hidden when the target path is null or
                 // empty, so unmoved items show no arrow pointing at nothing.
-                var targetVisibleBinding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsn());
+                var targetVisibleBinding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemTargetPathProperty());
                 targetVisibleBinding.Converter = StringConverters.IsNotNullOrEmpty;
                 targetRow.Bind(Visual.IsVisibleProperty, targetVisibleBinding);
                 targetRow.Orientation = Orientation.Horizontal;
@@ -152,13 +152,13 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
                 targetPathText.FontSize = 12;
                 targetPathText.Bind(
                     TextBlock.TextProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsn())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemTargetPathProperty())
                 );
                 targetPathText.TextTrimming = TextTrimming.CharacterEllipsis;
                 targetPathText.TextWrapping = TextWrapping.NoWrap;
                 targetPathText.Bind(
                     ToolTip.TipProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsn())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemTargetPathProperty())
                 );
 
                 var noteText = new TextBlock();
@@ -170,12 +170,12 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
                 );
                 // Note visibility and text come from the same property; an empty or null note
                 // takes no space in the stack.
-                var noteVisibleBinding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsq());
+                var noteVisibleBinding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemNoteProperty());
                 noteVisibleBinding.Converter = StringConverters.IsNotNullOrEmpty;
                 noteText.Bind(Visual.IsVisibleProperty, noteVisibleBinding);
                 noteText.Bind(
                     TextBlock.TextProperty,
-                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsq())
+                    CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemNoteProperty())
                 );
                 // Unlike the paths, the note wraps instead of trimming, so long notes grow the
                 // row's height.
@@ -208,7 +208,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
             {
                 // EnumBoolConverter is looked up through the caller's service provider, so the key
                 // must resolve from where this template is built or ProvideValue fails.
-                var binding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.vsf());
+                var binding = CreateBinding(global::CompiledAvaloniaXaml.XamlIlHelpers.PreviewItemStatusProperty());
                 binding.Converter = (IValueConverter)
                     new StaticResourceExtension("EnumBoolConverter").ProvideValue(serviceProvider);
                 // The parameter is the enum value itself; the converter compares it against the
