@@ -11,8 +11,8 @@ using StabilityMatrix.Avalonia.Controls;
 namespace StabilityMatrix.Avalonia.Views.PackageManager;
 
 /// <summary>
-/// Holds no members of its own; behaviour comes from UserControlBase and the compiled bindings in
-/// markup.
+/// Holds no members of its own; the other parts of this class build the layout and its bindings in
+/// code.
 /// </summary>
 public partial class PackageExtensionBrowserView : UserControlBase
 {

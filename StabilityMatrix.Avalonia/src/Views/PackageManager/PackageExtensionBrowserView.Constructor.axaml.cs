@@ -6,7 +6,7 @@ namespace StabilityMatrix.Avalonia.Views.PackageManager;
 public partial class PackageExtensionBrowserView : UserControlBase
 {
     /// <summary>
-    /// Avalonia views need InitializeComponent to load their XAML markup.
+    /// InitializeComponent builds the layout in code; this view loads no XAML.
     /// </summary>
     public PackageExtensionBrowserView()
     {
