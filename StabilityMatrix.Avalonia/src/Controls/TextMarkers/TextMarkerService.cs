@@ -117,13 +117,13 @@ public sealed class TextMarkerService : DocumentColorizingTransformer, IBackgrou
 
                     // Font family and stretch are kept. A null style or weight leaves the existing
                     // value in place.
-                    var tf = element.TextRunProperties.Typeface;
+                    var typeface = element.TextRunProperties.Typeface;
                     element.TextRunProperties.SetTypeface(
                         new Typeface(
-                            tf.FontFamily,
-                            marker.FontStyle ?? tf.Style,
-                            marker.FontWeight ?? tf.Weight,
-                            tf.Stretch
+                            typeface.FontFamily,
+                            marker.FontStyle ?? typeface.Style,
+                            marker.FontWeight ?? typeface.Weight,
+                            typeface.Stretch
                         )
                     );
                 }
@@ -157,17 +157,17 @@ public sealed class TextMarkerService : DocumentColorizingTransformer, IBackgrou
         {
             if (marker.BackgroundColor != null)
             {
-                var geoBuilder = new BackgroundGeometryBuilder
+                var geometryBuilder = new BackgroundGeometryBuilder
                 {
                     AlignToWholePixels = true,
                     CornerRadius = 3,
                 };
-                geoBuilder.AddSegment(textView, marker);
-                var geometry = geoBuilder.CreateGeometry();
+                geometryBuilder.AddSegment(textView, marker);
+                var geometry = geometryBuilder.CreateGeometry();
                 if (geometry is not null)
                 {
-                    IImmutableBrush brushInverse = new SolidColorBrush(marker.BackgroundColor.Value).ToImmutable();
-                    drawingContext.DrawGeometry(brushInverse, null, geometry);
+                    IImmutableBrush backgroundBrush = new SolidColorBrush(marker.BackgroundColor.Value).ToImmutable();
+                    drawingContext.DrawGeometry(backgroundBrush, null, geometry);
                 }
             }
 
