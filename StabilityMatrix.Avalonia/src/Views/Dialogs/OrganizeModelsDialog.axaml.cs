@@ -6,7 +6,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs;
 public partial class OrganizeModelsDialog : UserControlBase
 {
     /// <summary>
-    /// The layout is built in code (InitializeComponent in OrganizeModelsDialog.2.axaml.cs).
+    /// The layout is built in code (InitializeComponent in OrganizeModelsDialog.Layout.axaml.cs).
     /// </summary>
     public OrganizeModelsDialog()
     {
