@@ -54,12 +54,12 @@ public partial class ModelPickerDialog : UserControlBase
         return toggleButton;
     }
 
-    private Control BuildFirstOptionsPresenter()
+    private Control BuildSortOptionsPresenter()
     {
         return new ItemsPresenter();
     }
 
-    private Control BuildFirstOptionText()
+    private Control BuildSortOptionText()
     {
         var textBlock = new TextBlock();
         // Path-less binding passes the whole item (an enum value) to the converter; if the

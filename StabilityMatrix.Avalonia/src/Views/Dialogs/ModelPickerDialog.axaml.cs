@@ -330,10 +330,10 @@ public partial class ModelPickerDialog : UserControlBase
                             [!ItemsControl.ItemsSourceProperty] = new Binding("SortModes"),
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedSortMode"),
                             Template = new FuncControlTemplate<ListBox>(
-                                (_, _) => BuildFirstOptionsPresenter()
+                                (_, _) => BuildSortOptionsPresenter()
                             ),
                             ItemTemplate = new FuncDataTemplate<CheckpointSortMode>(
-                                (_, _) => BuildFirstOptionText()
+                                (_, _) => BuildSortOptionText()
                             ),
                         },
                         new Separator { Margin = new Thickness(8) },
@@ -342,10 +342,10 @@ public partial class ModelPickerDialog : UserControlBase
                             [!ItemsControl.ItemsSourceProperty] = new Binding("SortDirections"),
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedSortDirection"),
                             Template = new FuncControlTemplate<ListBox>(
-                                (_, _) => BuildFirstOptionsPresenter()
+                                (_, _) => BuildSortOptionsPresenter()
                             ),
                             ItemTemplate = new FuncDataTemplate<ListSortDirection>(
-                                (_, _) => BuildFirstOptionText()
+                                (_, _) => BuildSortOptionText()
                             ),
                         },
                     },

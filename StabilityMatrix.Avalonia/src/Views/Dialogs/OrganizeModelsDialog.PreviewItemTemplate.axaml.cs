@@ -18,7 +18,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
 {
     public partial class OrganizeModelsDialog : global::StabilityMatrix.Avalonia.Controls.UserControlBase
     {
-        private partial class XamlClosure_104
+        private partial class PreviewItemTemplate
         {
             /// <summary>
             /// Font fallback list shared by both path lines so current and target paths line up
@@ -26,7 +26,7 @@ namespace StabilityMatrix.Avalonia.Views.Dialogs
             /// </summary>
             private const string MonospaceFonts = "Cascadia Code,Consolas,Menlo,Monospace,DejaVu Sans Mono,monospace";
 
-            public static object Build_2(IServiceProvider serviceProvider)
+            public static object Build(IServiceProvider serviceProvider)
             {
                 var root = new Border();
                 root.Classes.Add("preview-item");

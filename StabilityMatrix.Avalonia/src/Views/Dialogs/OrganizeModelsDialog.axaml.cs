@@ -15,7 +15,7 @@ public partial class OrganizeModelsDialog : UserControlBase
     }
 
     /// <summary>
-    /// A preview row (XamlClosure_104.Build_2), built with this dialog as the parent its
+    /// A preview row (PreviewItemTemplate.Build), built with this dialog as the parent its
     /// EnumBoolConverter resource is found in.
     /// </summary>
     private Control BuildPreviewItem()
@@ -29,6 +29,6 @@ public partial class OrganizeModelsDialog : UserControlBase
             RootObject = this,
         };
         context.PushParent(this);
-        return (Control)XamlClosure_104.Build_2(context);
+        return (Control)PreviewItemTemplate.Build(context);
     }
 }
