@@ -49,7 +49,7 @@ public static class XamlIlHelpers
     public static IPropertyInfo ProgressReportPercentageProperty() =>
         new ClrPropertyInfo(nameof(ProgressReport.Percentage), o => ((ProgressReport)o).Percentage, null, typeof(double));
 
-    // The organize preview row (OrganizeModelsDialog Build_2): status, name, current and target
+    // The organize preview row (OrganizeModelsDialog PreviewItemTemplate.Build): status, name, current and target
     // path, note.
     public static IPropertyInfo PreviewItemStatusProperty() =>
         new ClrPropertyInfo(nameof(ModelOrganizationPreviewItem.Status), o => ((ModelOrganizationPreviewItem)o).Status, null, typeof(ModelOrganizationPreviewStatus));
