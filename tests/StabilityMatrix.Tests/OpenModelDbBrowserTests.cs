@@ -84,14 +84,14 @@ public class OpenModelDbBrowserTests(ModelSitesFixture fixture) : IClassFixture<
         import.Command!.Execute(import.CommandParameter);
 
         var file = Path.Combine(App.Services.GetRequiredService<ISettingsManager>().LibraryDir, "Models", "ESRGAN", "1x-SampleJpeg.onnx");
-        await Until(() => onnx.IsNotConnected, window);
+        await Until(() => onnx.IsImported, window);
         Assert.Equal("sample weights: 1x-SampleJpeg.onnx\n", File.ReadAllText(file));
-        Assert.False(details.Resources[0].IsNotConnected);
+        Assert.False(details.Resources[0].IsImported);
         Assert.Equal(FAContentDialogResult.Primary, await shown); // import closed it
 
         details.DeleteCommand.Execute(null);
         Assert.False(File.Exists(file));
-        Assert.False(onnx.IsNotConnected);
+        Assert.False(onnx.IsImported);
         window.Close();
     }
 }

@@ -126,7 +126,7 @@ public partial class OpenModelDbModelDetailsViewModel(
     private void UpdateImported()
     {
         foreach (var resource in Resources)
-            resource.IsNotConnected = DownloadFolder?.JoinFile(resource.Resource.FileName).Exists == true;
+            resource.IsImported = DownloadFolder?.JoinFile(resource.Resource.FileName).Exists == true;
     }
 
     public partial class ModelResourceViewModel(OpenModelDbResource resource) : ObservableObject
@@ -139,6 +139,6 @@ public partial class OpenModelDbModelDetailsViewModel(
         /// True when the file is already in the chosen folder: the dialog then offers Delete, not Import.
         /// </summary>
         [ObservableProperty]
-        private bool isNotConnected;
+        private bool isImported;
     }
 }
