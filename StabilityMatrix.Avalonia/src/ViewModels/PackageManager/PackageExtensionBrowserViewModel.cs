@@ -50,7 +50,7 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
     /// <summary>
     /// Completes once the lists have loaded the first time.
     /// </summary>
-    public Task IsLoaded => loaded.Task;
+    public Task FirstLoad => loaded.Task;
 
     public SearchCollection<PackageExtension> AvailableItemsSearchCollection { get; } =
         new((e, text) => Matches(text, e.Title, e.Author, e.Description));
@@ -89,7 +89,7 @@ public partial class PackageExtensionBrowserViewModel : PageViewModelBase
 
     public override void OnLoaded()
     {
-        if (!IsLoaded.IsCompleted && !RefreshCommand.IsRunning)
+        if (!FirstLoad.IsCompleted && !RefreshCommand.IsRunning)
             RefreshCommand.Execute(null);
     }
 

@@ -540,5 +540,5 @@ public partial class PackageExtensionBrowserView
     /// <summary>
     /// With no view model attached this reports ready immediately instead of waiting.
     /// </summary>
-    public override Task WaitForReady() => ViewModel?.IsLoaded ?? Task.CompletedTask;
+    public override Task WaitForReady() => ViewModel?.FirstLoad ?? Task.CompletedTask;
 }
