@@ -55,7 +55,7 @@ public partial class LaunchOptionsViewModel(ISettingsManager settingsManager) : 
                         Label = flag,
                         DefaultValue = d.DefaultValue,
                         SelectedOption = d.Name,
-                        Converter = values.GetValueOrDefault(flag),
+                        OptionValue = values.GetValueOrDefault(flag),
                     })
                     .ToList(),
             })
@@ -69,7 +69,7 @@ public partial class LaunchOptionsViewModel(ISettingsManager settingsManager) : 
     public void Save() =>
         settingsManager.Transaction(_ =>
             installedPackage!.LaunchArgs = cards
-                .SelectMany(c => c.Options.Select(o => new LaunchOption { Name = o.Label, Type = c.Type, OptionValue = o.Converter }))
+                .SelectMany(c => c.Options.Select(o => new LaunchOption { Name = o.Label, Type = c.Type, OptionValue = o.OptionValue }))
                 .ToList()
         );
 

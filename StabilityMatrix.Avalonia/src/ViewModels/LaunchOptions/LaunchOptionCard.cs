@@ -16,5 +16,5 @@ public class LaunchOptionCard
     /// <summary>
     /// On/off flags of which only one may be set (shown as radio buttons, not check boxes).
     /// </summary>
-    public bool IsVisible => Type == LaunchOptionType.Bool && Options.Count > 1;
+    public bool IsExclusive => Type == LaunchOptionType.Bool && Options.Count > 1;
 }

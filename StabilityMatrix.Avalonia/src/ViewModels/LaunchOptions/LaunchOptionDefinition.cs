@@ -18,10 +18,10 @@ public partial class LaunchOptionDefinition : ObservableObject
     public object? DefaultValue { get; init; }
 
     /// <summary>
-    /// The flag's value: null when not set, else a bool, whole number or text (the dialog binds this name).
+    /// The flag's value: null when not set, else a bool, whole number or text.
     /// </summary>
     [ObservableProperty]
-    private object? converter;
+    private object? optionValue;
 
     /// <summary>
     /// The radio group of a one-of-several card: the card's name.
