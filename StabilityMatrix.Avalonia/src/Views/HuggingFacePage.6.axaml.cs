@@ -70,7 +70,7 @@ public partial class HuggingFacePage : UserControlBase
                         VerticalAlignment = VerticalAlignment.Center, 
                         FontSize = 11, 
                         Opacity = .5,
-                        [!TextBlock.TextProperty] = new Binding { Path = "GpuDescription"}
+                        [!TextBlock.TextProperty] = new Binding { Path = "SizeDescription"}
                     } }
                 },
                 
@@ -104,7 +104,7 @@ public partial class HuggingFacePage : UserControlBase
                                 VerticalAlignment = VerticalAlignment.Center, 
                                 FontSize = 11, 
                                 Opacity = .5,
-                                [!TextBlock.TextProperty] = new Binding{ Path = "HuggingFaceFile.GpuLabel"}
+                                [!TextBlock.TextProperty] = new Binding{ Path = "HuggingFaceFile.SizeLabel"}
                             }
                         }
                     }
@@ -211,7 +211,7 @@ public partial class HuggingFacePage : UserControlBase
                                 VerticalAlignment = VerticalAlignment.Center,
                                 FontSize = 11,
                                 Opacity = .5,
-                                [!TextBlock.TextProperty] = new Binding{ Path = "GpuLabel"}
+                                [!TextBlock.TextProperty] = new Binding{ Path = "SizeLabel"}
                             }
                         }
                     }

@@ -24,9 +24,9 @@ public partial class HuggingFaceFileViewModel(HuggingFaceRepoFile file, SharedFo
     public string Name => file.Name;
 
     /// <summary>
-    /// The file's size, about what its weights take in GPU memory.
+    /// The file's size, e.g. "1.5 GB".
     /// </summary>
-    public string GpuLabel => FormatSize(file.Size);
+    public string SizeLabel => FormatSize(file.Size);
 
     public IReadOnlyList<SharedFolderType> Directories => FolderTypes;
 

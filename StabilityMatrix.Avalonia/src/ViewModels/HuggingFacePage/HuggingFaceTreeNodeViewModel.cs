@@ -23,7 +23,7 @@ public partial class HuggingFaceTreeNodeViewModel : ViewModelBase
     /// <summary>
     /// How many files a folder holds and their total size.
     /// </summary>
-    public string GpuDescription
+    public string SizeDescription
     {
         get
         {
