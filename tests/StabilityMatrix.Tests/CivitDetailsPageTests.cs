@@ -42,7 +42,7 @@ public class CivitDetailsPageTests(ModelSitesFixture fixture) : IClassFixture<Mo
 
         Assert.Equal(("Sample Style LoRA", "LORA", "v1.0"), (viewModel.ModelName, viewModel.DisplayModelType, viewModel.VersionName));
         Assert.Equal(["style", "watercolor", "painting"], viewModel.Tags);
-        Assert.Equal(75, viewModel.InferenceFileInfo!.Metadata.ThumbsUpPercentage);
+        Assert.Equal(75, viewModel.SelectedFileInfo!.Metadata.ThumbsUpPercentage);
         Assert.EndsWith("civitai/images/lora.png", viewModel.SelectedImage!.Url);
         Assert.False(viewModel.IsInstalled);
 
@@ -60,7 +60,7 @@ public class CivitDetailsPageTests(ModelSitesFixture fixture) : IClassFixture<Mo
         Assert.Equal("sample weights: sampleStyleLora.safetensors\n", File.ReadAllText(file));
         var info = ConnectedModelInfo.ReadBeside(file)!;
         Assert.Equal((4202, 5401, "SD 1.5"), (info.ModelId, info.VersionId, info.BaseModel));
-        Assert.Equal(viewModel.InferenceFileInfo.Metadata.HashSha256, info.Hashes["SHA256"]);
+        Assert.Equal(viewModel.SelectedFileInfo.Metadata.HashSha256, info.Hashes["SHA256"]);
         Assert.True(viewModel.ModelVersions.Single().IsInstalled);
         window.UpdateLayout();
         Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Installed" && t.IsEffectivelyVisible);

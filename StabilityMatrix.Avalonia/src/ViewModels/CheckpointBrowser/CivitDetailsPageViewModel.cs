@@ -53,7 +53,7 @@ public partial class CivitDetailsPageViewModel(
     private IReadOnlyList<CivitFileViewModel> files = [];
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(InferenceFileInfo), nameof(IsInstalled), nameof(DownloadButtonToolTip))]
+    [NotifyPropertyChangedFor(nameof(SelectedFileInfo), nameof(IsInstalled), nameof(DownloadButtonToolTip))]
     [NotifyCanExecuteChangedFor(nameof(DownloadModelCommand))]
     private CivitFileViewModel? selectedFile;
 
@@ -83,7 +83,7 @@ public partial class CivitDetailsPageViewModel(
     /// <summary>
     /// The file that Download and Delete act on.
     /// </summary>
-    public CivitFileViewModel? InferenceFileInfo => SelectedFile;
+    public CivitFileViewModel? SelectedFileInfo => SelectedFile;
 
     public bool IsInstalled => SelectedFile?.IsInstalled == true;
 
