@@ -34,7 +34,7 @@ using StabilityMatrix.Core.Models.FileInterfaces;
 namespace StabilityMatrix.Avalonia.ViewModels.Inference;
 
 /// <summary>
-/// Card view model for a single image file
+/// Card view model for the images of the output folder, newest first
 /// </summary>
 [View(typeof(ImageFolderCard))]
 public partial class ImageFolderCardViewModel(
