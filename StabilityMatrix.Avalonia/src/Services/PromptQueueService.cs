@@ -470,11 +470,10 @@ public partial class PromptQueueService : ObservableObject, IPromptQueueService
 
         try
         {
-            var vmForGeneration = generationViewModel;
             // InvokeAsync<Task> starts generation on the UI thread and returns its task, which is
             // then awaited off-thread.
             var generation = await Dispatcher
-                .UIThread.InvokeAsync<Task>(() => vmForGeneration.RunGenerationForQueueAsync(cts.Token))
+                .UIThread.InvokeAsync<Task>(() => generationViewModel.RunGenerationForQueueAsync(cts.Token))
                 .GetTask()
                 .ConfigureAwait(false);
             await generation.ConfigureAwait(false);
@@ -484,7 +483,7 @@ public partial class PromptQueueService : ObservableObject, IPromptQueueService
                 {
                     // Outputs are captured before the Completed status is set, so the save
                     // triggered by the status change includes the paths.
-                    CaptureOutputs(vmForGeneration, item);
+                    CaptureOutputs(generationViewModel, item);
                     item.Status = PromptQueueItemStatus.Completed;
                     item.Progress = 100;
                     item.ProgressText = null;
