@@ -115,8 +115,8 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// The services of the program. Until every type that AddStabilityMatrixAvalonia() names
-    /// exists, the parts that build are registered here.
+    /// The services of the program, registered one by one here (the generated AddStabilityMatrixAvalonia()
+    /// names types the program does not have, and is not built).
     /// </summary>
     public static IServiceCollection ConfigureServices()
     {
