@@ -54,7 +54,7 @@ public partial class LaunchOptionsViewModel(ISettingsManager settingsManager) : 
                     {
                         Label = flag,
                         DefaultValue = d.DefaultValue,
-                        SelectedOption = d.Name,
+                        GroupName = d.Name,
                         OptionValue = values.GetValueOrDefault(flag),
                     })
                     .ToList(),

@@ -26,5 +26,5 @@ public partial class LaunchOptionDefinition : ObservableObject
     /// <summary>
     /// The radio group of a one-of-several card: the card's name.
     /// </summary>
-    public string? SelectedOption { get; init; }
+    public string? GroupName { get; init; }
 }
