@@ -121,7 +121,7 @@ public partial class ProgressManagerPage : UserControlBase
             // on the page's view model.
             showDialogButton.Bind(Button.CommandProperty, new Binding("ShowProgressDialog"));
             ToolTip.SetTip(showDialogButton, "Show Progress Dialog");
-            showDialogButton.Content = new SymbolIcon { Symbol = (Symbol)1015974 };
+            showDialogButton.Content = new SymbolIcon { Symbol = Symbol.Open };
 
             var progressBar = new ProgressBar();
             grid.Children.Add(progressBar);

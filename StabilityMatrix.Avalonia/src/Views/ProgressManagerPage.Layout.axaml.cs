@@ -79,17 +79,17 @@ public partial class ProgressManagerPage : UserControlBase
         // from another must come before its base here or it renders with the base template.
         downloadsItemsControl.DataTemplates.Add(
             new FuncDataTemplate<PausableProgressItemViewModelBase>(
-                (_, _) => (Control)XamlClosure_151.Build_1(serviceProvider)
+                (_, _) => (Control)ProgressCardBuilder.BuildPausableProgressCard(serviceProvider)
             )
         );
         downloadsItemsControl.DataTemplates.Add(
             new FuncDataTemplate<PackageInstallProgressItemViewModel>(
-                (_, _) => (Control)XamlClosure_151.Build_3(serviceProvider)
+                (_, _) => (Control)ProgressCardBuilder.BuildPackageInstallCard(serviceProvider)
             )
         );
         downloadsItemsControl.DataTemplates.Add(
             new FuncDataTemplate<ProgressItemViewModel>(
-                (_, _) => (Control)XamlClosure_151.Build_2(serviceProvider)
+                (_, _) => (Control)ProgressCardBuilder.BuildProgressCard(serviceProvider)
             )
         );
 

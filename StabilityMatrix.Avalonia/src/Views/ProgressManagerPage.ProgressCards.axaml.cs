@@ -20,7 +20,7 @@ namespace StabilityMatrix.Avalonia.Views
 {
     public partial class ProgressManagerPage : global::StabilityMatrix.Avalonia.Controls.UserControlBase
     {
-        private partial class XamlClosure_151
+        private partial class ProgressCardBuilder
         {
             public static global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage> CreateContext(IServiceProvider p)
             {
@@ -43,7 +43,7 @@ namespace StabilityMatrix.Avalonia.Views
             /// Returns a fresh Border each call, so every card gets its own controls, bindings and
             /// transitions.
             /// </summary>
-            public static object Build_2(IServiceProvider p)
+            public static object BuildProgressCard(IServiceProvider p)
             {
                 var context = CreateContext(p);
                 var inpc = new Func<WeakReference<object>, IPropertyInfo, IPropertyAccessor>(PropertyInfoAccessorFactory.CreateInpcPropertyAccessor);
@@ -79,8 +79,8 @@ namespace StabilityMatrix.Avalonia.Views
                 context.PushParent(border);
                 border.Margin = new Thickness(4d, 4d, 4d, 4d);
                 border.Padding = new Thickness(8d, 8d, 8d, 8d);
-                border.Background = new ImmutableSolidColorBrush(570425344u);
-                border.BorderBrush = new ImmutableSolidColorBrush(855638016u);
+                border.Background = new ImmutableSolidColorBrush(0x22000000u);
+                border.BorderBrush = new ImmutableSolidColorBrush(0x33000000u);
                 border.BorderThickness = new Thickness(2d, 2d, 2d, 2d);
                 border.CornerRadius = new CornerRadius(8d, 8d, 8d, 8d);
 
@@ -106,18 +106,18 @@ namespace StabilityMatrix.Avalonia.Views
                 Grid.SetRow(stackPanel, 0);
                 Grid.SetColumn(stackPanel, 0);
 
-                var headerText = new TextBlock();
-                headerText.BeginInit();
-                stackPanel.Children.Add(headerText);
-                context.PushParent(headerText);
-                headerText.Margin = new Thickness(0d, 0d, 0d, 0d);
+                var titleText = new TextBlock();
+                titleText.BeginInit();
+                stackPanel.Children.Add(titleText);
+                context.PushParent(titleText);
+                titleText.Margin = new Thickness(0d, 0d, 0d, 0d);
                 BindTo(
-                    headerText,
+                    titleText,
                     TextBlock.TextProperty,
                     new CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressItemTitleProperty(), inpc).Build(),
                     BindingMode.OneWay);
                 context.PopParent();
-                headerText.EndInit();
+                titleText.EndInit();
 
                 var percentText = new TextBlock();
                 percentText.BeginInit();
@@ -138,24 +138,24 @@ namespace StabilityMatrix.Avalonia.Views
                         .Build(),
                     null);
 
-                var textRun = new Run();
-                textRun.BeginInit();
-                context.PushParent(textRun);
-                BindTo(textRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
+                var messageRun = new Run();
+                messageRun.BeginInit();
+                context.PushParent(messageRun);
+                BindTo(messageRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
                 context.PopParent();
-                textRun.EndInit();
-                percentText.Inlines.Add(textRun);
+                messageRun.EndInit();
+                percentText.Inlines.Add(messageRun);
                 // The literal space separates the status text from the number; the percent sign
                 // follows the number directly, so a value of 42 reads as "status 42%".
                 percentText.Inlines.Add(" ");
 
-                var valueRun = new Run();
-                valueRun.BeginInit();
-                context.PushParent(valueRun);
-                BindTo(valueRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
+                var percentageRun = new Run();
+                percentageRun.BeginInit();
+                context.PushParent(percentageRun);
+                BindTo(percentageRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
                 context.PopParent();
-                valueRun.EndInit();
-                percentText.Inlines.Add(valueRun);
+                percentageRun.EndInit();
+                percentText.Inlines.Add(percentageRun);
 
                 var percentSignRun = new Run();
                 percentSignRun.BeginInit();
@@ -198,14 +198,13 @@ namespace StabilityMatrix.Avalonia.Views
                 // status line above, so the bar and the text always agree.
                 BindTo(progressBar, ProgressBar.IsIndeterminateProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportIsIndeterminateProperty()), null);
                 BindTo(progressBar, RangeBase.ValueProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
-                // Each new Value eases to its target instead of jumping; 1,500,000 ticks is 150
-                // ms.
+                // Each new Value eases to its target over 150 ms instead of jumping.
                 progressBar.Transitions = new Transitions
                 {
                     new DoubleTransition
                     {
                         Property = RangeBase.ValueProperty,
-                        Duration = TimeSpan.FromTicks(1500000L),
+                        Duration = TimeSpan.FromMilliseconds(150),
                         Easing = new SineEaseInOut(),
                     },
                 };
@@ -222,10 +221,10 @@ namespace StabilityMatrix.Avalonia.Views
             }
 
             /// <summary>
-            /// The pausable download card: Build_2's lines and bar, the state under the title,
+            /// The pausable download card: BuildProgressCard's lines and bar, the state under the title,
             /// and pause, resume and cancel buttons that show only where they apply.
             /// </summary>
-            public static object Build_1(IServiceProvider p)
+            public static object BuildPausableProgressCard(IServiceProvider p)
             {
                 var lines = ProgressLines();
                 lines.Children.Insert(
@@ -251,10 +250,10 @@ namespace StabilityMatrix.Avalonia.Views
             }
 
             /// <summary>
-            /// The package install card: a package icon beside Build_2's lines; the bar goes when
+            /// The package install card: a package icon beside BuildProgressCard's lines; the bar goes when
             /// the install is finished.
             /// </summary>
-            public static object Build_3(IServiceProvider p)
+            public static object BuildPackageInstallCard(IServiceProvider p)
             {
                 var icon = new FASymbolIcon
                 {
@@ -267,7 +266,7 @@ namespace StabilityMatrix.Avalonia.Views
             }
 
             /// <summary>
-            /// Build_2's card around the given lines, with the side control in the Auto column
+            /// BuildProgressCard's card around the given lines, with the side control in the Auto column
             /// and the progress bar below both; the bar hides once the item is completed.
             /// </summary>
             private static Border Card(StackPanel lines, Control side)
