@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using AsyncImageLoader;
 using Avalonia;
 using Avalonia.Controls;
@@ -17,16 +16,16 @@ namespace StabilityMatrix.Avalonia.Views;
 
 public partial class CivArchiveDetailsPage : UserControlBase
 {
-    private partial class XamlClosure_77
+    private partial class ItemTemplateBuilder
     {
         /// <summary>
-        /// Builds one gallery tile; its DataContext is a gallery item that exposes Path. The tile
+        /// Builds one gallery tile; its DataContext is a gallery item that exposes Path. The item
         /// itself is passed to the command, so the handler receives the whole item.
         /// </summary>
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static object BuildGalleryImage(IServiceProvider serviceProvider)
         {
             var image = new BetterAdvancedImage(serviceProvider);
-            ((ISupportInitialize)image).BeginInit();
+            image.BeginInit();
             image.Classes.Add("GalleryImage");
             image.CornerRadius = new CornerRadius(8);
             image.Cursor = new Cursor(StandardCursorType.Hand);
@@ -39,7 +38,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
             // has no effect on tiles already built.
             var behaviors = Interaction.GetBehaviors(image);
             var trigger = new EventTriggerBehavior();
-            ((ISupportInitialize)trigger).BeginInit();
+            trigger.BeginInit();
             trigger.EventName = "PointerPressed";
 
             var action = new InvokeCommandAction();
@@ -51,20 +50,20 @@ public partial class CivArchiveDetailsPage : UserControlBase
             action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding());
             trigger.Actions.Add(action);
 
-            ((ISupportInitialize)trigger).EndInit();
+            trigger.EndInit();
             behaviors.Add(trigger);
 
-            ((ISupportInitialize)image).EndInit();
+            image.EndInit();
             return image;
         }
 
         /// <summary>
         /// Builds one text entry; its DataContext is the string itself.
         /// </summary>
-        public static object Build_9(IServiceProvider serviceProvider)
+        public static object BuildDescriptionEntry(IServiceProvider serviceProvider)
         {
             var border = new Border();
-            ((ISupportInitialize)border).BeginInit();
+            border.BeginInit();
             // Caps the width at the enclosing ItemsRepeater's width so long text wraps instead of
             // widening the list. Without that ancestor, the binding never resolves and the width
             // stays uncapped.
@@ -83,7 +82,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
             border.CornerRadius = new CornerRadius(4);
 
             var textBlock = new TextBlock();
-            ((ISupportInitialize)textBlock).BeginInit();
+            textBlock.BeginInit();
             border.Child = textBlock;
             // Font names are tried in order, ending with the generic monospace family.
             textBlock.FontFamily = new FontFamily(
@@ -92,9 +91,9 @@ public partial class CivArchiveDetailsPage : UserControlBase
             textBlock.FontSize = 13;
             textBlock.Bind(TextBlock.TextProperty, new Binding());
             textBlock.TextWrapping = TextWrapping.Wrap;
-            ((ISupportInitialize)textBlock).EndInit();
+            textBlock.EndInit();
 
-            ((ISupportInitialize)border).EndInit();
+            border.EndInit();
             return border;
         }
     }

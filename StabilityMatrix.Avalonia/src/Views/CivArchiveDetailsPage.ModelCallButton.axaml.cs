@@ -12,9 +12,9 @@ namespace StabilityMatrix.Avalonia.Views;
 
 public partial class CivArchiveDetailsPage : global::StabilityMatrix.Avalonia.Controls.UserControlBase
 {
-    private partial class XamlClosure_77
+    private partial class ItemTemplateBuilder
     {
-        public static object Build_11(global::System.IServiceProvider serviceProvider)
+        public static object BuildModelCallButton(global::System.IServiceProvider serviceProvider)
         {
             var button = new Button
             {

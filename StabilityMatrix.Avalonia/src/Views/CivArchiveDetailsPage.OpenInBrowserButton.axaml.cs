@@ -22,7 +22,7 @@ public partial class CivArchiveDetailsPage : UserControlBase
         // Grid columns are Auto/Star/Auto so the globe and external-link icons keep their natural
         // width while the name area takes the rest, pushing the trailing icon to the right edge of
         // the stretched button.
-        Button btn = new Button
+        return new Button
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
             HorizontalContentAlignment = HorizontalAlignment.Left,
@@ -88,7 +88,5 @@ public partial class CivArchiveDetailsPage : UserControlBase
                 },
             },
         };
-
-        return btn;
     }
 }

@@ -114,14 +114,14 @@ public partial class CivArchiveDetailsPage : UserControlBase
         {
             Layout = new StackLayout { Orientation = Orientation.Horizontal, Spacing = 8 },
             ItemTemplate = new FuncDataTemplate<CivArchiveDetailsPageViewModel.GalleryImage>(
-                (_, _) => new Border { Width = 200, Height = 260, Child = (Control)XamlClosure_77.Build_8(context) }
+                (_, _) => new Border { Width = 200, Height = 260, Child = (Control)ItemTemplateBuilder.BuildGalleryImage(context) }
             ),
         };
         gallery.Bind(ItemsRepeater.ItemsSourceProperty, new Binding("Images"));
         column.Children.Add(new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, Content = gallery });
 
         column.Children.Add(
-            CreateSection("Descriptions", "Description", new StackLayout { Spacing = 4 }, (_, _) => (Control)XamlClosure_77.Build_9(context))
+            CreateSection("Descriptions", "Description", new StackLayout { Spacing = 4 }, (_, _) => (Control)ItemTemplateBuilder.BuildDescriptionEntry(context))
         );
         column.Children.Add(CreateSection("Model.Tags", "Tags", NewWrapLayout(), (_, _) => CreateTagCard()));
         column.Children.Add(
