@@ -25,28 +25,28 @@ namespace StabilityMatrix.Avalonia.Views
     /// </summary>
     public partial class CivitDetailsPage : UserControlBase
     {
-        private partial class XamlClosure_85
+        private partial class TemplateBuilder
         {
-            public static object Build_1(IServiceProvider prov)
+            public static object BuildKiloFormatterStringConverter(IServiceProvider prov)
             {
                 return new KiloFormatterStringConverter();
             }
 
-            public static object Build_2(IServiceProvider prov)
+            public static object BuildDeleteModelVersionCommand(IServiceProvider prov)
             {
                 var command = new StandardUICommand();
                 command.Bind(XamlUICommand.CommandProperty, new Binding("DeleteModelVersionCommand"));
                 return command;
             }
 
-            public static object Build_3(IServiceProvider prov)
+            public static object BuildRefreshCommand(IServiceProvider prov)
             {
                 var command = new StandardUICommand();
                 command.Bind(XamlUICommand.CommandProperty, new Binding("RefreshCommand"));
                 return command;
             }
 
-            public static object Build_4(IServiceProvider prov)
+            public static object BuildTagCard(IServiceProvider prov)
             {
                 var card = new Card { Padding = new Thickness(8, 2, 8, 2) };
 
@@ -64,7 +64,7 @@ namespace StabilityMatrix.Avalonia.Views
                 return card;
             }
 
-            public static object Build_5(IServiceProvider prov)
+            public static object BuildHorizontalItemsPanel(IServiceProvider prov)
             {
                 var panel = new StackPanel();
                 // Template priority lets local values set on this panel override these defaults.
@@ -74,7 +74,7 @@ namespace StabilityMatrix.Avalonia.Views
                 return panel;
             }
 
-            public static object Build_6(IServiceProvider prov)
+            public static object BuildVersionInfoGrid(IServiceProvider prov)
             {
                 var grid = new Grid { HorizontalAlignment = HorizontalAlignment.Center };
                 // The Auto outer columns size to the two icons, and the Star middle column gives
@@ -140,7 +140,7 @@ namespace StabilityMatrix.Avalonia.Views
                 return grid;
             }
 
-            public static object Build_7(IServiceProvider prov)
+            public static object BuildSelectedImage(IServiceProvider prov)
             {
                 var image = new BetterAdvancedImage(prov)
                 {
