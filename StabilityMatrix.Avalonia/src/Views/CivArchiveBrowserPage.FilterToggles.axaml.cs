@@ -12,10 +12,10 @@ namespace StabilityMatrix.Avalonia.Views;
 
 public partial class CivArchiveBrowserPage : UserControlBase
 {
-    private static readonly FuncDataTemplate<object> FirstFilterToggleTemplate =
+    private static readonly FuncDataTemplate<object> TypeFilterToggleTemplate =
         new((_, _) => BuildFilterToggleButton());
 
-    private static readonly FuncDataTemplate<object> SecondFilterToggleTemplate =
+    private static readonly FuncDataTemplate<object> BaseModelFilterToggleTemplate =
         new((_, _) => BuildFilterToggleButton());
 
     /// <summary>

@@ -70,8 +70,8 @@ public partial class CivArchiveBrowserPage : UserControlBase, IHandleNavigation
         searchGrid.Children.Add(sizeSlider);
         browseGrid.Children.Add(searchGrid);
 
-        browseGrid.Children.Add(CreateFilterRow(1, "TypeFilters", FirstFilterToggleTemplate));
-        browseGrid.Children.Add(CreateFilterRow(2, "BaseModelFilters", SecondFilterToggleTemplate));
+        browseGrid.Children.Add(CreateFilterRow(1, "TypeFilters", TypeFilterToggleTemplate));
+        browseGrid.Children.Add(CreateFilterRow(2, "BaseModelFilters", BaseModelFilterToggleTemplate));
 
         var errorText = new TextBlock { Margin = new Thickness(4, 8), TextWrapping = TextWrapping.Wrap };
         errorText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SystemFillColorCriticalBrush"));
