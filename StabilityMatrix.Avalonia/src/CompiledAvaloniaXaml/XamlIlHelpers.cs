@@ -22,7 +22,7 @@ public static class XamlIlHelpers
     public static IPropertyInfo SetterValueProperty() =>
         new ClrPropertyInfo(nameof(Setter.Value), o => ((Setter)o).Value, (o, v) => ((Setter)o).Value = v, typeof(object));
 
-    // The progress card (ProgressManagerPage Build_2): the item's title and progress report, and
+    // The progress card (ProgressManagerPage BuildProgressCard): the item's title and progress report, and
     // the report's indeterminate flag, message and percentage.
     public static IPropertyInfo ProgressItemTitleProperty() =>
         new ClrPropertyInfo(
