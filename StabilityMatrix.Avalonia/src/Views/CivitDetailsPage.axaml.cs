@@ -27,26 +27,26 @@ namespace StabilityMatrix.Avalonia.Views
     {
         private partial class TemplateBuilder
         {
-            public static object BuildKiloFormatterStringConverter(IServiceProvider prov)
+            public static object BuildKiloFormatterStringConverter(IServiceProvider serviceProvider)
             {
                 return new KiloFormatterStringConverter();
             }
 
-            public static object BuildDeleteModelVersionCommand(IServiceProvider prov)
+            public static object BuildDeleteModelVersionCommand(IServiceProvider serviceProvider)
             {
                 var command = new StandardUICommand();
                 command.Bind(XamlUICommand.CommandProperty, new Binding("DeleteModelVersionCommand"));
                 return command;
             }
 
-            public static object BuildRefreshCommand(IServiceProvider prov)
+            public static object BuildRefreshCommand(IServiceProvider serviceProvider)
             {
                 var command = new StandardUICommand();
                 command.Bind(XamlUICommand.CommandProperty, new Binding("RefreshCommand"));
                 return command;
             }
 
-            public static object BuildTagCard(IServiceProvider prov)
+            public static object BuildTagCard(IServiceProvider serviceProvider)
             {
                 var card = new Card { Padding = new Thickness(8, 2, 8, 2) };
 
@@ -64,7 +64,7 @@ namespace StabilityMatrix.Avalonia.Views
                 return card;
             }
 
-            public static object BuildHorizontalItemsPanel(IServiceProvider prov)
+            public static object BuildHorizontalItemsPanel(IServiceProvider serviceProvider)
             {
                 var panel = new StackPanel();
                 // Template priority lets local values set on this panel override these defaults.
@@ -74,7 +74,7 @@ namespace StabilityMatrix.Avalonia.Views
                 return panel;
             }
 
-            public static object BuildVersionInfoGrid(IServiceProvider prov)
+            public static object BuildVersionInfoGrid(IServiceProvider serviceProvider)
             {
                 var grid = new Grid { HorizontalAlignment = HorizontalAlignment.Center };
                 // The Auto outer columns size to the two icons, and the Star middle column gives
@@ -93,7 +93,7 @@ namespace StabilityMatrix.Avalonia.Views
                 // the resource is not an ICommand, "as" yields null and the menu item gets no
                 // command.
                 deleteItem.Command =
-                    new StaticResourceExtension("DeleteModelVersionCommand").ProvideValue(prov) as ICommand;
+                    new StaticResourceExtension("DeleteModelVersionCommand").ProvideValue(serviceProvider) as ICommand;
                 // The parameter is the item's ModelVersion, not the item itself, so the delete
                 // command receives the version object.
                 deleteItem.Bind(MenuFlyoutItem.CommandParameterProperty, new Binding("ModelVersion"));
@@ -140,9 +140,9 @@ namespace StabilityMatrix.Avalonia.Views
                 return grid;
             }
 
-            public static object BuildSelectedImage(IServiceProvider prov)
+            public static object BuildSelectedImage(IServiceProvider serviceProvider)
             {
-                var image = new BetterAdvancedImage(prov)
+                var image = new BetterAdvancedImage(serviceProvider)
                 {
                     CornerRadius = new CornerRadius(8, 8, 8, 8),
                     Cursor = new Cursor(StandardCursorType.Hand)
@@ -156,7 +156,7 @@ namespace StabilityMatrix.Avalonia.Views
                 var trigger = new EventTriggerBehavior { EventName = "PointerPressed" };
 
                 var action = new InvokeCommandAction();
-                action.Command = new StaticResourceExtension("ShowImageDialogCommand").ProvideValue(prov) as ICommand;
+                action.Command = new StaticResourceExtension("ShowImageDialogCommand").ProvideValue(serviceProvider) as ICommand;
                 // The dialog receives the whole SelectedImage object, while the image shows only
                 // its Url.
                 action.Bind(InvokeCommandAction.CommandParameterProperty, new Binding("SelectedImage"));

@@ -13,7 +13,7 @@ using StabilityMatrix.Avalonia.Helpers;
 namespace StabilityMatrix.Avalonia.Views;
 
 /// <summary>
-/// Interaction logic for HuggingFacePage.xaml
+/// The Hugging Face browser page; this part builds the card of one model in a category.
 /// </summary>
 public partial class HuggingFacePage : UserControlBase
 {

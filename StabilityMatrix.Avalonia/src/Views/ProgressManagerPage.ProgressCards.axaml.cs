@@ -22,14 +22,14 @@ namespace StabilityMatrix.Avalonia.Views
     {
         private partial class ProgressCardBuilder
         {
-            public static global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage> CreateContext(IServiceProvider p)
+            public static global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage> CreateContext(IServiceProvider serviceProvider)
             {
                 // The root object is taken from the service provider when one is given; with a
                 // null provider or no root service the context keeps no root object.
-                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(p, new object[] { global::CompiledAvaloniaXaml.XamlIlNamespaceInfo.Provider.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
-                if (p != null)
+                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(serviceProvider, new object[] { global::CompiledAvaloniaXaml.XamlIlNamespaceInfo.Provider.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
+                if (serviceProvider != null)
                 {
-                    var service = p.GetService(typeof(IRootObjectProvider));
+                    var service = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (service != null)
                     {
                         service = ((IRootObjectProvider)service).RootObject;
@@ -43,9 +43,9 @@ namespace StabilityMatrix.Avalonia.Views
             /// Returns a fresh Border each call, so every card gets its own controls, bindings and
             /// transitions.
             /// </summary>
-            public static object BuildProgressCard(IServiceProvider p)
+            public static object BuildProgressCard(IServiceProvider serviceProvider)
             {
-                var context = CreateContext(p);
+                var context = CreateContext(serviceProvider);
                 var inpc = new Func<WeakReference<object>, IPropertyInfo, IPropertyAccessor>(PropertyInfoAccessorFactory.CreateInpcPropertyAccessor);
 
                 void BindTo(AvaloniaObject target, AvaloniaProperty property, CompiledBindingPath path, BindingMode? mode)
@@ -224,7 +224,7 @@ namespace StabilityMatrix.Avalonia.Views
             /// The pausable download card: BuildProgressCard's lines and bar, the state under the title,
             /// and pause, resume and cancel buttons that show only where they apply.
             /// </summary>
-            public static object BuildPausableProgressCard(IServiceProvider p)
+            public static object BuildPausableProgressCard(IServiceProvider serviceProvider)
             {
                 var lines = ProgressLines();
                 lines.Children.Insert(
@@ -253,7 +253,7 @@ namespace StabilityMatrix.Avalonia.Views
             /// The package install card: a package icon beside BuildProgressCard's lines; the bar goes when
             /// the install is finished.
             /// </summary>
-            public static object BuildPackageInstallCard(IServiceProvider p)
+            public static object BuildPackageInstallCard(IServiceProvider serviceProvider)
             {
                 var icon = new FASymbolIcon
                 {
