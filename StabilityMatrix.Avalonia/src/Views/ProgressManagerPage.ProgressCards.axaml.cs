@@ -22,14 +22,14 @@ namespace StabilityMatrix.Avalonia.Views
     {
         private partial class ProgressCardBuilder
         {
-            public static global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage> CreateContext(IServiceProvider serviceProvider)
+            public static global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage> CreateContext(IServiceProvider p)
             {
                 // The root object is taken from the service provider when one is given; with a
                 // null provider or no root service the context keeps no root object.
-                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(serviceProvider, new object[] { global::CompiledAvaloniaXaml.XamlIlNamespaceInfo.Provider.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
-                if (serviceProvider != null)
+                var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<ProgressManagerPage>(p, new object[] { global::CompiledAvaloniaXaml.XamlIlNamespaceInfo.Provider.Singleton }, "avares://StabilityMatrix.Avalonia/Views/ProgressManagerPage.axaml");
+                if (p != null)
                 {
-                    var service = serviceProvider.GetService(typeof(IRootObjectProvider));
+                    var service = p.GetService(typeof(IRootObjectProvider));
                     if (service != null)
                     {
                         service = ((IRootObjectProvider)service).RootObject;
@@ -43,9 +43,9 @@ namespace StabilityMatrix.Avalonia.Views
             /// Returns a fresh Border each call, so every card gets its own controls, bindings and
             /// transitions.
             /// </summary>
-            public static object BuildProgressCard(IServiceProvider serviceProvider)
+            public static object BuildProgressCard(IServiceProvider p)
             {
-                var context = CreateContext(serviceProvider);
+                var context = CreateContext(p);
                 var inpc = new Func<WeakReference<object>, IPropertyInfo, IPropertyAccessor>(PropertyInfoAccessorFactory.CreateInpcPropertyAccessor);
 
                 void BindTo(AvaloniaObject target, AvaloniaProperty property, CompiledBindingPath path, BindingMode? mode)
@@ -106,18 +106,18 @@ namespace StabilityMatrix.Avalonia.Views
                 Grid.SetRow(stackPanel, 0);
                 Grid.SetColumn(stackPanel, 0);
 
-                var titleText = new TextBlock();
-                titleText.BeginInit();
-                stackPanel.Children.Add(titleText);
-                context.PushParent(titleText);
-                titleText.Margin = new Thickness(0d, 0d, 0d, 0d);
+                var headerText = new TextBlock();
+                headerText.BeginInit();
+                stackPanel.Children.Add(headerText);
+                context.PushParent(headerText);
+                headerText.Margin = new Thickness(0d, 0d, 0d, 0d);
                 BindTo(
-                    titleText,
+                    headerText,
                     TextBlock.TextProperty,
                     new CompiledBindingPathBuilder().Property(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressItemTitleProperty(), inpc).Build(),
                     BindingMode.OneWay);
                 context.PopParent();
-                titleText.EndInit();
+                headerText.EndInit();
 
                 var percentText = new TextBlock();
                 percentText.BeginInit();
@@ -138,24 +138,24 @@ namespace StabilityMatrix.Avalonia.Views
                         .Build(),
                     null);
 
-                var messageRun = new Run();
-                messageRun.BeginInit();
-                context.PushParent(messageRun);
-                BindTo(messageRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
+                var textRun = new Run();
+                textRun.BeginInit();
+                context.PushParent(textRun);
+                BindTo(textRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportMessageProperty()), BindingMode.OneWay);
                 context.PopParent();
-                messageRun.EndInit();
-                percentText.Inlines.Add(messageRun);
+                textRun.EndInit();
+                percentText.Inlines.Add(textRun);
                 // The literal space separates the status text from the number; the percent sign
                 // follows the number directly, so a value of 42 reads as "status 42%".
                 percentText.Inlines.Add(" ");
 
-                var percentageRun = new Run();
-                percentageRun.BeginInit();
-                context.PushParent(percentageRun);
-                BindTo(percentageRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
+                var valueRun = new Run();
+                valueRun.BeginInit();
+                context.PushParent(valueRun);
+                BindTo(valueRun, Run.TextProperty, ProgressPath(global::CompiledAvaloniaXaml.XamlIlHelpers.ProgressReportPercentageProperty()), BindingMode.OneWay);
                 context.PopParent();
-                percentageRun.EndInit();
-                percentText.Inlines.Add(percentageRun);
+                valueRun.EndInit();
+                percentText.Inlines.Add(valueRun);
 
                 var percentSignRun = new Run();
                 percentSignRun.BeginInit();
@@ -224,7 +224,7 @@ namespace StabilityMatrix.Avalonia.Views
             /// The pausable download card: BuildProgressCard's lines and bar, the state under the title,
             /// and pause, resume and cancel buttons that show only where they apply.
             /// </summary>
-            public static object BuildPausableProgressCard(IServiceProvider serviceProvider)
+            public static object BuildPausableProgressCard(IServiceProvider p)
             {
                 var lines = ProgressLines();
                 lines.Children.Insert(
@@ -253,7 +253,7 @@ namespace StabilityMatrix.Avalonia.Views
             /// The package install card: a package icon beside BuildProgressCard's lines; the bar goes when
             /// the install is finished.
             /// </summary>
-            public static object BuildPackageInstallCard(IServiceProvider serviceProvider)
+            public static object BuildPackageInstallCard(IServiceProvider p)
             {
                 var icon = new FASymbolIcon
                 {
